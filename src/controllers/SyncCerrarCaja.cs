@@ -1,0 +1,155 @@
+using NLog;
+using PelviVan.models;
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+
+namespace PelviVan.controllers
+{
+    /// <summary>
+    /// Uploads closed shifts together with their cortemontos rows.
+    /// </summary>
+    class SyncCerrarCaja : SyncDocuments
+    {
+        private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        CorteCajaModel CajaModel;
+        CorteMontosModel CorteModel;
+        public SyncCerrarCaja() {
+            CajaModel = new CorteCajaModel();
+            CorteModel = new CorteMontosModel();
+        }
+        /// <summary>
+        /// Each closed shift from syncTime is sent with action "cerrarcorte". The payload is the
+        /// shift row and its cortemontos as DataSet XML, in base64. A shift with no cortemontos
+        /// rows is not sent and produces an error.
+        /// </summary>
+        public string init()
+        {
+            
+            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
+
+            string Error = "";
+            string cierreEtiqueta = "";
+            string folio = "";
+            string serializedData = "";
+            for (int i = 0; i < cajas.Rows.Count; i++)
+            {
+                DataTable cortemontos = CorteModel.obtenerCorteMonto(cajas.Rows[i]["Folio"].ToString());
+                DataTable cajaData = CajaModel.obtenerCajaFolio(cajas.Rows[i]["Folio"].ToString());
+
+                if (cortemontos.Rows.Count > 0)
+                {
+                    try
+                    {
+                        DataSet cierreData = new DataSet();
+                        cierreData.Tables.Add(cajaData);
+                        // Table names are set after adding. They become the XML element names,
+                        // "cortecaja" and "cortemontos".
+                        cierreData.Tables[0].TableName = "cortecaja";
+                        cierreData.Tables.Add(cortemontos);
+                        cierreData.Tables[1].TableName = "cortemontos";
+
+                        StringWriter sw = new StringWriter();
+                        cierreData.WriteXml(sw);
+                        serializedData = sw.ToString();
+                        serializedData = serializarBase64(serializedData);
+                        folio = cajas.Rows[i]["Folio"].ToString();
+                        cierreEtiqueta = ad.wsDescargaXml(out Error, "SubirDatos", "", App.SessionCurrentUser
+                            , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
+                        // The reply is stored as returned, without deserializarBase64.
+                        if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
+                        {
+                            CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
+                            // Runs after the folio update. Local cortemontos data is cleared only
+                            // once no shift is still active.
+                            if (!CajaModel.CajasActivas()) CorteModel.BorrarDatos();
+                        }
+                        else Error = cierreEtiqueta;
+
+                    }
+                    catch
+                    {
+                        string datosVerificadosApertura = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, serializedData, app);
+                        Error = datosVerificadosApertura;
+                    }
+
+
+                }
+                else
+                {
+                    // A later shift's wsDescargaXml call can overwrite this message.
+                    Error = "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
+                }
+
+
+
+            }
+            return Error;
+        }
+
+        /// <summary>
+        /// Same upload as init, except it never calls BorrarDatos, so local cortemontos rows are
+        /// kept.
+        /// </summary>
+        public string CajasCerradas()
+        {
+
+            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
+
+            string Error = "";
+            string cierreEtiqueta = "";
+            string folio = "";
+            string serializedData = "";
+            for (int i = 0; i < cajas.Rows.Count; i++)
+            {
+                DataTable cortemontos = CorteModel.obtenerCorteMonto(cajas.Rows[i]["Folio"].ToString());
+                DataTable cajaData = CajaModel.obtenerCajaFolio(cajas.Rows[i]["Folio"].ToString());
+
+                if (cortemontos.Rows.Count > 0)
+                {
+                    try
+                    {
+                        DataSet cierreData = new DataSet();
+                        cierreData.Tables.Add(cajaData);
+                        cierreData.Tables[0].TableName = "cortecaja";
+                        cierreData.Tables.Add(cortemontos);
+                        cierreData.Tables[1].TableName = "cortemontos";
+
+                        StringWriter sw = new StringWriter();
+                        cierreData.WriteXml(sw);
+                        serializedData = sw.ToString();
+                        serializedData = serializarBase64(serializedData);
+                        folio = cajas.Rows[i]["Folio"].ToString();
+                        cierreEtiqueta = ad.wsDescargaXml(out Error, "SubirDatos", "", App.SessionCurrentUser
+                            , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
+                        if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
+                        {
+                            CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
+                        }
+                        else Error = cierreEtiqueta;
+
+                    }
+                    catch
+                    {
+                        string datosVerificadosApertura = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, serializedData, app);
+                        Error = datosVerificadosApertura;
+                    }
+
+
+                }
+                else
+                {
+                    Error = "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
+                }
+
+
+
+            }
+            return Error;
+        }
+    }
+}

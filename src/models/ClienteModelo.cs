@@ -1,0 +1,64 @@
+using System.Data;
+using NLog;
+
+namespace PelviVan.models
+{
+    class ClienteModelo
+    {
+        #region Constructor
+        public ClienteModelo()
+        {
+            this.ad = new clsSelvenix.clsAccesoDatos();
+        }
+        #endregion
+
+        #region CONSTANTES
+        const string tabla = "clientes";
+        const string camposSeleccionados = "*";
+        #endregion
+
+        #region Variables
+        string error;
+        clsSelvenix.clsAccesoDatos ad;
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        #endregion
+
+        public DataTable buscarCliente(string codigo)
+        {
+            DataTable cliente = new DataTable();
+            string uCodigo = string.Format("Codigo = '{0}'", codigo);
+            string registrosConsultar = string.Format("SELECT {0} FROM [Tabla]{1} WHERE {2}", camposSeleccionados, tabla, uCodigo);
+            cliente = ad.RegistroConsultado(out error, registrosConsultar);
+
+            if (error != "")
+            {                
+                logger.Error(error, "Error obteniendo al cliente Codgio {0}", codigo);
+            }
+
+            return cliente;
+        }
+
+        public string cambiarPrecioPreferente(string codigoCliente, string pPreferente)
+        {
+            string consulta = string.Format("UPDATE [Tabla]{0} SET PrecioPreferente = '{1}' WHERE Codigo = '{2}'", tabla, pPreferente, codigoCliente);
+            string getExeption = ad.RegistroModificado(consulta);
+            if (getExeption == "")
+            {
+                return  pPreferente;
+            }
+            else
+            {
+                logger.Debug("Error actulizando el PrecioPreferente, CodigoCliente {0}, PrecioPreferente {1}", codigoCliente, pPreferente);
+                return "";
+            }
+        }
+
+        public string obtenerPrecioPreferente(string codigoCliente)
+        {
+            string consulta = string.Format("SELECT PrecioPreferente FROM [Tabla]{0} WHERE Codigo = '{1}'", tabla, codigoCliente);
+            DataTable cliente = ad.RegistroConsultado(out error, consulta);
+
+            return cliente.Rows[0]["PrecioPreferente"].ToString();
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System.Windows;
+using System.Data;
+using NLog;
+namespace PelviVan.models
+{
+
+    class ClientesDireccionModel
+    {
+
+        #region CONSTANTES
+        const string tabla = "clientesDireccion";
+        const string camposSeleccionados = "*";
+        #endregion
+
+        #region VARIABLES
+        string error;
+        clsSelvenix.clsAccesoDatos ad;
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        #endregion
+
+        #region Constructor
+        public ClientesDireccionModel()
+        {
+            ad = new clsSelvenix.clsAccesoDatos();
+        }
+        #endregion
+
+        public string buscarClienteDireccionAttr(string codigoCliente, string campoParaBuscar)
+        {
+            string consulta = string.Format("SELECT {0} FROM [Tabla]{1} WHERE CodigoCliente = '{2}'", campoParaBuscar, tabla, codigoCliente);
+            DataTable clienteDireccion = ad.RegistroConsultado(out error, consulta);
+            if (clienteDireccion.Rows.Count > 0)
+            {
+                string valor = clienteDireccion.Rows[0][campoParaBuscar].ToString();
+                return valor;
+            }
+            return "";
+        }
+        public string cambiarClienteDireccion(string codigoCliente, string campoParaActualizar, string valor)
+        {
+            string consulta = string.Format("UPDATE [Tabla]{0} SET {1} = '{2}' WHERE CodigoCliente = '{3}'", tabla, campoParaActualizar, valor, codigoCliente);            
+            string getExeption = ad.RegistroModificado(consulta);            
+            if (getExeption == "")
+            {
+                return valor;
+            }
+            else
+            {
+                logger.Debug("Error actuliazado {0}, Valor {1}, CodigoCliente {2}", campoParaActualizar, valor, codigoCliente);
+                MessageBox.Show("Error actualizando " + campoParaActualizar);
+                return "";
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Data;
+using System.Threading;
+using System.Globalization;
+using System.Windows;
+using NLog;
+
+namespace PelviVan.models
+{
+    class CorteCajaModel
+    {
+        #region CONSTANTES
+        const string tabla = "CorteCaja";
+        const string camposSeleccionados = "Folio, Estado, SaldoInicial, CajaChica, UsuarioApertura, FechaApertura, SaldoInicial ";
+        #endregion
+
+        #region VARIABLES
+        clsSelvenix.clsAccesoDatos ad;
+        string error = "";
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        #endregion
+
+        #region Constructor
+        public CorteCajaModel()
+        {
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX");
+            Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-MX");            
+            ad = new clsSelvenix.clsAccesoDatos();
+        }
+        #endregion
+
+        public DataTable obtenerCaja(string folio)
+        {
+            string consulta = string.Format("SELECT {0} FROM [Tabla]{1} WHERE Folio = '{2}'", camposSeleccionados, tabla, folio);
+           
+            DataTable caja = ad.RegistroConsultado(out error, consulta);
+            return caja;
+        }
+
+        public DataTable obtenerCajaFolio(String Folio)
+        {
+            string consulta = "SELECT * FROM [Tabla]cortecaja WHERE Folio = '" + Folio + "'";
+            DataTable caja = ad.RegistroConsultado(out error, consulta);
+            return caja;
+        }
+
+        public DataTable obtenerCajas()
+        {
+            string exeption = "";
+            string consulta = "SELECT Folio, Estado, SaldoInicial, CajaChica, UsuarioApertura, FechaApertura, SaldoInicial  FROM [Tabla]CorteCaja WHERE Folio LIKE '%TMP%'";
+            DataTable resultado = new DataTable();
+            resultado = ad.RegistroConsultado(out exeption, consulta);
+            return resultado;
+        }
+        public bool CajasActivas()
+        {
+            bool activa = false;
+            string consulta = "SELECT * FROM [Tabla]cortecaja WHERE Estado<>'Cerrada'";
+            DataTable Tabla = new DataTable();
+            Tabla = ad.RegistroConsultado(out error, consulta);
+            if (Tabla.Rows.Count > 0) activa = true;
+            return activa;
+        }
+
+        public string obtenerCajaActiva()
+        {
+            string consulta = "SELECT Folio FROM [Tabla]cortecaja WHERE Folio='" + App.SessionFolioCaja + "'";
+            string caja = ad.DatoTablas(consulta, "");
+            return caja;
+        }
+
+        public void CerrarCaja()
+        {
+            string consulta = "";
+            consulta = "DELETE FROM [Tabla]cortecaja ";
+            ad.RegistroModificado(consulta);
+            consulta = "DELETE FROM [Tabla]cortemontos ";
+            ad.RegistroModificado(consulta);
+            consulta = "DELETE FROM [Tabla]cobros WHERE Folio NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+            consulta = "UPDATE [Tabla]cobros SET FolioCaja=''";
+            ad.RegistroModificado(consulta);
+        }
+
+        public DataTable obtenerCajasCerradas(string date)
+        {
+           
+            string consulta = "";
+            string exeption = "";
+            consulta = "SELECT * FROM [Tabla]CorteCaja WHERE Estado='Cerrada'";
+            DataTable resultado = new DataTable();
+            resultado = ad.RegistroConsultado(out exeption, consulta);
+            return resultado;
+        }
+
+        public bool actualizarFolio(string oldFolio, string newFolio)
+        {
+            String fecha = ad.FechaActual();
+            string query = "UPDATE [Tabla]CorteCaja SET Folio='" + newFolio + "' WHERE Folio='" + oldFolio + "'";
+            string error = ad.RegistroModificado(query);
+             query = "UPDATE [Tabla]cortemontos SET FolioCorte='" + newFolio + "' WHERE FolioCorte='" + oldFolio + "'";
+             error = ad.RegistroModificado(query);
+             query = "UPDATE [Tabla]cobros SET FolioCaja='" + newFolio + "' WHERE FolioCaja='" + oldFolio + "'";
+             error = ad.RegistroModificado(query);
+             query = "UPDATE [Tabla]pagos SET FolioCaja='" + newFolio + "' WHERE FolioCaja='" + oldFolio + "'";
+             error = ad.RegistroModificado(query);
+            
+            if (error == "")
+                return true;
+            else
+            {                
+                logger.Error("Error actualizando el Folio, FolioDocumentoViejo {0} FolioDocumentoNuevo {1}", oldFolio, newFolio);
+                return false;
+            }
+        }
+    }
+}

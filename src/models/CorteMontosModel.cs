@@ -1,0 +1,75 @@
+using System.Data;
+using System.Windows;
+using NLog;
+
+namespace PelviVan.models
+{
+    class CorteMontosModel
+    {
+        #region CONSTANTES
+        const string tabla = "CorteMontos";
+        #endregion
+
+        #region VARIABLES       
+        clsSelvenix.clsAccesoDatos ad;
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        #endregion
+
+        #region Constructor
+        public CorteMontosModel()
+        {            
+            ad = new clsSelvenix.clsAccesoDatos();
+        }
+        #endregion
+
+        #region Corte Monto
+        
+        public DataTable obtenerCorteMonto(string folioDocumento)
+        {
+            string exeption = "";
+            string sql = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioCorte = '{1}'", tabla, folioDocumento);
+            DataTable resultado = ad.RegistroConsultado(out exeption, sql);
+            if (exeption != "") logger.Error(exeption, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
+            return resultado;
+        }
+
+        public bool actualizarCorteMontos(string oldFolio, string newFolio)
+        {
+            string query = "UPDATE [Tabla]CorteMontos SET FolioCorte = '" + newFolio + "' WHERE FolioCorte = '" + oldFolio + "'";
+            string error = ad.RegistroModificado(query);
+
+            if (error == "")
+                return true;
+            else
+                return false;
+        }
+
+        public void BorrarDatos()
+        {
+            //borra ventas
+            string consulta = "DELETE FROM [Tabla]documentoventa WHERE Saldo = 0 AND Folio NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+            //borra desgloseventa
+            consulta = "DELETE FROM [Tabla]desgloseventa WHERE FolioDocumento NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+            //borra impuestoventa
+            consulta = "DELETE FROM [Tabla]impuestosventa WHERE FolioDocumento NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);            
+            //borra cobros
+            consulta = "DELETE FROM [Tabla]cobros WHERE Folio NOT LIKE '%TMP%' AND FolioVentaCompra NOT LIKE '%TMP%' AND FolioCaja NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+            //borra pagos
+            consulta = "DELETE FROM [Tabla]pagos WHERE Folio NOT LIKE '%TMP%' AND FolioVentaCompra NOT LIKE '%TMP%' AND FolioCaja NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+            //borra cortecaja
+            consulta = "DELETE FROM [Tabla]cortecaja WHERE Folio NOT LIKE '%TMP%' ";
+            ad.RegistroModificado(consulta);
+            //borra Cortemontos
+            consulta = "DELETE FROM [Tabla]cortemontos WHERE FolioCorte NOT LIKE '%TMP%'";
+            ad.RegistroModificado(consulta);
+        }
+
+        #endregion
+
+    }
+}

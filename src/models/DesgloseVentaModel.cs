@@ -1,0 +1,41 @@
+using System.Data;
+using NLog;
+
+namespace PelviVan.models
+{
+    class DesgloseVentaModel
+    {
+        const string tabla = "DesgloseVenta";
+        clsSelvenix.clsAccesoDatos ad;
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+
+        public DesgloseVentaModel()
+        {
+            ad = new clsSelvenix.clsAccesoDatos();
+        }
+
+        public DataTable obtenerDesglose(string folioDocumento)
+        {
+            
+            string consulta = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioDocumento = '{1}'", tabla, folioDocumento);
+            string error = "";
+            DataTable Tabla = ad.RegistroConsultado(out error, consulta);
+            if (error != "") logger.Error(error, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
+
+            return Tabla;
+        }
+
+        public bool actualizarDesgloseVenta(string oldFolio, string newFolio)
+        {
+            string query = "UPDATE [Tabla]DesgloseVenta SET FolioDocumento='" + newFolio + "' WHERE FolioDocumento='" + oldFolio + "'";
+            string error = ad.RegistroModificado(query);
+            if (error == "")
+                return true;
+            else
+            {                
+                logger.Error("Error actualizando el Folio, FolioDocumentoViejo {0} FolioDocumentoNuevo {1}", oldFolio, newFolio);
+                return false;
+            }
+        }
+    }
+}

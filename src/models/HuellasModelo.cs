@@ -1,0 +1,27 @@
+using PelviVan.clsSelvenix;
+using System.Data;
+
+namespace PelviVan.models
+{
+    class HuellasModelo
+    {
+        private clsAccesoDatos ad;
+        private string error;
+        static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        public HuellasModelo()
+        {
+            ad = new clsAccesoDatos();
+        }
+
+        public DataTable ObtenerHuellas()
+        {
+            DataTable dt = new DataTable();
+            string consulta = "SELECT * FROM [Tabla]ClientesHuellas WHERE FechaCreacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "'" +
+                " OR FechaModificacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "';";
+            dt = ad.RegistroConsultado(out error, consulta);
+
+            return dt;
+        }
+    }
+}
