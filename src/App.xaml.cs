@@ -1,11 +1,7 @@
 using Microsoft.Win32;
-using Modelo_Selvenix.clsWeb;
 using NLog;
 using PelviVan.clsSelvenix;
-using PelviVan.Controles;
-using PelviVan.Datos;
 using PelviVan.winDialogos;
-using PelviVan.winValidaciones;
 using System;
 using System.Windows;
 using Modelo_Selvenix;

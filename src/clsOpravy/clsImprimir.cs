@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Ports;
 using System;
 using System.Windows.Forms;
+using PelviVan.clsSelvenix;
 
 namespace PelviVan.clsOpravy
 {

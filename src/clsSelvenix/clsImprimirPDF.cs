@@ -1,4 +1,3 @@
-using LibPrintTicket;
 using Microsoft.Reporting.WebForms;
 using System;
 using System.IO;

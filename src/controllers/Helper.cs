@@ -8,7 +8,7 @@ namespace PelviVan.controllers
 {
     class Helper
     {
-        static clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+        static clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
         public static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>

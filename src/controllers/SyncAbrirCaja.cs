@@ -25,7 +25,7 @@ namespace PelviVan.controllers
         /// </summary>
         public string init()
         {
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             DataTable cajas = CajaModel.obtenerCajas();
             string folioCaja = "";
             string Error = "";
@@ -33,7 +33,7 @@ namespace PelviVan.controllers
             string aperturaData = "";
             foreach (DataRow caja in cajas.Rows)
             {
-                clsOpravy.clsAccesoDatos adf = new clsOpravy.clsAccesoDatos();
+                clsSelvenix.clsAccesoDatos adf = new clsSelvenix.clsAccesoDatos();
                 string fechaFormateda = adf.FechaFormateada(caja["FechaApertura"].ToString());
                 aperturaData = caja["SaldoInicial"].ToString() + ";" + caja["UsuarioApertura"].ToString() + ";" + fechaFormateda;
                 string serializedData = serializarBase64(aperturaData);
@@ -70,7 +70,7 @@ namespace PelviVan.controllers
             string Error = "";
             try
             {
-                clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+                clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
                 verifyCaja = ad.wsDescargaXml(out Error, "VerificarCaja", "", App.SessionCurrentUser
                         , App.SessionContrasenaUsuario, App.SessionCodigo, "", folio, "");
                 verifyCaja = deserializarBase64(verifyCaja);

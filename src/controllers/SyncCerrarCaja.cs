@@ -28,7 +28,7 @@ namespace PelviVan.controllers
         public string init()
         {
             
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
 
             string Error = "";
@@ -97,7 +97,7 @@ namespace PelviVan.controllers
         public string CajasCerradas()
         {
 
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
 
             string Error = "";

@@ -21,7 +21,7 @@ namespace PelviVan.controllers
         /// </summary>
         public string init()
         {
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             CobroModel cobro = new CobroModel();
             DataTable cobros = new DataTable();
             string Error = "";
@@ -86,7 +86,7 @@ namespace PelviVan.controllers
         /// </summary>
         public string SubirPagos()
         {
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             DataTable cobros = new DataTable();
             string Error = "";
             try

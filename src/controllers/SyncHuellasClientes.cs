@@ -25,7 +25,7 @@ namespace PelviVan.controllers
         /// </summary>
         public string SubirHuellas(DataTable huellas)
         {
-            clsOpravy.clsAccesoDatos ad = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();
             string Error = "";
             try
             {

@@ -220,7 +220,7 @@ namespace PelviVan.etiquetaszebra
 			//Crear el comando de impresión
 			ZebraCommands zebraInstruction = new ZebraCommands();
 
-			PelviVan.clsOpravy.clsAccesoDatos clsAccesoDatos = new PelviVan.clsOpravy.clsAccesoDatos();
+			PelviVan.clsSelvenix.clsAccesoDatos clsAccesoDatos = new PelviVan.clsSelvenix.clsAccesoDatos();
 			DataTable dtRegistros = new DataTable();
 
 			clsAccesoDatos.DireccionBD = "C:\\Opravy\\PelviVan";

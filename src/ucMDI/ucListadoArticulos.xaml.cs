@@ -121,7 +121,7 @@ namespace PelviVan.ucMDI
         {
             String Error;
             
-            clsOpravy.clsAccesoDatosGeneral ADGeneral = new clsOpravy.clsAccesoDatosGeneral();
+            clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
             ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
             ADGeneral.Aplicacion = "WPF";
 
@@ -335,7 +335,7 @@ namespace PelviVan.ucMDI
                 string Error;
                 string valor = this.txtFormatoImpresion.Text;
 
-                clsOpravy.clsAccesoDatosGeneral ADGeneral = new clsOpravy.clsAccesoDatosGeneral();
+                clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
                 ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 
@@ -359,7 +359,7 @@ namespace PelviVan.ucMDI
                 var item = (sender as ComboBox).SelectedItem as ComboBoxItem;
                 string valor = item.Content as string;
                 
-                clsOpravy.clsAccesoDatosGeneral ADGeneral = new clsOpravy.clsAccesoDatosGeneral();
+                clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
                 ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 
@@ -379,7 +379,7 @@ namespace PelviVan.ucMDI
                 var item = (sender as ComboBox).SelectedItem as ComboBoxItem;
                 string valor = item.Content as string;
 
-                clsOpravy.clsAccesoDatosGeneral ADGeneral = new clsOpravy.clsAccesoDatosGeneral();
+                clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
                 ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 

@@ -1,6 +1,7 @@
 namespace PelviVan.ucMDI
 {
     using PelviVan.clsOpravy;
+    using PelviVan.clsSelvenix;
     using PelviVan.ucPopups;
     using System;
     using System.Data;
@@ -152,7 +153,7 @@ namespace PelviVan.ucMDI
             //trae la fila de filtros
             string Filtros = Configuracion.obtenerConfiguracionNoBoleana(
                    "Filtros", "Clientes", "");
-            ad = new PelviVan.clsOpravy.clsAccesoDatos();
+            ad = new PelviVan.clsSelvenix.clsAccesoDatos();
             string Datos = ad.DatoTablas("SELECT COUNT(*) FROM [Tabla]clientes AS C LEFT JOIN [Tabla]ClientesDireccion D ON D.CodigoCliente = C.Codigo AND D.Sucursal NOT LIKE 'x_x%' WHERE C.Codigo LIKE '%"+textABuscar+"%' AND C.Codigo NOT LIKE  'x_x%'", "");
             // Page count is the floor of rows over page size, plus one. For example, 60 rows at 25
             // per page gives floor(2.4) + 1 = 3 pages.
@@ -294,7 +295,7 @@ namespace PelviVan.ucMDI
                     // skips a repeat check until the selection changes or a save is done.
                     if (!PermisoModificar() && verificadoInicial == false)
                     {
-                        PelviVan.clsOpravy.clsPermisosHuella Permiso = new PelviVan.clsOpravy.clsPermisosHuella(false, "");
+                        PelviVan.clsSelvenix.clsPermisosHuella Permiso = new PelviVan.clsSelvenix.clsPermisosHuella(false, "");
                         await DialogHost.Show(Permiso, "RootDialog");
                         if (Permiso.verificado == true)
                         {

@@ -11,13 +11,13 @@ namespace PelviVan.ucPopups
     public partial class ucCajaApertura : System.Windows.Controls.UserControl
     {
         ModeloOpravy.clsOpravy.clsCorteCaja CorteCaja;
-        clsOpravy.clsAccesoDatos ad;
+        clsSelvenix.clsAccesoDatos ad;
 
         public ucCajaApertura()
         {
             InitializeComponent();
             CorteCaja = new ModeloOpravy.clsOpravy.clsCorteCaja();
-            ad = new clsOpravy.clsAccesoDatos();
+            ad = new clsSelvenix.clsAccesoDatos();
             // validarCaja must run before the check below because it sets App.SessionFolioCaja.
             validarCaja();
             string CajaEnOtraEmpresa = ValidarCajasEmpresas();

@@ -18,7 +18,7 @@ namespace PelviVan.ucPopups
 
         public ucImprimirEtiquetas(string[,] ElementosSeleccionados, string NombreImpresora)
         {
-            clsOpravy.clsAccesoDatos DatosConexion = new clsOpravy.clsAccesoDatos();
+            clsSelvenix.clsAccesoDatos DatosConexion = new clsSelvenix.clsAccesoDatos();
             DatosConexion.DireccionBD = "C:\\Opravy\\PelviVan";
             DatosConexion.Aplicacion = "WPF";
             DatosConexion.Codigo = App.SessionCodigo;
