@@ -39,17 +39,29 @@ namespace PelviVan.clsSelvenix
         }
 
         /// <summary>
+        /// Comando sobre la instrucción; los Valores son los parámetros @p0, @p1...
+        /// </summary>
+        SqlCommand Comando(SqlConnection Acceso, string SQL, object[] Valores)
+        {
+            SqlCommand Comando = new SqlCommand(SQL, Acceso);
+            for (int i = 0; i < Valores.Length; i++)
+                Comando.Parameters.AddWithValue("@p" + i, Valores[i] ?? DBNull.Value);
+            return Comando;
+        }
+
+        /// <summary>
         /// Metodo para consultar y leer los registros
         /// </summary>
+        /// <param name="Valores">Valores de los parámetros @p0, @p1... de la instrucción</param>
         /// <returns>La tabla consultada, o null con el mensaje en Error</returns>
-        public DataTable RegistroConsultado(out string Error, string InstruccionSQL)
+        public DataTable RegistroConsultado(out string Error, string InstruccionSQL, params object[] Valores)
         {
             Error = "";
             string SQL = Instruccion(InstruccionSQL, "");
             try
             {
                 using (SqlConnection Acceso = new SqlConnection(ConexionBD()))
-                using (SqlDataAdapter Datos = new SqlDataAdapter(SQL, Acceso))
+                using (SqlDataAdapter Datos = new SqlDataAdapter(Comando(Acceso, SQL, Valores)))
                 {
                     DataTable Tabla = new DataTable();
                     Datos.Fill(Tabla);
@@ -68,20 +80,20 @@ namespace PelviVan.clsSelvenix
         /// Ejecuta la instrucción. Devuelve "" si se ejecutó, el último Id de la tabla cuando se
         /// indica Tabla, o null si hubo error.
         /// </summary>
-        public string RegistroModificado(string InstruccionSQL, string Tabla = "", string CodigoEmpresa = "")
+        public string RegistroModificado(string InstruccionSQL, string Tabla = "", string CodigoEmpresa = "", params object[] Valores)
         {
             string SQL = Instruccion(InstruccionSQL, CodigoEmpresa);
             try
             {
                 using (SqlConnection Acceso = new SqlConnection(ConexionBD()))
-                using (SqlCommand Comando = new SqlCommand(SQL, Acceso))
+                using (SqlCommand Ejecuta = Comando(Acceso, SQL, Valores))
                 {
                     Acceso.Open();
-                    Comando.ExecuteNonQuery();
+                    Ejecuta.ExecuteNonQuery();
                     if (Tabla == "") return "";
-                    Comando.CommandText = "SELECT IDENT_CURRENT(@Tabla)";
-                    Comando.Parameters.AddWithValue("@Tabla", Instruccion("[Tabla]" + Tabla, CodigoEmpresa));
-                    return Comando.ExecuteScalar().ToString();
+                    Ejecuta.CommandText = "SELECT IDENT_CURRENT(@Tabla)";
+                    Ejecuta.Parameters.AddWithValue("@Tabla", Instruccion("[Tabla]" + Tabla, CodigoEmpresa));
+                    return Ejecuta.ExecuteScalar().ToString();
                 }
             }
             catch (Exception Err)
@@ -94,16 +106,16 @@ namespace PelviVan.clsSelvenix
         /// <summary>
         /// Devuelve el primer dato de la consulta, o "" si no hay registro.
         /// </summary>
-        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa = "")
+        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa = "", params object[] Valores)
         {
             string SQL = Instruccion(InstruccionSQL, CodigoEmpresa);
             try
             {
                 using (SqlConnection Acceso = new SqlConnection(ConexionBD()))
-                using (SqlCommand Comando = new SqlCommand(SQL, Acceso))
+                using (SqlCommand Consulta = Comando(Acceso, SQL, Valores))
                 {
                     Acceso.Open();
-                    object Dato = Comando.ExecuteScalar();
+                    object Dato = Consulta.ExecuteScalar();
                     return Dato == null ? "" : Dato.ToString();
                 }
             }
@@ -120,8 +132,8 @@ namespace PelviVan.clsSelvenix
         /// </summary>
         public string DatoConfiguracion(string Dato, string ValorPredeterminado = "", string Condicion = "")
         {
-            DataTable Tabla = Consultar("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato = @Dato" + (Condicion.Trim() != "" ? " AND " + Condicion : ""),
-                "@Dato", Dato);
+            string Error;
+            DataTable Tabla = RegistroConsultado(out Error, "SELECT Valor FROM [Tabla]Configuraciones WHERE Dato = @p0" + (Condicion.Trim() != "" ? " AND " + Condicion : ""), Dato);
             if (Tabla == null || Tabla.Rows.Count == 0) return ValorPredeterminado;
             return Tabla.Rows[0]["Valor"].ToString();
         }
@@ -131,7 +143,7 @@ namespace PelviVan.clsSelvenix
         /// </summary>
         public void GuardarenConfiguraciones(string Dato, string Valor, string Descripcion, string Usuario, string Referencia)
         {
-            GuardarConfiguracion("Dato = @Dato", Dato, Valor, Descripcion, Usuario, Referencia);
+            GuardarConfiguracion("Dato = @p0", Dato, Valor, Descripcion, Usuario, Referencia);
         }
 
         /// <summary>
@@ -139,44 +151,17 @@ namespace PelviVan.clsSelvenix
         /// </summary>
         public void GuardarenUsuarioyReferenciaConfiguraciones(string Dato, string Valor, string Descripcion, string Usuario, string Referencia)
         {
-            GuardarConfiguracion("Dato = @Dato AND Usuario = @Usuario AND Referencia = @Referencia", Dato, Valor, Descripcion, Usuario, Referencia);
+            GuardarConfiguracion("Dato = @p0 AND Usuario = @p3 AND Referencia = @p4", Dato, Valor, Descripcion, Usuario, Referencia);
         }
 
         void GuardarConfiguracion(string Condicion, string Dato, string Valor, string Descripcion, string Usuario, string Referencia)
         {
-            object[] Parametros = { "@Dato", Dato, "@Valor", Valor, "@Descripcion", Descripcion, "@Usuario", Usuario, "@Referencia", Referencia, "@Fecha", FechaIngles() };
-            DataTable Existe = Consultar("SELECT COUNT(*) FROM [Tabla]Configuraciones WHERE " + Condicion, Parametros);
-            if (Existe != null && Convert.ToInt32(Existe.Rows[0][0]) > 0)
-                Consultar("UPDATE [Tabla]Configuraciones SET Valor = @Valor, FechaModificacion = @Fecha WHERE " + Condicion, Parametros);
+            object[] Valores = { Dato, Valor, Descripcion, Usuario, Referencia, FechaIngles() };
+            if (DatoTablas("SELECT COUNT(*) FROM [Tabla]Configuraciones WHERE " + Condicion, "", Valores) != "0")
+                RegistroModificado("UPDATE [Tabla]Configuraciones SET Valor = @p1, FechaModificacion = @p5 WHERE " + Condicion, "", "", Valores);
             else
-                Consultar("INSERT INTO [Tabla]Configuraciones (Dato, Valor, Descripcion, Usuario, Referencia, FechaModificacion) " +
-                    "VALUES (@Dato, @Valor, @Descripcion, @Usuario, @Referencia, @Fecha)", Parametros);
-        }
-
-        /// <summary>
-        /// Ejecuta una instrucción con parámetros (nombre, valor, nombre, valor...).
-        /// </summary>
-        DataTable Consultar(string InstruccionSQL, params object[] Parametros)
-        {
-            string SQL = Instruccion(InstruccionSQL, "");
-            try
-            {
-                using (SqlConnection Acceso = new SqlConnection(ConexionBD()))
-                using (SqlCommand Comando = new SqlCommand(SQL, Acceso))
-                using (SqlDataAdapter Datos = new SqlDataAdapter(Comando))
-                {
-                    for (int i = 0; i < Parametros.Length; i += 2)
-                        Comando.Parameters.AddWithValue((string)Parametros[i], Parametros[i + 1] ?? "");
-                    DataTable Tabla = new DataTable();
-                    Datos.Fill(Tabla);
-                    return Tabla;
-                }
-            }
-            catch (Exception Err)
-            {
-                logger.Error(Err, SQL);
-                return null;
-            }
+                RegistroModificado("INSERT INTO [Tabla]Configuraciones (Dato, Valor, Descripcion, Usuario, Referencia, FechaModificacion) " +
+                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", "", "", Valores);
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using PelviVan.controllers;
 using PelviVan.models;
 
-using PelviVan.views.ventas;
 
 namespace PelviVan.clsSelvenix
 {

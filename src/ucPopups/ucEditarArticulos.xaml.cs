@@ -1,6 +1,7 @@
 using MaterialDesignThemes.Wpf;
 using ModeloOpravy;
 using PelviVan.clsOpravy;
+using PelviVan.clsSelvenix;
 using System;
 using System.Data;
 using System.Linq;

@@ -8,7 +8,8 @@ using System.Windows.Documents;
 using MaterialDesignThemes.Wpf;
 using ModeloOpravy;
 using PelviVan.clsOpravy;
-using static PelviVan.clsOpravy.clsDocumentoSalida;
+using PelviVan.clsSelvenix;
+using static PelviVan.clsSelvenix.clsDocumentoSalida;
 
 namespace PelviVan.ucPopups
 {
