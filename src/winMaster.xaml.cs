@@ -1783,7 +1783,7 @@ namespace PelviVan
                     if (ImporteAbono > 0)
                     {
                         folio = ucCobro.obtenerFolio("Pagos");
-                        clsFinanzas Finanzas = new clsFinanzas();
+                        ModeloOpravy.clsOpravy.clsFinanzas Finanzas = new ModeloOpravy.clsOpravy.clsFinanzas();
                         Finanzas.RegistrarAbono(out Error, "Pagos", folio, ucCobro.obtenerDateTime(), ucCobro.obtenerDateTime(), ucCobro.obtenerReferencia(), "0", ucCobro.obtenerTotal3(), ucCobro.obtenerTipoCobro3(), App.SessionTipoMoneda, App.SessionTipoCambio, ucCobro.obtenerObservaciones(), "", "", App.SessionFolioCaja, "", "Gasto", "0", "Compra", "Activo", folio, "", App.SessionValor01Dialogo, "", "", App.SessionCurrentUser, "", App.SessionCurrentUser);
                         WM.ImpresionModoTexto(out Error,folio,"Pagos","1",true,"");
                     }
@@ -1791,7 +1791,7 @@ namespace PelviVan
                     if (ImporteAbono > 0)
                     {
                         folio = ucCobro.obtenerFolio("Pagos");
-                        clsFinanzas Finanzas = new clsFinanzas();
+                        ModeloOpravy.clsOpravy.clsFinanzas Finanzas = new ModeloOpravy.clsOpravy.clsFinanzas();
                         Finanzas.RegistrarAbono(out Error, "Pagos", folio, ucCobro.obtenerDateTime(), ucCobro.obtenerDateTime(), ucCobro.obtenerReferencia(), "0", ucCobro.obtenerTotal2(), ucCobro.obtenerTipoCobro2(), App.SessionTipoMoneda, App.SessionTipoCambio, ucCobro.obtenerObservaciones(), "", "", App.SessionFolioCaja, "", "Gasto", "0", "Compra", "Activo", folio, "", App.SessionValor01Dialogo, "", "", App.SessionCurrentUser, "", App.SessionCurrentUser);
                         WM.ImpresionModoTexto(out Error, folio, "Pagos", "1", true, "");
                     }
@@ -1799,7 +1799,7 @@ namespace PelviVan
                     if (ImporteAbono > 0)
                     {
                         folio = ucCobro.obtenerFolio("Pagos");
-                        clsFinanzas Finanzas = new clsFinanzas();
+                        ModeloOpravy.clsOpravy.clsFinanzas Finanzas = new ModeloOpravy.clsOpravy.clsFinanzas();
                         Finanzas.RegistrarAbono(out Error, "Pagos", folio, ucCobro.obtenerDateTime(), ucCobro.obtenerDateTime(), ucCobro.obtenerReferencia(), "0", ucCobro.obtenerTotal(), ucCobro.obtenerTipoCobro(), App.SessionTipoMoneda, App.SessionTipoCambio, ucCobro.obtenerObservaciones(), "", "", App.SessionFolioCaja, "", "Gasto", "0", "Compra", "Activo", folio, "", App.SessionValor01Dialogo, "", "", App.SessionCurrentUser, "", App.SessionCurrentUser);
                         WM.ImpresionModoTexto(out Error, folio, "Pagos", "1", true, "");
                     }
