@@ -570,7 +570,7 @@ namespace PelviVan.clsOpravy
 
             clsAccesoDatosGeneral proceso = new clsAccesoDatosGeneral();
             proceso.Aplicacion = "WPF";
-            proceso.DireccionBD = @"C:\Opravy\PelviVan";
+            proceso.DireccionBD = @"C:\Selvenix\PelviVan";
             //ACTUALIZA DATOS DEL RECEPTOR/REMITENTE Y DEL EMISOR
             string descripcionEmisor = "";
             try

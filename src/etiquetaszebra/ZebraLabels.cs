@@ -215,7 +215,7 @@ namespace PelviVan.etiquetaszebra
 				detectarWhereSerie = false;
 			}
 	        //Buscar el formato del tipo de impresión
-	        archivoTxt = "C:\\Opravy\\PelviVan" + "\\impresiones\\" + FormatoImpresion + ".txt";
+	        archivoTxt = "C:\\Selvenix\\PelviVan" + "\\impresiones\\" + FormatoImpresion + ".txt";
 
 			//Crear el comando de impresión
 			ZebraCommands zebraInstruction = new ZebraCommands();
@@ -223,7 +223,7 @@ namespace PelviVan.etiquetaszebra
 			PelviVan.clsSelvenix.clsAccesoDatos clsAccesoDatos = new PelviVan.clsSelvenix.clsAccesoDatos();
 			DataTable dtRegistros = new DataTable();
 
-			clsAccesoDatos.DireccionBD = "C:\\Opravy\\PelviVan";
+			clsAccesoDatos.DireccionBD = "C:\\Selvenix\\PelviVan";
 			clsAccesoDatos.Aplicacion = "WPF";
 			clsAccesoDatos.Codigo = App.SessionCodigo;
 			clsAccesoDatos.NombreBD = App.SessionNombreBD;

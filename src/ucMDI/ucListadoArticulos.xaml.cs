@@ -122,7 +122,7 @@ namespace PelviVan.ucMDI
             String Error;
             
             clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
-            ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
+            ADGeneral.DireccionBD = "C:\\Selvenix\\PelviVan";
             ADGeneral.Aplicacion = "WPF";
 
             // Setting this Text raises txtFormatoImpresion_TextChanged, which writes the value
@@ -247,7 +247,7 @@ namespace PelviVan.ucMDI
             // abrir el fomrato de impresión 
             string ruta_txt = string.Format(
                 "{0}\\impresiones\\{1}.txt",
-                "C:\\Opravy\\PelviVan",
+                "C:\\Selvenix\\PelviVan",
                 _FormatoImpresion);
 
             Process.Start(ruta_txt);
@@ -336,7 +336,7 @@ namespace PelviVan.ucMDI
                 string valor = this.txtFormatoImpresion.Text;
 
                 clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
-                ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
+                ADGeneral.DireccionBD = "C:\\Selvenix\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 
                 ADGeneral.RegistroModificado(
@@ -360,7 +360,7 @@ namespace PelviVan.ucMDI
                 string valor = item.Content as string;
                 
                 clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
-                ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
+                ADGeneral.DireccionBD = "C:\\Selvenix\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 
                 ADGeneral.RegistroModificado(
@@ -380,7 +380,7 @@ namespace PelviVan.ucMDI
                 string valor = item.Content as string;
 
                 clsSelvenix.clsAccesoDatosGeneral ADGeneral = new clsSelvenix.clsAccesoDatosGeneral();
-                ADGeneral.DireccionBD = "C:\\Opravy\\PelviVan";
+                ADGeneral.DireccionBD = "C:\\Selvenix\\PelviVan";
                 ADGeneral.Aplicacion = "WPF";
 
                 ADGeneral.RegistroModificado(

@@ -19,7 +19,7 @@ namespace PelviVan.ucPopups
         public ucImprimirEtiquetas(string[,] ElementosSeleccionados, string NombreImpresora)
         {
             clsSelvenix.clsAccesoDatos DatosConexion = new clsSelvenix.clsAccesoDatos();
-            DatosConexion.DireccionBD = "C:\\Opravy\\PelviVan";
+            DatosConexion.DireccionBD = "C:\\Selvenix\\PelviVan";
             DatosConexion.Aplicacion = "WPF";
             DatosConexion.Codigo = App.SessionCodigo;
             DatosConexion.NombreBD = App.SessionNombreBD;
