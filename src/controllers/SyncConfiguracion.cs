@@ -36,14 +36,15 @@ namespace PelviVan.controllers
         }
 
         /// <summary>
-        /// Como SincronizarTablas, para las tablas comunes a todas las empresas.
+        /// Como SincronizarTablas, para las tablas comunes a todas las empresas, que el servicio
+        /// atiende con la empresa "E0001" (como clsAccesoDatosGeneral.wsDatoTablas).
         /// </summary>
         public void SincronizarTablasGeneral(out string Error, string Tabla, string Condicion = "", string SeleccionCampos = "*", bool Actualizar = true)
         {
             if (Subir)
-                SubirTabla(out Error, Tabla, App.SessionCodigo, Tabla, Condicion, SeleccionCampos);
+                SubirTabla(out Error, Tabla, "E0001", Tabla, Condicion, SeleccionCampos);
             else
-                DescargarTabla(out Error, "DescargarTablaGeneral", Tabla, App.SessionCodigo, Tabla, Condicion, SeleccionCampos, Actualizar, false);
+                DescargarTabla(out Error, "DescargarTablaGeneral", Tabla, "E0001", Tabla, Condicion, SeleccionCampos, Actualizar, false);
         }
 
         private void DescargarTabla(out string Error, string Metodo, string Tabla, string Empresa, string TablaLocal, string Condicion, string SeleccionCampos, bool Actualizar, bool ArtExis)

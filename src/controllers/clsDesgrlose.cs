@@ -1,4 +1,5 @@
 using PelviVan.clsOpravy;
+using PelviVan.clsSelvenix;
 using System;
 using System.Data;
 using System.Linq;

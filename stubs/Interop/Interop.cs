@@ -47,8 +47,23 @@ namespace Microsoft.Reporting.WebForms
         public string Message { get; set; }
     }
 
+    public class ReportDataSource
+    {
+        public ReportDataSource(string name, System.Data.DataTable dataSourceValue)
+        {
+            Name = name;
+            Value = dataSourceValue;
+        }
+
+        public string Name { get; }
+        public object Value { get; }
+    }
+
     public class LocalReport
     {
+        public string ReportPath { get; set; }
+        public IList<ReportDataSource> DataSources { get; } = new List<ReportDataSource>();
+
         public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding,
             out string fileNameExtension, out string[] streams, out Warning[] warnings)
         {
