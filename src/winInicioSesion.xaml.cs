@@ -3,7 +3,6 @@ using DPFP.Capture;
 using DPFP.Processing;
 using DPFP.Verification;
 using MaterialDesignThemes.Wpf;
-using Modelo_Selvenix.clsWeb;
 using NLog;
 using PelviVan.clsSelvenix;
 using PelviVan.winDialogos;
@@ -136,9 +135,9 @@ namespace PelviVan
             try
             {
                 // Delete and create new instance for the local db every login
-                ExecuteCommand("SQLLocalDB delete selvenix");
-                ExecuteCommand("SQLLocalDB create selvenix");
-                ExecuteCommand("SQLLocalDB start selvenix");
+                ExecuteCommand("SQLLocalDB delete opravy");
+                ExecuteCommand("SQLLocalDB create opravy");
+                ExecuteCommand("SQLLocalDB start opravy");
             }
             catch
             {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MaterialDesignThemes.Wpf;
 using NLog;
-using PelviVan.Modelo_WPF;
 
 namespace PelviVan.clsSelvenix
 {

@@ -1,9 +1,5 @@
 using MaterialDesignThemes.Wpf;
 using PelviVan.clsSelvenix;
-using PelviVan.clsVisorAcceso;
-using PelviVan.clsVisorGalerias;
-using PelviVan.clsVisorPDF;
-using PelviVan.ucMDI.ucMenu;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -13,7 +13,6 @@ using NLog;
 
 using PelviVan.models;
 using PelviVan.controllers;
-using PelviVan.Globales;
 using PelviVan.ucPopups;
 
 

@@ -4,7 +4,6 @@ using NLog;
 using PelviVan.clsSelvenix;
 using PelviVan.controllers;
 using PelviVan.models;
-using PelviVan.pages;
 using PelviVan.ucPopups;
 using PelviVan.winDialogos;
 using System;

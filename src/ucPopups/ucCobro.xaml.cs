@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using DPFP.Capture;
 using DPFP;
 using PelviVan.controllers;
-using PelviVan.globales;
 using ModeloSelvenix.clsSelvenix;
 
 
