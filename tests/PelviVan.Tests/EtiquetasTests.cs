@@ -1,4 +1,6 @@
+using PelviVan.controllers;
 using PelviVan.etiquetaszebra;
+using System.Data;
 using Xunit;
 
 namespace PelviVan.Tests
@@ -30,6 +32,20 @@ namespace PelviVan.Tests
                 "A15,250,0,3,1,1,N,\"Linea dos\"\n" +
                 "GG150,150,\"logo\"\n" +
                 "P1\n", new BorderedLabel("Linea uno", "Linea dos", "750100").ToZebraInstruction("5"));
+        }
+
+        [Fact]
+        public void encontrarCampoDocumento_toma_el_dato_del_documento_o_avisa_que_no_esta()
+        {
+            DataTable Documento = new DataTable();
+            Documento.Columns.Add("Folio");
+            Documento.Rows.Add("V100");
+            clsImprimirEtiqueta Etiqueta = new clsImprimirEtiqueta();
+
+            Assert.True(Etiqueta.encontrarCampoDocumento("Folio", Documento.Rows[0], out string Folio));
+            Assert.Equal("V100", Folio);
+            Assert.False(Etiqueta.encontrarCampoDocumento("Cliente", Documento.Rows[0], out string Cliente));
+            Assert.Equal("", Cliente);
         }
     }
 }
