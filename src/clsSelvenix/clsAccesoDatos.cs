@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace PelviVan.clsSelvenix
@@ -124,6 +127,28 @@ namespace PelviVan.clsSelvenix
                 logger.Error(Err, SQL);
                 return "";
             }
+        }
+
+        /// <summary>
+        /// Instrucciones del esquema de la base de datos local (Esquema.sql), una por tabla: con
+        /// Empresa las de las tablas de cada empresa, que llevan [Tabla], y sin ella las comunes.
+        /// </summary>
+        public static List<string> Esquema(bool Empresa)
+        {
+            using (StreamReader Lector = new StreamReader(typeof(clsAccesoDatos).Assembly.GetManifestResourceStream("PelviVan.Esquema.sql")))
+                return Regex.Split(Lector.ReadToEnd(), @"^\s*GO\s*$", RegexOptions.Multiline)
+                    .Where(i => i.Contains("CREATE ") && i.Contains("[Tabla]") == Empresa).ToList();
+        }
+
+        /// <summary>
+        /// Crea las tablas de la empresa que aún no existen.
+        /// </summary>
+        public void CrearTablasEmpresa(out string Error, string CodigoEmpresa)
+        {
+            Error = "";
+            foreach (string Instruccion in Esquema(true))
+                if (RegistroModificado(Instruccion, "", CodigoEmpresa) == null)
+                    Error = "No se pudieron crear las tablas de la empresa " + CodigoEmpresa;
         }
 
         /// <summary>

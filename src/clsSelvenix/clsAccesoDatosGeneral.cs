@@ -65,12 +65,20 @@ namespace PelviVan.clsSelvenix
 
                         SqlCommand comando1 = new SqlCommand(SQLCREAR, objconn);
                         comando1.ExecuteNonQuery();
+
+                        // Las tablas comunes; después se separa la base de datos para que las
+                        // conexiones con AttachDbFileName la adjunten con su propio nombre.
+                        objconn.ChangeDatabase("pelvivan_");
+                        foreach (string Instruccion in clsAccesoDatos.Esquema(false))
+                            new SqlCommand(Instruccion, objconn).ExecuteNonQuery();
+                        objconn.ChangeDatabase("master");
+                        new SqlCommand("EXEC sp_detach_db 'pelvivan_'", objconn).ExecuteNonQuery();
                         objconn.Close();
                         objconn.Dispose();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        logger.Error(ex, "VerificarDBG");
                     }
 
 

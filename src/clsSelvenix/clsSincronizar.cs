@@ -161,7 +161,12 @@ namespace PelviVan.clsSelvenix
                     }
                     else if (Tabla == "usuarios")
                     {
-                        ActualizarTabla(out Error, $"{Tabla}", App.SessionCodigoEmpresa, $" WHERE FechaModificacion >='{FechaSync}' AND Estado<>'Eliminado'");
+                        ActualizarTablaGeneral(out Error, $"{Tabla}", $" WHERE FechaModificacion >='{FechaSync}' AND Estado<>'Eliminado'");
+                        if (Error != "") Error += $"{Tabla}.err ";
+                    }
+                    else if (Tabla == "Impuestos" || Tabla == "Moneda" || Tabla == "ConfiguracionesValidacion")
+                    {
+                        ActualizarTabla(out Error, $"{Tabla}", App.SessionCodigoEmpresa, $" WHERE FechaModificacion >='{FechaSync}'");
                         if (Error != "") Error += $"{Tabla}.err ";
                     }
                     else if (Tabla == "Configuraciones")

@@ -59,6 +59,7 @@ namespace PelviVan.clsSelvenix
                 controllers.SyncConfiguracion Descarga = new controllers.SyncConfiguracion(false);
                 Descarga.SincronizarTablasGeneral(out string ErrorDescarga, "usuarios");
                 Descarga.SincronizarTablasGeneral(out ErrorDescarga, "empresas");
+                Descarga.SincronizarTablasGeneral(out ErrorDescarga, "CatalogosSAT");
                 if (ErrorDescarga != "") logger.Error(ErrorDescarga, "clsWpfModelo.InicioSesion");
             }
             else
@@ -119,9 +120,11 @@ namespace PelviVan.clsSelvenix
             General().GuardarenConfiguraciones("CodigoEmpresaDefault", "Null");
         }
 
-        /// <summary>Carga inicial: descarga las tablas de la empresa de la sesión.</summary>
+        /// <summary>Carga inicial: crea las tablas de la empresa de la sesión y las descarga.</summary>
         public void DatosInicialesEmpresa(out string Error, string CodigoEmpresa, string Usuario, string Contrasena)
         {
+            AD.CrearTablasEmpresa(out Error, CodigoEmpresa);
+            if (Error != "") return;
             new clsSincronizar().SincronizarDatos(out Error);
         }
 

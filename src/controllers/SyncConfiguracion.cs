@@ -83,8 +83,6 @@ namespace PelviVan.controllers
                 "LEFT JOIN sys.index_columns ic ON ic.object_id = i.object_id AND ic.index_id = i.index_id AND ic.column_id = c.column_id " +
                 "WHERE c.object_id = OBJECT_ID(@p0)";
             DataTable Columnas = ad.RegistroConsultado(out Error, ConsultaColumnas, TablaLocal);
-            if (Columnas != null && Columnas.Rows.Count == 0 && ad.RegistroModificado(CrearTabla(Descargados, TablaLocal), "", Empresa) != null)
-                Columnas = ad.RegistroConsultado(out Error, ConsultaColumnas, TablaLocal);
             if (Columnas == null || Columnas.Rows.Count == 0)
             {
                 Error = "Error: no existe la tabla local " + TablaLocal + " " + Error;
@@ -120,22 +118,6 @@ namespace PelviVan.controllers
                 }
                 if (Resultado == null) Error = "Error al guardar en " + TablaLocal;
             }
-        }
-
-        /// <summary>
-        /// La tabla local que aún no existe se crea con las columnas de la descargada; su llave es
-        /// Id, o la primera columna si no hay Id.
-        /// </summary>
-        private static string CrearTabla(DataTable Descargados, string TablaLocal)
-        {
-            DataColumn Llave = Descargados.Columns.Contains("Id") ? Descargados.Columns["Id"] : Descargados.Columns[0];
-            return "CREATE TABLE " + TablaLocal + " (" + string.Join(", ", Descargados.Columns.Cast<DataColumn>().Select(c => "[" + c.ColumnName + "] " +
-                (c.DataType == typeof(int) || c.DataType == typeof(long) || c.DataType == typeof(short) ? "BIGINT"
-                : c.DataType == typeof(decimal) || c.DataType == typeof(double) || c.DataType == typeof(float) ? "DECIMAL(18, 4)"
-                : c.DataType == typeof(DateTime) ? "DATETIME"
-                : c.DataType == typeof(bool) ? "BIT"
-                : c.DataType == typeof(byte[]) ? "VARBINARY(MAX)"
-                : c == Llave ? "NVARCHAR(450)" : "NVARCHAR(MAX)") + (c == Llave ? " NOT NULL PRIMARY KEY" : " NULL"))) + ")";
         }
 
         /// <summary>
