@@ -22,7 +22,7 @@ namespace PelviVan.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://servidorweb.example/wsopravyaux/opravyaux.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8090/wsopravyaux/opravyaux.asmx")]
         public string PelviVan_wsopravyaux_opravyaux {
             get {
                 return ((string)(this["PelviVan_wsopravyaux_opravyaux"]));
@@ -32,7 +32,7 @@ namespace PelviVan.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://servidorweb.example/wsopravycfdi/opravycfdi.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8090/wsopravycfdi/opravycfdi.asmx")]
         public string PelviVan_wsopravycfdi_opravycfdi {
             get {
                 return ((string)(this["PelviVan_wsopravycfdi_opravycfdi"]));
@@ -42,7 +42,7 @@ namespace PelviVan.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://servidorweb.example/wsopravynet/selvenix.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8090/wsopravynet/selvenix.asmx")]
         public string PelviVan_wsopravynet_selvenix {
             get {
                 return ((string)(this["PelviVan_wsopravynet_selvenix"]));
@@ -52,7 +52,7 @@ namespace PelviVan.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://nuevoservidor.example/wsopravynet/selvenix.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8090/wsopravynetaux/selvenix.asmx")]
         public string PelviVan_wsopravynetaux_selvenix {
             get {
                 return ((string)(this["PelviVan_wsopravynetaux_selvenix"]));
@@ -62,10 +62,19 @@ namespace PelviVan.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://servidorweb.example/wsoravycfdipro/opravycfdi.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8090/wsoravycfdipro/opravycfdi.asmx")]
         public string PelviVan_wsoravycfdipro_opravycfdi {
             get {
                 return ((string)(this["PelviVan_wsoravycfdipro_opravycfdi"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("localhost:2121")]
+        public string ServidorFTP {
+            get {
+                return ((string)(this["ServidorFTP"]));
             }
         }
     }

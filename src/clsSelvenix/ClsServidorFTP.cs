@@ -11,7 +11,7 @@ namespace PelviVan.clsSelvenix
             try
             {
                 //Creamos la petición con el servidor FTP
-                FtpWebRequest ftpWebRequest = (FtpWebRequest)WebRequest.Create("ftp://ftp.servidor.example/revisionbd/" + NombreArchivo);
+                FtpWebRequest ftpWebRequest = (FtpWebRequest)WebRequest.Create("ftp://" + Properties.Settings.Default.ServidorFTP + "/revisionbd/" + NombreArchivo);
                 //Indicamos el tipo de metodo que queremos utilizar, En este caso Stor = subir archvo
                 ftpWebRequest.Method = "STOR";
                 //Indicamos nuestros credenciales para accesar al servidor FTP

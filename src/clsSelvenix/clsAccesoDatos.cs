@@ -230,30 +230,20 @@ namespace PelviVan.clsSelvenix
         //------------------------------------------------ WEBSERVICE------------------------------------------------
 
         /// <summary>
-        /// El servicio web, en el servidor de la sesión si ya se conoce.
-        /// </summary>
-        T Servicio<T>(T Proxy) where T : System.Web.Services.Protocols.SoapHttpClientProtocol
-        {
-            if (App.SessionNombreServidor != "")
-                Proxy.Url = new UriBuilder(Proxy.Url) { Host = App.SessionNombreServidor }.Uri.ToString();
-            return Proxy;
-        }
-
-        /// <summary>
         /// Llama al Metodo del servicio web (SubirDatos, DescargarTabla...) y devuelve su respuesta
         /// en Base64. Las excepciones del servicio llegan al llamador.
         /// </summary>
         public string wsDescargaXml(out string Error, string Metodo, string Parametro, string Usuario, string Contrasena, string CodigoEmpresa, string Tabla = "", string Condicion = "", string Datos = "")
         {
             Error = "";
-            return Servicio(new wsopravynet.selvenix()).DescargaXml(Metodo, Parametro, Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Datos);
+            return new wsopravynet.selvenix().DescargaXml(Metodo, Parametro, Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Datos);
         }
 
         public string VerificarDatosSubidaBajada(string Usuario, string Contrasena, string CodigoEmpresa, string Datos, string Aplicacion)
         {
             try
             {
-                return Servicio(new wsopravynet.selvenix()).VerificarDatosSubidaBajada(Usuario, Contrasena, CodigoEmpresa, Datos, Aplicacion);
+                return new wsopravynet.selvenix().VerificarDatosSubidaBajada(Usuario, Contrasena, CodigoEmpresa, Datos, Aplicacion);
             }
             catch (Exception Err)
             {
@@ -305,7 +295,7 @@ namespace PelviVan.clsSelvenix
             Error = "";
             try
             {
-                return Llamada(Servicio(new wsopravycfdi.opravycfdi()));
+                return Llamada(new wsopravycfdi.opravycfdi());
             }
             catch (Exception Err)
             {
