@@ -182,6 +182,10 @@ namespace PelviVan
                 {
                     Directory.CreateDirectory(path);
                 }
+                // Los formatos que trae el programa y aún no están en la carpeta.
+                foreach (string Formato in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "impresiones")))
+                    if (!File.Exists(Path.Combine(path, Path.GetFileName(Formato))))
+                        File.Copy(Formato, Path.Combine(path, Path.GetFileName(Formato)));
             }
             catch
             {

@@ -66,7 +66,7 @@ namespace PelviVan.etiquetaszebra
 
             clsSelvenix.clsAccesoDatos objetoAccesoDatos = new clsSelvenix.clsAccesoDatos();
 
-            objetoAccesoDatos.DireccionBD = Environment.CurrentDirectory;
+            objetoAccesoDatos.DireccionBD = "C:\\Selvenix\\PelviVan";
             objetoAccesoDatos.Aplicacion = "WPF";
             objetoAccesoDatos.Codigo = App.SessionCodigo;
             objetoAccesoDatos.NombreBD = App.SessionNombreBD;
@@ -202,9 +202,9 @@ namespace PelviVan.etiquetaszebra
                                 catch { }
 
                                 string tipoRotacionZebra = "N";
-                                if (leer[7].Trim() == "90") tipoRotacionZebra = "R";
-                                else if (leer[7].Trim() == "180") tipoRotacionZebra = "I";
-                                else if (leer[7].Trim() == "270") tipoRotacionZebra = "B";
+                                if (leer[8].Trim() == "90") tipoRotacionZebra = "R";
+                                else if (leer[8].Trim() == "180") tipoRotacionZebra = "I";
+                                else if (leer[8].Trim() == "270") tipoRotacionZebra = "B";
 
 
                                 cmd = String.Format("^FO{0},{1},^AD{2},{3},{4}^FD{5}^FS", posx, posy, tipoRotacionZebra, tamano, tamano2, valor);

@@ -1,6 +1,7 @@
 // Plain stand-ins for outside programs and services that no registry serves here:
 // - Microsoft.Office.Interop.Excel: Excel is a host program; this keeps the cells a caller writes.
-// - Microsoft.Reporting.WebForms: the report renderer; rendering reports that none is installed.
+// - Microsoft.Reporting.WebForms: the report renderer; it renders no report, only a one-page PDF
+//   that names the report and its data, so that the callers' PDF files exist.
 // - Google.Apis.Drive.v3: the Drive service needs a signed-in account; with none, no file is listed.
 using System;
 using System.Collections.Generic;
@@ -67,7 +68,42 @@ namespace Microsoft.Reporting.WebForms
         public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding,
             out string fileNameExtension, out string[] streams, out Warning[] warnings)
         {
-            throw new NotSupportedException("El visor de reportes no está instalado en este equipo.");
+            mimeType = "application/pdf";
+            encoding = "";
+            fileNameExtension = "pdf";
+            streams = new string[0];
+            warnings = new Warning[0];
+            List<string> Lineas = new List<string> { "Reporte " + System.IO.Path.GetFileNameWithoutExtension(ReportPath ?? "") };
+            foreach (ReportDataSource Origen in DataSources)
+                Lineas.Add(Origen.Name + ": " + ((Origen.Value as System.Data.DataTable)?.Rows.Count ?? 0) + " registros");
+            return Pdf(Lineas);
+        }
+
+        /// <summary>A one-page PDF with one text line for each of Lineas.</summary>
+        static byte[] Pdf(IList<string> Lineas)
+        {
+            System.Text.StringBuilder Texto = new System.Text.StringBuilder("BT /F1 11 Tf 14 TL 56 760 Td");
+            foreach (string Linea in Lineas)
+                Texto.Append(" (").Append(Linea.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '");
+            Texto.Append(" ET");
+            string[] Objetos = {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
+                "<< /Length " + Texto.Length + " >>\nstream\n" + Texto + "\nendstream" };
+            System.Text.StringBuilder Archivo = new System.Text.StringBuilder("%PDF-1.4\n");
+            List<int> Posiciones = new List<int>();
+            for (int i = 0; i < Objetos.Length; i++)
+            {
+                Posiciones.Add(Archivo.Length);
+                Archivo.Append(i + 1).Append(" 0 obj\n").Append(Objetos[i]).Append("\nendobj\n");
+            }
+            int Referencias = Archivo.Length;
+            Archivo.Append("xref\n0 ").Append(Objetos.Length + 1).Append("\n0000000000 65535 f \n");
+            foreach (int Posicion in Posiciones) Archivo.Append(Posicion.ToString("D10")).Append(" 00000 n \n");
+            Archivo.Append("trailer\n<< /Size ").Append(Objetos.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(Referencias).Append("\n%%EOF\n");
+            return System.Text.Encoding.GetEncoding(1252).GetBytes(Archivo.ToString());
         }
     }
 }

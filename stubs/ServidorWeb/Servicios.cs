@@ -123,13 +123,14 @@ namespace ServidorWeb
         }
 
         /// <summary>
-        /// SELECT Datos FROM la tabla, o el fragmento FROM con [Tabla], y la Condicion, que puede
+        /// SELECT Datos FROM la tabla de la empresa, o el fragmento FROM cuya primera tabla lleva
+        /// o no [Tabla] y las demás sí, y la Condicion, que puede
         /// empezar con WHERE, con un alias y su JOIN, o solo con la condición. La respuesta es el
         /// DataSet en XML con su esquema; la tabla lleva la primera palabra de Tabla.
         /// </summary>
         static string Descargar(string Prefijo, string Tabla, string Condicion, string Datos)
         {
-            string Desde = Tabla.Contains("[Tabla]") ? Tabla.Replace("[Tabla]", Prefijo) : Prefijo + Tabla;
+            string Desde = (Tabla.TrimStart().StartsWith("[Tabla]") ? "" : Prefijo) + Tabla.Trim().Replace("[Tabla]", Prefijo);
             string Donde = Condicion.Replace("[Tabla]", Prefijo).Trim();
             if (Donde != "" && !Regex.IsMatch(Donde, @"^(WHERE|ORDER\s+BY)\b|^\w+\s+(WHERE|((INNER|LEFT|RIGHT)\s+(OUTER\s+)?)?JOIN)\b", RegexOptions.IgnoreCase))
                 Donde = "WHERE " + Donde;
@@ -302,34 +303,12 @@ namespace ServidorWeb
             using (ZipArchive Archivo = new ZipArchive(Zip, ZipArchiveMode.Create, true))
             using (Stream Entrada = Archivo.CreateEntry(Nombre).Open())
             {
-                byte[] Pdf = PdfSencillo((Metodo == "cancelacfdi" ? "Acuse de cancelacion " : "Comprobante ") + Folio + " - sin timbrar (servicio de prueba)");
+                // El PDF es el del stand-in del visor de reportes, que solo nombra el documento.
+                byte[] Pdf = new Microsoft.Reporting.WebForms.LocalReport { ReportPath = (Metodo == "cancelacfdi" ? "Acuse de cancelacion " : "Comprobante ") +
+                    Folio + " sin timbrar" }.Render("PDF", "", out _, out _, out _, out _, out _);
                 Entrada.Write(Pdf, 0, Pdf.Length);
             }
             return Zip.ToArray();
-        }
-
-        /// <summary>Un PDF de una página con una línea de texto.</summary>
-        static byte[] PdfSencillo(string Linea)
-        {
-            string Contenido = "BT /F1 14 Tf 72 720 Td (" + Linea.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") Tj ET";
-            string[] Objetos = {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-                "<< /Length " + Contenido.Length + " >>\nstream\n" + Contenido + "\nendstream" };
-            StringBuilder Pdf = new StringBuilder("%PDF-1.4\n");
-            List<int> Posiciones = new List<int>();
-            for (int i = 0; i < Objetos.Length; i++)
-            {
-                Posiciones.Add(Pdf.Length);
-                Pdf.Append(i + 1).Append(" 0 obj\n").Append(Objetos[i]).Append("\nendobj\n");
-            }
-            int Xref = Pdf.Length;
-            Pdf.Append("xref\n0 ").Append(Objetos.Length + 1).Append("\n0000000000 65535 f \n");
-            foreach (int Posicion in Posiciones) Pdf.Append(Posicion.ToString("D10")).Append(" 00000 n \n");
-            Pdf.Append("trailer\n<< /Size ").Append(Objetos.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(Xref).Append("\n%%EOF\n");
-            return Encoding.ASCII.GetBytes(Pdf.ToString());
         }
     }
 }
