@@ -96,7 +96,7 @@ namespace PelviVan.clsSelvenix
                 {
 
 
-                    if (cobranza) limCred = Tablalocal.Rows[0][0].ToString();
+                    limCred = Tablalocal.Rows[0][0].ToString();
 
                     if (contraseña == ad.DesEncriptar(Tablageneral.Rows[0][1].ToString()) && limCred == "1")
                     {

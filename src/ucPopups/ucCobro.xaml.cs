@@ -334,7 +334,7 @@ namespace PelviVan.ucPopups
         private void verificacionUsuariosHuellas()
         {
             string mensaje = "";
-            string sentencia = "SELECT usuarioshuellas.Huella, usuarios.Usuario, usuarios.Contrasena FROM usuarioshuellas INNER JOIN usuarios ON usuarioshuellas.NombreUsuario = usuarios.Usuario AND usuarios.CodigoEmpresa = '" + TextoSql(App.SessionCodigoEmpresa) + "'";
+            string sentencia = "SELECT usuarioshuellas.Huella, usuarios.Usuario, usuarios.Contrasena FROM usuarioshuellas INNER JOIN usuarios ON usuarioshuellas.NombreUsuario = usuarios.Usuario AND usuarios.CodigoEmpresa = '" + TextoSql(App.SessionCodigo) + "'";
             Ad.Aplicacion = "WPF";
             Ad.DireccionBD = "C:\\Selvenix\\PelviVan";
             tabla2 = Ad.RegistroConsultado(out mensaje, sentencia);
