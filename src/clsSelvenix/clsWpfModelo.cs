@@ -407,10 +407,10 @@ namespace PelviVan.clsSelvenix
         #endregion
 
         #region Catálogos e imágenes
-        /// <summary>Hasta Limite registros de la tabla cuyo Codigo o Descripcion contienen el texto.</summary>
+        /// <summary>Hasta Limite registros de la tabla cuyo Codigo o Descripcion contienen el texto; la primera columna es Codigo.</summary>
         public void Listados(out string Error, out DataTable Tabla, string NombreTabla, string TextoBusqueda, int Limite)
         {
-            Tabla = AD.RegistroConsultado(out Error, "SELECT TOP (@p1) * FROM [Tabla]" + NombreTabla +
+            Tabla = AD.RegistroConsultado(out Error, "SELECT TOP (@p1) Codigo, * FROM [Tabla]" + NombreTabla +
                 " WHERE Codigo NOT LIKE 'x_x%' AND (Codigo LIKE @p0 OR Descripcion LIKE @p0) ORDER BY Descripcion", "%" + TextoBusqueda + "%", Limite);
         }
 

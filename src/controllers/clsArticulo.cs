@@ -113,7 +113,7 @@ namespace PelviVan.controllers
                 DocumentoVenta.RevisarPromociones(Documento, Folio, CodigoArticulo, Id, Cantidad, ref valorUnitario, ref Descuento,
                     TipoDescuento);
 
-                data = DocumentoVenta.guardarDesglose(out Error, Id, Documento, Folio, "", NombreValidacion, FechaDocumento, FechaPrometido, "",
+                data = DocumentoVenta.guardarDesglose(out Error, Id, Documento, Folio, new clsDesgrlose().obtenerFolio(), NombreValidacion, FechaDocumento, FechaPrometido, "",
                     DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, SucursalFacturacion,
                     Observaciones, CorreoEnvio, "", DescripcionFallo, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,
                     Estado, FolioServicio, Vendedor, Ruta, TipoDescuento, Acumular, Preferido, DescripcionComplementaria, Cantidad,

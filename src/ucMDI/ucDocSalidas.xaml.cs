@@ -1760,7 +1760,7 @@ namespace PelviVan.ucMDI
 
                 _SessionValoresDocumento[10] = selection.Content as string;
 
-                Config.actualizarConfiguracionNoBoleana("TipoDescuento", _SessionValoresDocumento[10], "", "");
+                Config.actualizarConfiguracionNoBoleana(_SessionValoresDocumento[10], "TipoDescuento", "", "");
             }
             catch (Exception ex)
             {

@@ -897,6 +897,10 @@ namespace PelviVan.ucMDI
                         return;
                     WM.ImpresionModoTexto(out Error, varFolioDocumento.Text, "Venta",_NumeroCopias, true, "0.00");
                 }
+                else if (NombreControl == "btnArticuloGenerico")
+                {
+                    agregarArticuloGenerico(sender, e);
+                }
                 else if (NombreControl == "btnExportar")
                 {
                     // Exports the last table loaded for the grid. After a reset that table can
@@ -2010,7 +2014,7 @@ namespace PelviVan.ucMDI
             {
                 clsConfiguracion ConfiguracionController = new clsConfiguracion();
                 _SessionValoresDocumento[10] = ((sender as ComboBox).SelectedItem as ComboBoxItem).Content as string;
-                ConfiguracionController.actualizarConfiguracionNoBoleana("TipoDescuento", _SessionValoresDocumento[10], "", "");
+                ConfiguracionController.actualizarConfiguracionNoBoleana(_SessionValoresDocumento[10], "TipoDescuento", "", "");
             }catch(Exception ex) {
                 logger.Error(ex, "ucDocumento.cmbTipoDescuento_SelectionChanged");
             }

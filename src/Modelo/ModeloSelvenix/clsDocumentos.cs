@@ -13,8 +13,9 @@ namespace ModeloSelvenix.clsSelvenix
         readonly clsAccesoDatos AD = new clsAccesoDatos();
 
         /// <summary>
-        /// Agrega el documento y devuelve su folio en FolioDocumento. Sin Folio se usa el
-        /// siguiente folio temporal (TMP), que la sincronización cambia por el del servidor.
+        /// Agrega el documento, o guarda sus datos si ya existe uno con ese Folio, y devuelve su
+        /// folio en FolioDocumento. Sin Folio se usa el siguiente folio temporal (TMP), que la
+        /// sincronización cambia por el del servidor.
         /// Los argumentos sin nombre no se guardan.
         /// </summary>
         public void InsertarDocumento(out string Error, out string FolioDocumento, string Documento, string Folio, string FolioAleatorio,
@@ -32,17 +33,26 @@ namespace ModeloSelvenix.clsSelvenix
             FolioDocumento = !string.IsNullOrEmpty(Folio) ? Folio
                 : "TMP" + new clsFolios().Consecutivo("documento" + Documento, "Folio", "FechaCreacion", "", "", "Folio LIKE 'TMP%'", "", CodigoEmpresa);
             string Fecha = AD.FechaIngles();
-            string Resultado = AD.RegistroModificado("INSERT INTO [Tabla]documento" + Documento + " (Folio, FolioAleatorio, NombreValidacion, FechaDocumento, " +
+            object[] Valores = { FolioDocumento, FolioAleatorio, NombreValidacion, FechaDocumento == "" ? Fecha : FechaDocumento, FechaPrometido == "" ? Fecha : FechaPrometido,
+                CondicionPago, DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, SucursalFacturacion,
+                Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, TipoDescuento, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,
+                Estado, FolioServicio, Vendedor, Ruta, Puntos, App.SessionFolioCaja, Fecha, Usuario, FechaDocumento, FechaPrometido };
+            // Con el folio de un documento que ya existe se guardan sus datos en él; sus importes,
+            // folio aleatorio y caja quedan, y las fechas vacías no cambian.
+            string Resultado = !string.IsNullOrEmpty(Folio) && AD.DatoTablas("SELECT COUNT(*) FROM [Tabla]documento" + Documento + " WHERE Folio = @p0", CodigoEmpresa, Folio) != "0"
+                ? AD.RegistroModificado("UPDATE [Tabla]documento" + Documento + " SET NombreValidacion = @p2, FechaDocumento = COALESCE(NULLIF(@p31, ''), FechaDocumento), " +
+                "FechaPrometido = COALESCE(NULLIF(@p32, ''), FechaPrometido), CondicionPago = @p5, DiasCredito = @p6, CodigoPromocion = @p7, CodigoMoneda = @p8, " +
+                "TipoCambio = @p9, DesglosarPrecio = @p10, ReceptorFacturacion = @p11, SucursalFacturacion = @p12, Observaciones = @p13, CorreoEnvio = @p14, " +
+                "CodigoEquipo = @p15, DescripcionFallo = @p16, TipoDescuento = @p17, Adicional1 = @p18, Adicional2 = @p19, Adicional3 = @p20, Adicional4 = @p21, " +
+                "Adicional5 = @p22, Estado = @p23, FolioServicio = @p24, Vendedor = @p25, Ruta = @p26, Puntos = @p27, FechaModificacion = @p29, " +
+                "UsuarioModificacion = @p30 WHERE Folio = @p0", "", CodigoEmpresa, Valores)
+                : AD.RegistroModificado("INSERT INTO [Tabla]documento" + Documento + " (Folio, FolioAleatorio, NombreValidacion, FechaDocumento, " +
                 "FechaPrometido, CondicionPago, DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, " +
                 "SucursalFacturacion, Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, TipoDescuento, Adicional1, Adicional2, Adicional3, " +
                 "Adicional4, Adicional5, Estado, FolioServicio, Vendedor, Ruta, Puntos, FolioCaja, SubImporte, Importe, Total, Abonos, Saldo, " +
                 "FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, " +
                 "@p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19, @p20, @p21, @p22, @p23, @p24, @p25, @p26, @p27, @p28, 0, 0, 0, 0, 0, " +
-                "@p29, @p30, @p29, @p30)", "", CodigoEmpresa,
-                FolioDocumento, FolioAleatorio, NombreValidacion, FechaDocumento == "" ? Fecha : FechaDocumento, FechaPrometido == "" ? Fecha : FechaPrometido,
-                CondicionPago, DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, SucursalFacturacion,
-                Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, TipoDescuento, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,
-                Estado, FolioServicio, Vendedor, Ruta, Puntos, App.SessionFolioCaja, Fecha, Usuario);
+                "@p29, @p30, @p29, @p30)", "", CodigoEmpresa, Valores);
             if (Resultado == null)
                 Error = "No se pudo guardar el documento " + FolioDocumento;
         }
