@@ -1669,10 +1669,10 @@ namespace PelviVan.ucMDI
                         {
                             string codigoAleatorio = Acceso.DatoTablas("SELECT FolioAleatorio FROM [Tabla]documentoventa WHERE Folio = '" + EscaparSql(varFolioDocumento.Text) + "'", "");
                             clsSincronizar wm = new clsSincronizar();
-                            // The state is changed by FolioAleatorio, then the data is uploaded.
+                            // The state is changed by the folio shown, then the data is uploaded.
                             // After that the folio is read again by FolioAleatorio, because the
-                            // folio shown may differ after the upload.
-                            Accceso.CambiarEstadoDocumento("venta", codigoAleatorio, "Enviado");
+                            // upload replaces the temporary folio.
+                            Accceso.CambiarEstadoDocumento("venta", varFolioDocumento.Text, "Enviado");
                             wm.SubirDatos(out Error, false);
                             varFolioDocumento.Text = Acceso.DatoTablas("SELECT Folio From [Tabla]documentoventa WHERE FolioAleatorio = '" + EscaparSql(codigoAleatorio) + "'", "");
                             App.SessionFolioVentaActual = varFolioDocumento.Text;
