@@ -98,10 +98,11 @@ namespace PelviVan.clsSelvenix
         }
 
         /// <summary>
-        /// Agrega el artículo a cada salida (columna 0 el folio, 1 la cantidad). Editando
-        /// cantidades la cantidad reemplaza a la que tenía, y con 0 se quita el renglón.
+        /// Agrega el artículo a cada salida (columna 0 el folio, 1 la cantidad), a su Precio1 o al
+        /// Precio que se indica. Editando cantidades la cantidad reemplaza a la que tenía, y con 0
+        /// se quita el renglón.
         /// </summary>
-        public void AgregarDesgloseSalidas(out string Error, string[,] Elementos, string CodigoArticulo, bool EditandoCantidades)
+        public void AgregarDesgloseSalidas(out string Error, string[,] Elementos, string CodigoArticulo, bool EditandoCantidades, decimal? Precio = null)
         {
             Error = "";
             DataTable Articulo = AD.RegistroConsultado(out Error, "SELECT Precio1, UnidadMedidaPiezaDescripcion, ClaveProdServ, UnidadMedidaPieza FROM [Tabla]articulos WHERE Codigo = @p0", CodigoArticulo);
@@ -123,7 +124,7 @@ namespace PelviVan.clsSelvenix
                         "UnidadMedida, ValorUnitario, Descuentos, SubImporte, Importe, Total, ClaveProdServ, ClaveUnidad, Estado, FechaCreacion, UsuarioCreacion, " +
                         "FechaModificacion, UsuarioModificacion) SELECT @p0, ISNULL(MAX(NumeroArticulo), 0) + 1, @p2, @p3, @p4, @p5, 0, @p3 * @p5, @p3 * @p5, @p3 * @p5, " +
                         "@p6, @p7, 'Activo', @p8, @p9, @p8, @p9 FROM [Tabla]desglosesalida WHERE FolioDocumento = @p0", "", "", Folio, "",
-                        CodigoArticulo, Cantidad, A["UnidadMedidaPiezaDescripcion"], A["Precio1"], A["ClaveProdServ"], A["UnidadMedidaPieza"], Fecha, App.SessionCurrentUser);
+                        CodigoArticulo, Cantidad, A["UnidadMedidaPiezaDescripcion"], Precio ?? A["Precio1"], A["ClaveProdServ"], A["UnidadMedidaPieza"], Fecha, App.SessionCurrentUser);
                 else if (EditandoCantidades && Cantidad <= 0)
                     Resultado = AD.RegistroModificado("DELETE FROM [Tabla]desglosesalida WHERE Id = @p0", "", "", Id);
                 else
@@ -148,6 +149,30 @@ namespace PelviVan.clsSelvenix
                     Error = "No se pudo eliminar el artículo de la salida " + Salida["Folio"];
                 ActualizarTotales(Salida["Folio"].ToString());
             }
+        }
+
+        /// <summary>
+        /// Descuento general de las salidas en captura: el Porcentaje de cada renglón, o el Dinero
+        /// repartido en partes iguales entre todos sus renglones.
+        /// </summary>
+        public void DescuentoGeneral(out string Error, double Descuento, string TipoDescuento)
+        {
+            Error = "";
+            const string Renglones = " FROM [Tabla]desglosesalida D INNER JOIN [Tabla]documentosalida S ON S.Folio = D.FolioDocumento WHERE S.Estado = 'Capturando'";
+            string Descuentos = TipoDescuento == "Porcentaje" ? "ROUND(D.SubImporte * @p0 / 100, 2)"
+                : TipoDescuento == "Dinero" ? "ROUND(@p0 / (SELECT COUNT(*) FROM [Tabla]desglosesalida D2 INNER JOIN [Tabla]documentosalida S2 " +
+                "ON S2.Folio = D2.FolioDocumento WHERE S2.Estado = 'Capturando'), 2)" : "";
+            if (Descuentos == "")
+            {
+                Error = "Elija el tipo de descuento";
+                return;
+            }
+            if (AD.RegistroModificado("UPDATE D SET Descuentos = " + Descuentos + ", Importe = D.SubImporte - " + Descuentos + ", Total = D.SubImporte - " +
+                Descuentos + Renglones, "", "", Descuento) == null)
+                Error = "No se pudo aplicar el descuento general";
+            DataTable Salidas = ListadoClientesSeleccionados(out string ErrorListado);
+            for (int i = 0; Salidas != null && i < Salidas.Rows.Count; i++)
+                ActualizarTotales(Salidas.Rows[i]["Folio"].ToString());
         }
 
         void ActualizarTotales(string Folio)
@@ -185,8 +210,8 @@ namespace PelviVan.clsSelvenix
         }
 
         /// <summary>
-        /// Envía cada salida (columna 0 el folio, 1 la empresa destino): la cierra con su entrada
-        /// para la empresa destino, y sube las salidas y después las entradas.
+        /// Envía cada salida con artículos (columna 0 el folio, 1 la empresa destino): la cierra con
+        /// su entrada para la empresa destino, y sube las salidas y después las entradas.
         /// </summary>
         public void EnviarSalidas(out string Error, string[,] Elementos)
         {
@@ -196,6 +221,9 @@ namespace PelviVan.clsSelvenix
             for (int i = 0; Elementos != null && i < Elementos.GetLength(0); i++)
             {
                 string Folio = Elementos[i, 0], Destino = Elementos[i, 1];
+                // Una salida sin artículos no se cierra ni se envía: el servicio la rechazaría.
+                if (AD.DatoTablas("SELECT COUNT(*) FROM [Tabla]desglosesalida WHERE FolioDocumento = @p0", "", Folio) == "0")
+                    continue;
                 if (Destino == "")
                 {
                     Error = "Paso 1 de 3 Cerrar Salidas: falta la empresa destino de la salida " + Folio;
@@ -226,6 +254,9 @@ namespace PelviVan.clsSelvenix
                 Error = "Paso 2 de 3 Sincronizar Salidas: " + Mensaje;
                 return;
             }
+            // Cada entrada toma el folio que el servidor dio a su salida, la del mismo FolioAleatorio.
+            AD.RegistroModificado("UPDATE E SET FolioSalidaEntrada = S.Folio FROM [Tabla]documentoentrada E INNER JOIN [Tabla]documentosalida S " +
+                "ON S.FolioAleatorio = E.FolioAleatorio WHERE E.FolioSalidaEntrada LIKE 'TMP%' AND S.Folio NOT LIKE 'TMP%'");
             Mensaje = new SyncEntradas().init();
             if (Mensaje != "")
                 Error = "Paso 3 de 3 Sincronizar Entradas: " + Mensaje;

@@ -882,8 +882,34 @@ namespace PelviVan.ucMDI
             }
         }
 
+        /// <summary>
+        /// Agrega el artículo de la captura manual, con su cantidad y su precio, a cada salida en
+        /// captura.
+        /// </summary>
         private void AgregarManual(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                string Codigo = txtBuscarArticuloManual.Text.Trim();
+                decimal Cantidad = txtCantidad.Text == "" ? 0 : Helper.stringToDecimal(txtCantidad.Text);
+                if (Codigo == "" || Cantidad <= 0)
+                    return;
+                DataTable Salidas = Salida.ListadoEditarArticulos(out Error, Codigo, false);
+                string[,] Elementos = new string[Salidas?.Rows.Count ?? 0, 2];
+                for (int i = 0; i < Elementos.GetLength(0); i++)
+                {
+                    Elementos[i, 0] = Salidas.Rows[i]["Folio"].ToString();
+                    Elementos[i, 1] = Cantidad.ToString();
+                }
+                Salida.AgregarDesgloseSalidas(out Error, Elementos, Codigo, false, txtPrecio.Text == "" ? (decimal?)null : Helper.stringToDecimal(txtPrecio.Text));
+                if (Error != "") MostrarSnackBar(Error);
+                LlenarDesglose(out Error, "Salida");
+                resetCamposManual();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "ucDocSalidas.AgregarManual");
+            }
         }
 
         private void resetCamposManual()
@@ -951,6 +977,17 @@ namespace PelviVan.ucMDI
 
         private void actualizarDescuentoGeneral(double descuentoGeneral, string tipoDescuento)
         {
+            try
+            {
+                Salida.DescuentoGeneral(out Error, descuentoGeneral, tipoDescuento);
+                if (Error != "") MostrarSnackBar(Error);
+                // The grid is reloaded, so the lines and totals show the discount.
+                LlenarDesglose(out Error, "Salida");
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "ucDocSalidas.actualizarDescuentoGeneral");
+            }
         }
 
         private async void agregarArticuloGenerico(object sender, RoutedEventArgs e)

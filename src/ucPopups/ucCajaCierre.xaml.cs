@@ -85,17 +85,26 @@ namespace PelviVan.ucPopups
                 "UPDATE [Tabla]cortecaja SET Estado = 'Cerrada', SaldoFinal = @p1, UsuarioCierre = @p2, FechaCierre = @p3 WHERE Folio = @p0",
                 "", "", Folio, Efectivo, App.SessionCurrentUser, Fecha);
             if (Resultado == null) return "No se pudo cerrar la caja " + Folio;
-            App.SessionFolioCaja = "";
 
-            clsWpfModelo WM = new clsWpfModelo();
-            WM.ImpresionModoTexto(out string Error, Folio, "CorteCaja", "1", true, "");
-            if (Error != "") logger.Error(Error, "ucCajaCierre.Imprimir");
-            WM.GuardarPDF(out Error, Folio, "CorteCaja", "1", false);
-            if (WM.hayInternet())
+            // La caja ya quedó cerrada: una falla al imprimir o al subir solo se registra, y la
+            // caja de la sesión se quita después de subir el corte, que la busca por su folio.
+            try
             {
-                new clsSincronizar().SubirDatos(out Error, true);
-                if (Error != "") logger.Error(Error, "ucCajaCierre.SubirDatos");
+                clsWpfModelo WM = new clsWpfModelo();
+                WM.ImpresionModoTexto(out string Error, Folio, "CorteCaja", "1", true, "");
+                if (Error != "") logger.Error(Error, "ucCajaCierre.Imprimir");
+                WM.GuardarPDF(out Error, Folio, "CorteCaja", "1", false);
+                if (WM.hayInternet())
+                {
+                    new clsSincronizar().SubirDatos(out Error, true);
+                    if (Error != "") logger.Error(Error, "ucCajaCierre.SubirDatos");
+                }
             }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "ucCajaCierre.CerrarCaja");
+            }
+            App.SessionFolioCaja = "";
             return "";
         }
     }

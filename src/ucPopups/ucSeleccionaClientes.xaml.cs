@@ -46,6 +46,7 @@ namespace PelviVan.ucPopups
             // Shows the customers already in the pending selection; if there are none it falls
             // back to the first page of all customers.
             LlenarListadoSeleccionados();
+            inicio = true;
         }
 
         private void btnAceptar_Click(object sender, RoutedEventArgs e)
@@ -153,7 +154,8 @@ namespace PelviVan.ucPopups
         }
 
         /// <summary>
-        /// Only read here; the paging handlers check it before reloading.
+        /// True once the dialog is built; the paging handlers, also raised while the XAML sets
+        /// their first values, reload only after that.
         /// </summary>
         bool inicio = false;
 
@@ -193,9 +195,8 @@ namespace PelviVan.ucPopups
 
         private void btn_Sig_Click(object sender, RoutedEventArgs e)
         {
-            // Next compares the page number against the page size, not the page count; e.g. with
-            // 25 per page, Next stops at page 25.
-            if(Convert.ToInt16(Pagina) < Convert.ToInt16(LimitePagina))
+            // Next stops at the last page, the page count shown in lbDivPag.
+            if(Convert.ToInt16(Pagina) < Convert.ToInt16(lbDivPag.Content.ToString()))
             {
                 txtNumPag.Text = Convert.ToString(Convert.ToInt16(Pagina) + 1);
             }

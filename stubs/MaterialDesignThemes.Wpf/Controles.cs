@@ -99,15 +99,32 @@ namespace MaterialDesignThemes.Wpf
 
     public static class DialogHostEx
     {
-        /// <summary>Shows the content in the nearest DialogHost above the element.</summary>
+        /// <summary>
+        /// Shows the content in the nearest DialogHost above the element; called with a window,
+        /// in the first DialogHost inside it.
+        /// </summary>
         public static Task<object> ShowDialog(this DependencyObject childDependencyObject, object content)
         {
-            DependencyObject actual = childDependencyObject;
+            DependencyObject actual = childDependencyObject is Window ventana ? Dentro(ventana) : childDependencyObject;
             while (actual != null && !(actual is DialogHost))
                 actual = (actual is Visual ? VisualTreeHelper.GetParent(actual) : null) ?? LogicalTreeHelper.GetParent(actual);
             if (actual == null)
                 throw new InvalidOperationException("El elemento no está dentro de un DialogHost.");
             return ((DialogHost)actual).Mostrar(content);
+        }
+
+        /// <summary>The first DialogHost in the element's visual tree, searched breadth first.</summary>
+        static DialogHost Dentro(DependencyObject elemento)
+        {
+            Queue<DependencyObject> pendientes = new Queue<DependencyObject>(new[] { elemento });
+            while (pendientes.Count > 0)
+            {
+                DependencyObject actual = pendientes.Dequeue();
+                if (actual is DialogHost host) return host;
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(actual); i++)
+                    pendientes.Enqueue(VisualTreeHelper.GetChild(actual, i));
+            }
+            return null;
         }
     }
 
