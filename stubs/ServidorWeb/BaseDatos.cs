@@ -21,6 +21,7 @@ namespace ServidorWeb
     {
         const string Instancia = @"Server=(localdb)\MSSQLLocalDB;Integrated Security=true";
         public const string Nombre = "PelviVanServidor";
+        public const string NombreExterno = "PelviVanExterno";
 
         public static SqlConnection Conexion(string BaseDeDatos = Nombre)
         {
@@ -32,7 +33,8 @@ namespace ServidorWeb
         /// <summary>
         /// En el primer inicio crea la base de datos con el esquema del programa, las tablas
         /// comunes y las de cada empresa de la semilla, y la llena con Semilla.sql. Las
-        /// contraseñas de la semilla se guardan como las guarda el programa.
+        /// contraseñas de la semilla se guardan como las guarda el programa. También crea la base
+        /// de datos externa de facturación con Externo.sql.
         /// </summary>
         public static void Inicializar(string Carpeta)
         {
@@ -60,6 +62,14 @@ namespace ServidorWeb
                         Ejecutar(Acceso, null, "DROP DATABASE " + Nombre);
                         throw;
                     }
+                Acceso.ChangeDatabase("master");
+                if (Escalar(Acceso, null, "SELECT DB_ID(@p0)", NombreExterno) is DBNull)
+                {
+                    Ejecutar(Acceso, null, "CREATE DATABASE " + NombreExterno);
+                    Acceso.ChangeDatabase(NombreExterno);
+                    foreach (string Instruccion in Bloques(File.ReadAllText(Path.Combine(Carpeta, "Externo.sql"))))
+                        Ejecutar(Acceso, null, Instruccion);
+                }
             }
         }
 

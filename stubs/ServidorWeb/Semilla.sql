@@ -53,7 +53,8 @@ INSERT INTO [Tabla]Configuraciones (Dato, Referencia, Usuario, Valor, Descripcio
     ('Campos', 'Articulos', '', ',Precio1 AS Precio,Existencias', 'Columnas del listado de artículos', '2026-01-01'),
     ('Filtros', 'Articulos', '', 'Codigo,CodigoBarras,Descripcion', 'Columnas de búsqueda de artículos', '2026-01-01'),
     ('Filtros', 'Clientes', '', 'NombreEmpresa', 'Columnas de búsqueda de clientes', '2026-01-01'),
-    ('Filtros', 'Cobros', '', 'C.Folio,P.NombreEmpresa', 'Columnas de búsqueda de cobranza', '2026-01-01')
+    ('Filtros', 'Cobros', '', 'C.Folio,P.NombreEmpresa', 'Columnas de búsqueda de cobranza', '2026-01-01'),
+    ('Externo', '', '', '(localdb)\MSSQLLocalDB;PelviVanExterno;facturacion;Facturacion.2026', 'Base de datos externa de facturación', '2026-01-01')
 GO
 INSERT INTO [Tabla]moneda (Codigo, Descripcion, TipoCambio, FechaModificacion) VALUES
     ('MXN', 'Peso mexicano', 1, '2026-01-01'),
