@@ -111,7 +111,7 @@ IF OBJECT_ID('[Tabla]documentoventa') IS NULL CREATE TABLE [Tabla]documentoventa
     FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
 GO
 IF OBJECT_ID('[Tabla]desgloseventa') IS NULL CREATE TABLE [Tabla]desgloseventa (
-    Id INT IDENTITY(1, 1) NOT NULL PRIMARY KEY, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
+    Id INT IDENTITY(1, 1) NOT NULL UNIQUE, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
     CodigoArticulo NVARCHAR(50) NOT NULL, Cantidad DECIMAL(18, 4) NOT NULL DEFAULT 0, UnidadMedida NVARCHAR(100) NULL,
     VentaPorCaja INT NOT NULL DEFAULT 0, DescripcionComplementaria NVARCHAR(500) NULL, ValorUnitario DECIMAL(18, 4) NOT NULL DEFAULT 0,
     Descuento DECIMAL(18, 4) NOT NULL DEFAULT 0, TipoDescuento NVARCHAR(20) NULL, SubImporte DECIMAL(18, 4) NOT NULL DEFAULT 0,
@@ -122,7 +122,8 @@ IF OBJECT_ID('[Tabla]desgloseventa') IS NULL CREATE TABLE [Tabla]desgloseventa (
     Validados DECIMAL(18, 4) NOT NULL DEFAULT 0, ActualizadosPreferido DECIMAL(18, 4) NOT NULL DEFAULT 0, Costo DECIMAL(18, 4) NULL,
     Tecnico NVARCHAR(50) NULL, Estado NVARCHAR(20) NULL, ClaveProdServ NVARCHAR(20) NULL, ClaveUnidad NVARCHAR(20) NULL,
     NoIdentificacion NVARCHAR(100) NULL, FechaCreacion DATETIME2 NULL, UsuarioCreacion NVARCHAR(50) NULL,
-    FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
+    FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL,
+    PRIMARY KEY (FolioDocumento, NumeroArticulo))
 GO
 IF OBJECT_ID('[Tabla]impuestosventa') IS NULL CREATE TABLE [Tabla]impuestosventa (
     FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoImpuesto NVARCHAR(20) NULL, Base DECIMAL(18, 4) NULL, Importe DECIMAL(18, 4) NULL)
@@ -181,12 +182,13 @@ IF OBJECT_ID('[Tabla]documentosalida') IS NULL CREATE TABLE [Tabla]documentosali
     FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
 GO
 IF OBJECT_ID('[Tabla]desglosesalida') IS NULL CREATE TABLE [Tabla]desglosesalida (
-    Id INT IDENTITY(1, 1) NOT NULL PRIMARY KEY, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
+    Id INT IDENTITY(1, 1) NOT NULL UNIQUE, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
     CodigoArticulo NVARCHAR(50) NOT NULL, Cantidad DECIMAL(18, 4) NOT NULL DEFAULT 0, UnidadMedida NVARCHAR(100) NULL,
     ValorUnitario DECIMAL(18, 4) NOT NULL DEFAULT 0, Descuentos DECIMAL(18, 4) NOT NULL DEFAULT 0, SubImporte DECIMAL(18, 4) NOT NULL DEFAULT 0, Importe DECIMAL(18, 4) NOT NULL DEFAULT 0,
     ImpuestosTrasladados DECIMAL(18, 4) NOT NULL DEFAULT 0, ImpuestosRetenidos DECIMAL(18, 4) NOT NULL DEFAULT 0,
     Total DECIMAL(18, 4) NOT NULL DEFAULT 0, ClaveProdServ NVARCHAR(20) NULL, ClaveUnidad NVARCHAR(20) NULL, Estado NVARCHAR(20) NULL,
-    FechaCreacion DATETIME2 NULL, UsuarioCreacion NVARCHAR(50) NULL, FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
+    FechaCreacion DATETIME2 NULL, UsuarioCreacion NVARCHAR(50) NULL, FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL,
+    PRIMARY KEY (FolioDocumento, NumeroArticulo))
 GO
 IF OBJECT_ID('[Tabla]impuestossalida') IS NULL CREATE TABLE [Tabla]impuestossalida (
     FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoImpuesto NVARCHAR(20) NULL, Base DECIMAL(18, 4) NULL, Importe DECIMAL(18, 4) NULL)
@@ -203,12 +205,13 @@ IF OBJECT_ID('[Tabla]documentoentrada') IS NULL CREATE TABLE [Tabla]documentoent
     UsuarioCreacion NVARCHAR(50) NULL, FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
 GO
 IF OBJECT_ID('[Tabla]desgloseentrada') IS NULL CREATE TABLE [Tabla]desgloseentrada (
-    Id INT IDENTITY(1, 1) NOT NULL PRIMARY KEY, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
+    Id INT IDENTITY(1, 1) NOT NULL UNIQUE, FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL,
     CodigoArticulo NVARCHAR(50) NOT NULL, Cantidad DECIMAL(18, 4) NOT NULL DEFAULT 0, UnidadMedida NVARCHAR(100) NULL,
     ValorUnitario DECIMAL(18, 4) NOT NULL DEFAULT 0, Descuentos DECIMAL(18, 4) NOT NULL DEFAULT 0,
     SubImporte DECIMAL(18, 4) NOT NULL DEFAULT 0, Importe DECIMAL(18, 4) NOT NULL DEFAULT 0, Total DECIMAL(18, 4) NOT NULL DEFAULT 0,
     ClaveProdServ NVARCHAR(20) NULL, ClaveUnidad NVARCHAR(20) NULL, Estado NVARCHAR(20) NULL, FechaCreacion DATETIME2 NULL,
-    UsuarioCreacion NVARCHAR(50) NULL, FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL)
+    UsuarioCreacion NVARCHAR(50) NULL, FechaModificacion DATETIME2 NULL, UsuarioModificacion NVARCHAR(50) NULL,
+    PRIMARY KEY (FolioDocumento, NumeroArticulo))
 GO
 IF OBJECT_ID('[Tabla]impuestosentrada') IS NULL CREATE TABLE [Tabla]impuestosentrada (
     FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoImpuesto NVARCHAR(20) NULL, Base DECIMAL(18, 4) NULL, Importe DECIMAL(18, 4) NULL)
