@@ -77,7 +77,7 @@ IF OBJECT_ID('[Tabla]clientes') IS NULL CREATE TABLE [Tabla]clientes (
     DiasCredito INT NOT NULL DEFAULT 0, LimiteCredito DECIMAL(18, 4) NOT NULL DEFAULT 0, CreditoEjercido DECIMAL(18, 4) NOT NULL DEFAULT 0,
     CreditoVencido DECIMAL(18, 4) NOT NULL DEFAULT 0, FechaModificacionCredito DATETIME2 NULL,
     Puntos DECIMAL(18, 4) NOT NULL DEFAULT 0, FechaCaducidadPuntos DATETIME2 NULL, AprobarCreditoHuella INT NOT NULL DEFAULT 0,
-    CorreoElectronico NVARCHAR(200) NULL, Estado NVARCHAR(20) NOT NULL DEFAULT 'Activo',
+    Telefono NVARCHAR(50) NULL, Celular NVARCHAR(50) NULL, CorreoElectronico NVARCHAR(200) NULL, Estado NVARCHAR(20) NOT NULL DEFAULT 'Activo',
     FechaCreacion DATETIME2 NULL, FechaModificacion DATETIME2 NULL)
 GO
 IF OBJECT_ID('[Tabla]clientesdireccion') IS NULL CREATE TABLE [Tabla]clientesdireccion (

@@ -79,10 +79,10 @@ INSERT INTO [Tabla]articulosimpuestos (CodigoArticulo, CodigoImpuesto, Estado, F
     ('A004', 'IVA16', 'Activo', '2026-01-01', '2026-01-01')
 GO
 INSERT INTO [Tabla]clientes (Codigo, NombreEmpresa, Rfc, PrecioPreferente, CodigoRuta, CodigoVendedor, DiasCredito, LimiteCredito,
-    CreditoEjercido, CreditoVencido, Puntos, AprobarCreditoHuella, CorreoElectronico, Estado, FechaCreacion, FechaModificacion) VALUES
-    ('MOSTRADOR', 'Público en general', 'XAXX010101000', 'Precio1', '', '', 0, 0, 0, 0, 0, 0, '', 'Activo', '2026-01-01', '2026-01-01'),
-    ('C001', 'Tienda Don Pepe', 'PEPE800101AB1', 'Precio2', 'R1', 'V1', 15, 5000, 0, 0, 0, 1, 'pepe@correo.example', 'Activo', '2026-01-01', '2026-01-01'),
-    ('C002', 'Miscelánea Lupita', 'LUPI850202CD2', 'Precio1', 'R1', 'V1', 0, 0, 0, 0, 0, 0, '', 'Activo', '2026-01-01', '2026-01-01')
+    CreditoEjercido, CreditoVencido, Puntos, AprobarCreditoHuella, Telefono, Celular, CorreoElectronico, Estado, FechaCreacion, FechaModificacion) VALUES
+    ('MOSTRADOR', 'Público en general', 'XAXX010101000', 'Precio1', '', '', 0, 0, 0, 0, 0, 0, '', '', '', 'Activo', '2026-01-01', '2026-01-01'),
+    ('C001', 'Tienda Don Pepe', 'PEPE800101AB1', 'Precio2', 'R1', 'V1', 15, 5000, 0, 0, 0, 1, '3300000001', '3311111111', 'pepe@correo.example', 'Activo', '2026-01-01', '2026-01-01'),
+    ('C002', 'Miscelánea Lupita', 'LUPI850202CD2', 'Precio1', 'R1', 'V1', 0, 0, 0, 0, 0, 0, '3300000003', '', '', 'Activo', '2026-01-01', '2026-01-01')
 GO
 INSERT INTO [Tabla]clientesdireccion (CodigoCliente, Sucursal, Calle, NoInterior, NoExterior, Colonia, CodigoPostal, Municipio,
     EntidadFederativa, Pais, Telefono, Celular, Estado, FechaCreacion, FechaModificacion) VALUES
