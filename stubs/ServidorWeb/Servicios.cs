@@ -288,12 +288,16 @@ namespace ServidorWeb
                     Dictionary<string, string> Encabezado = Xml.Split(';').Select(c => c.Split(new[] { ':' }, 2)).Where(c => c.Length == 2)
                         .GroupBy(c => c[0]).ToDictionary(g => g.Key, g => g.First()[1]);
                     Folio = Encabezado["Serie"] + Encabezado["Folio"];
-                    if ((int)BaseDatos.Escalar(Acceso, null, "SELECT COUNT(*) FROM " + Prefijo + "cfdiemitidos WHERE FolioFactura = @p0", Folio) > 0)
+                }
+                bool Emitido = (int)BaseDatos.Escalar(Acceso, null, "SELECT COUNT(*) FROM " + Prefijo + "cfdiemitidos WHERE FolioFactura = @p0", Folio) > 0;
+                if (Metodo == "generacfdi")
+                {
+                    if (Emitido)
                         throw new Exception("El comprobante " + Folio + " ya se emitió");
                     BaseDatos.Ejecutar(Acceso, null, "INSERT INTO " + Prefijo + "cfdiemitidos (FolioFactura, UUID, Estado) VALUES (@p0, @p1, 'Timbrado')",
                         Folio, Guid.NewGuid().ToString().ToUpper());
                 }
-                else if ((int)BaseDatos.Escalar(Acceso, null, "SELECT COUNT(*) FROM " + Prefijo + "cfdiemitidos WHERE FolioFactura = @p0", Folio) == 0)
+                else if (!Emitido)
                     throw new Exception("No existe el comprobante " + Folio);
                 else if (Metodo == "cancelacfdi")
                     BaseDatos.Ejecutar(Acceso, null, "UPDATE " + Prefijo + "cfdiemitidos SET Estado = 'Cancelado' WHERE FolioFactura = @p0", Folio);
