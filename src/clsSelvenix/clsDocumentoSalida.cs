@@ -167,8 +167,8 @@ namespace PelviVan.clsSelvenix
                 Error = "Elija el tipo de descuento";
                 return;
             }
-            if (AD.RegistroModificado("UPDATE D SET Descuentos = " + Descuentos + ", Importe = D.SubImporte - " + Descuentos + ", Total = D.SubImporte - " +
-                Descuentos + Renglones, "", "", Descuento) == null)
+            if (AD.RegistroModificado("UPDATE D SET Descuentos = " + Descuentos + Renglones + "; UPDATE D SET Importe = D.SubImporte - D.Descuentos, " +
+                "Total = D.SubImporte - D.Descuentos" + Renglones, "", "", Descuento) == null)
                 Error = "No se pudo aplicar el descuento general";
             DataTable Salidas = ListadoClientesSeleccionados(out string ErrorListado);
             for (int i = 0; Salidas != null && i < Salidas.Rows.Count; i++)
