@@ -15,8 +15,10 @@ IF OBJECT_ID('usuarios') IS NULL CREATE TABLE usuarios (
     VentasCancelar NVARCHAR(20) NULL, VentasModificar NVARCHAR(20) NULL, TicketConsultar NVARCHAR(20) NULL,
     NotaPendiente NVARCHAR(20) NULL, NotaVencida NVARCHAR(20) NULL, LimiteCredito NVARCHAR(20) NULL,
     EstatusSuspendido NVARCHAR(20) NULL, AprobacionCreditos NVARCHAR(20) NULL,
+    FacturasCancelar NVARCHAR(20) NULL, CreditosCancelar NVARCHAR(20) NULL,
     EfectivoAvisoCaja DECIMAL(18, 4) NULL, EfectivoMaximoCaja DECIMAL(18, 4) NULL,
-    LimiteInferiorPrecio DECIMAL(18, 4) NULL, LimiteSuperiorPrecio DECIMAL(18, 4) NULL,
+    -- Los límites nombran la columna de precio de articulos (Precio1..Precio5); '' es sin límite.
+    LimiteInferiorPrecio NVARCHAR(20) NULL, LimiteSuperiorPrecio NVARCHAR(20) NULL,
     FechaCreacion DATETIME2 NULL, FechaModificacion DATETIME2 NULL,
     PRIMARY KEY (Usuario, CodigoEmpresa))
 GO
@@ -129,7 +131,8 @@ IF OBJECT_ID('[Tabla]impuestosventa') IS NULL CREATE TABLE [Tabla]impuestosventa
     FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoImpuesto NVARCHAR(20) NULL, Base DECIMAL(18, 4) NULL, Importe DECIMAL(18, 4) NULL)
 GO
 IF OBJECT_ID('[Tabla]seriesventa') IS NULL CREATE TABLE [Tabla]seriesventa (
-    FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoSerie NVARCHAR(100) NULL, Estado NVARCHAR(20) NULL)
+    FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoSerie NVARCHAR(100) NULL,
+    Cantidad DECIMAL(18, 4) NOT NULL DEFAULT 1, Estado NVARCHAR(20) NULL)
 GO
 IF OBJECT_ID('[Tabla]cobros') IS NULL CREATE TABLE [Tabla]cobros (
     Folio NVARCHAR(50) NOT NULL PRIMARY KEY, FolioGrupo NVARCHAR(50) NULL, FechaAbono DATETIME2 NULL,
@@ -194,7 +197,8 @@ IF OBJECT_ID('[Tabla]impuestossalida') IS NULL CREATE TABLE [Tabla]impuestossali
     FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoImpuesto NVARCHAR(20) NULL, Base DECIMAL(18, 4) NULL, Importe DECIMAL(18, 4) NULL)
 GO
 IF OBJECT_ID('[Tabla]seriessalida') IS NULL CREATE TABLE [Tabla]seriessalida (
-    FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoSerie NVARCHAR(100) NULL, Estado NVARCHAR(20) NULL)
+    FolioDocumento NVARCHAR(50) NOT NULL, NumeroArticulo INT NOT NULL, CodigoArticulo NVARCHAR(50) NULL, CodigoSerie NVARCHAR(100) NULL,
+    Cantidad DECIMAL(18, 4) NOT NULL DEFAULT 1, Estado NVARCHAR(20) NULL)
 GO
 IF OBJECT_ID('[Tabla]documentoentrada') IS NULL CREATE TABLE [Tabla]documentoentrada (
     Folio NVARCHAR(50) NOT NULL PRIMARY KEY, FolioAleatorio NVARCHAR(50) NULL,
@@ -226,7 +230,8 @@ IF OBJECT_ID('[Tabla]cortemontos') IS NULL CREATE TABLE [Tabla]cortemontos (
     MontoContado DECIMAL(18, 4) NOT NULL DEFAULT 0, Diferencia DECIMAL(18, 4) NOT NULL DEFAULT 0, PRIMARY KEY (FolioCorte, FormatoPago))
 GO
 IF OBJECT_ID('[Tabla]rutas') IS NULL CREATE TABLE [Tabla]rutas (
-    Codigo NVARCHAR(50) NOT NULL PRIMARY KEY, Descripcion NVARCHAR(200) NULL, Estado NVARCHAR(20) NOT NULL DEFAULT 'Activo')
+    Codigo NVARCHAR(50) NOT NULL PRIMARY KEY, Descripcion NVARCHAR(200) NULL, Estado NVARCHAR(20) NOT NULL DEFAULT 'Activo',
+    FechaModificacion DATETIME2 NULL)
 GO
 IF OBJECT_ID('[Tabla]equipos') IS NULL CREATE TABLE [Tabla]equipos (
     Codigo NVARCHAR(50) NOT NULL PRIMARY KEY, Descripcion NVARCHAR(200) NULL, Estado NVARCHAR(20) NOT NULL DEFAULT 'Activo')

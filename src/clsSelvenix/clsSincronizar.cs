@@ -47,6 +47,7 @@ namespace PelviVan.clsSelvenix
                 "Impuestos",
                 "Moneda",
                 "ConfiguracionesValidacion",
+                "Rutas",
                 "usuarios",
                 "DocumentoVenta",
                 "Configuraciones",
@@ -164,7 +165,7 @@ namespace PelviVan.clsSelvenix
                         ActualizarTablaGeneral(out Error, $"{Tabla}", $" WHERE FechaModificacion >='{FechaSync}' AND Estado<>'Eliminado'");
                         if (Error != "") Error += $"{Tabla}.err ";
                     }
-                    else if (Tabla == "Impuestos" || Tabla == "Moneda" || Tabla == "ConfiguracionesValidacion")
+                    else if (Tabla == "Impuestos" || Tabla == "Moneda" || Tabla == "ConfiguracionesValidacion" || Tabla == "Rutas")
                     {
                         ActualizarTabla(out Error, $"{Tabla}", App.SessionCodigoEmpresa, $" WHERE FechaModificacion >='{FechaSync}'");
                         if (Error != "") Error += $"{Tabla}.err ";

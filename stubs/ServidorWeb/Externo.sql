@@ -4,7 +4,8 @@
 -- the instance MSSQLLocalDB, with the SQL login that the setting names.
 -- The six listings (ticket, factura, ticketf, facturaf, devolucion, credito) are views: a
 -- document leaves ticket, factura or devolucion once cfdiemitidos records it, and shows in
--- ticketf, facturaf or credito with its state.
+-- ticketf, facturaf or credito with its state. Tickets are series T, invoices A and returns D, so
+-- the Serie-Folio that the stamping service keeps names one document.
 IF NOT EXISTS (SELECT * FROM sys.server_principals WHERE name = 'facturacion')
     CREATE LOGIN facturacion WITH PASSWORD = 'Facturacion.2026', CHECK_POLICY = OFF, DEFAULT_DATABASE = PelviVanExterno
 GO
@@ -48,11 +49,11 @@ CREATE VIEW facturaf AS SELECT F.FacturaID AS Id, F.Serie AS SerieFactura, F.Cli
     FROM Facturas F INNER JOIN Clientes K ON K.ClienteID = F.ClienteID
     INNER JOIN cfdiemitidos C ON C.Folio = F.Serie + CAST(F.FacturaID AS NVARCHAR(20)) AND C.TipoDocumento = 'Factura'
 GO
-CREATE VIEW devolucion AS SELECT D.Numero AS Id, D.DevolucionID, D.ClientID, K.Nombre, D.Fecha, D.Total FROM Devoluciones D
+CREATE VIEW devolucion AS SELECT D.Numero AS Id, LEFT(D.DevolucionID, LEN(D.DevolucionID) - LEN(CAST(D.Numero AS NVARCHAR(20)))) AS SerieDevolucion, D.DevolucionID, D.ClientID, K.Nombre, D.Fecha, D.Total FROM Devoluciones D
     INNER JOIN Clientes K ON K.ClienteID = D.ClientID
     WHERE NOT EXISTS (SELECT * FROM cfdiemitidos C WHERE C.Folio = D.DevolucionID AND C.TipoDocumento = 'Devolucion')
 GO
-CREATE VIEW credito AS SELECT D.Numero AS Id, D.DevolucionID, D.ClientID, K.Nombre, D.Fecha, D.Total, C.FechaTimbrado, C.Estado
+CREATE VIEW credito AS SELECT D.Numero AS Id, LEFT(D.DevolucionID, LEN(D.DevolucionID) - LEN(CAST(D.Numero AS NVARCHAR(20)))) AS SerieDevolucion, D.DevolucionID, D.ClientID, K.Nombre, D.Fecha, D.Total, C.FechaTimbrado, C.Estado
     FROM Devoluciones D INNER JOIN Clientes K ON K.ClienteID = D.ClientID
     INNER JOIN cfdiemitidos C ON C.Folio = D.DevolucionID AND C.TipoDocumento = 'Devolucion'
 GO
@@ -63,15 +64,15 @@ INSERT INTO ClienteContactos (ClienteID, CorreoElectronico, Telefono) VALUES ('C
 INSERT INTO Productos (ProductoID, Descripcion, Peso) VALUES
     ('P001', 'Refresco de cola 600 ml', 50202306), ('P002', 'Galletas de avena 300 g', 50181900), ('P003', 'Queso fresco', 50131800)
 INSERT INTO Tickets (Serie, FacturaID, Fecha, Hora, Total) VALUES
-    ('A', 1, '2026-12-01', '1900-01-01 10:30:00', 63.50), ('A', 2, '2026-12-02', '1900-01-01 12:15:00', 140.00)
+    ('T', 1, '2026-12-01', '1900-01-01 10:30:00', 63.50), ('T', 2, '2026-12-02', '1900-01-01 12:15:00', 140.00)
 INSERT INTO TicketDet (Serie, FacturaID, ProductoID, UnidadID, Cantidad, Precio, Iva) VALUES
-    ('A', 1, 'P001', 'pza', 2, 18.00, 16), ('A', 1, 'P002', 'pza', 1, 27.50, 0), ('A', 2, 'P003', 'kg', 1, 140.00, 0)
+    ('T', 1, 'P001', 'pza', 2, 18.00, 16), ('T', 1, 'P002', 'pza', 1, 27.50, 0), ('T', 2, 'P003', 'kg', 1, 140.00, 0)
 INSERT INTO Facturas (Serie, FacturaID, ClienteID, Fecha, Hora, Total) VALUES
     ('A', 1, 'CL01', '2026-12-03', '1900-01-01 09:00:00', 208.80), ('A', 2, 'CL02', '2026-12-04', '1900-01-01 17:45:00', 55.00)
 INSERT INTO FacturaDet (Serie, FacturaID, ProductoID, UnidadID, Descripcion, Cantidad, Precio, Iva) VALUES
     ('A', 1, 'P001', 'cja', 'Refresco de cola 600 ml, caja', 1, 180.00, 16), ('A', 2, 'P002', 'pza', 'Galletas de avena 300 g', 2, 27.50, 0)
 INSERT INTO Devoluciones (DevolucionID, Numero, Serie, FacturaID, ClientID, Fecha, Hora, Total) VALUES
-    ('A1', 1, 'A', 1, 'CL01', '2026-12-05', '1900-01-01 11:00:00', 20.88), ('A2', 2, 'A', 2, 'CL02', '2026-12-06', '1900-01-01 16:20:00', 27.50)
+    ('D1', 1, 'A', 1, 'CL01', '2026-12-05', '1900-01-01 11:00:00', 20.88), ('D2', 2, 'A', 2, 'CL02', '2026-12-06', '1900-01-01 16:20:00', 27.50)
 INSERT INTO DevolucionDet (DevolucionID, ProductoID, Unidad, Cantidad, Precio, Iva) VALUES
-    ('A1', 'P001', 'pza', 1, 18.00, 16), ('A2', 'P002', 'pza', 1, 27.50, 0)
+    ('D1', 'P001', 'pza', 1, 18.00, 16), ('D2', 'P002', 'pza', 1, 27.50, 0)
 GO

@@ -6,18 +6,23 @@ INSERT INTO empresas (Codigo, Sucursal, NombreComercial, RazonSocial, Rfc, Regim
     ('E0001', 'MATRIZ', 'Abarrotes La Esquina', 'ABARROTES LA ESQUINA SA DE CV', 'AES010101AAA', '601', '', 'Activo', '2026-01-01', '2026-01-01'),
     ('E0002', 'CENTRO', 'Papeleria El Centro', 'PAPELERIA EL CENTRO SA DE CV', 'PEC010101AAA', '601', '', 'Activo', '2026-01-01', '2026-01-01')
 GO
--- admin: every permission, in both companies; supervises the others. cajero: the till under
--- supervision (Caja = 'Supervisado'), no discounts or price changes.
+-- admin: every permission, in both companies; supervises the others; no price limits.
+-- cajero: the till under supervision (Caja = 'Supervisado'), no discounts or price changes, and
+-- prices between Precio2 and Precio1. vendedor: sells and sends sales without charging them
+-- (no CobrosCrear).
 INSERT INTO usuarios (Usuario, CodigoEmpresa, Contrasena, Nombre, Estado, ClientesConsultar, ClientesModificar, ArticulosConsultar,
     CobrosConsultar, CobrosCrear, DatosSubir, MostrarCostos, Caja, DescuentoVentasModificar, PrecioVentasModificar, ReimprimirDocumentos,
     SalidasModificar, VentasCancelar, VentasModificar, TicketConsultar, NotaPendiente, NotaVencida, LimiteCredito, EstatusSuspendido,
-    AprobacionCreditos, EfectivoAvisoCaja, EfectivoMaximoCaja, LimiteInferiorPrecio, LimiteSuperiorPrecio, FechaCreacion, FechaModificacion) VALUES
+    AprobacionCreditos, FacturasCancelar, CreditosCancelar, EfectivoAvisoCaja, EfectivoMaximoCaja, LimiteInferiorPrecio, LimiteSuperiorPrecio,
+    FechaCreacion, FechaModificacion) VALUES
     ('admin', 'E0001', 'admin', 'Administrador', 'Activo', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1',
-        '1', '1', '1', '1', '1', 0, 0, 0, 0, '2026-01-01', '2026-01-01'),
+        '1', '1', '1', '1', '1', '1', '1', 0, 0, '', '', '2026-01-01', '2026-01-01'),
     ('admin', 'E0002', 'admin', 'Administrador', 'Activo', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1', '1',
-        '1', '1', '1', '1', '1', 0, 0, 0, 0, '2026-01-01', '2026-01-01'),
+        '1', '1', '1', '1', '1', '1', '1', 0, 0, '', '', '2026-01-01', '2026-01-01'),
     ('cajero', 'E0001', 'cajero', 'Cajero', 'Activo', '1', '0', '1', '1', '1', '1', '0', 'Supervisado', '0', '0', '0', '1', '0', '1', '1',
-        '0', '0', '0', '0', '0', 0, 0, 0, 0, '2026-01-01', '2026-01-01')
+        '0', '0', '0', '0', '0', '0', '0', 0, 0, 'Precio2', 'Precio1', '2026-01-01', '2026-01-01'),
+    ('vendedor', 'E0001', 'vendedor', 'Vendedor', 'Activo', '1', '0', '1', '1', '0', '1', '0', '1', '0', '0', '0', '1', '0', '1', '1',
+        '0', '0', '0', '0', '0', '0', '0', 0, 0, '', '', '2026-01-01', '2026-01-01')
 GO
 INSERT INTO CatalogosSAT (NombreCatalogo, Codigo, Descripcion, ClavePais, DescripcionPais, ClaveEstado, DescripcionEstado,
     ClaveMunicipio, DescripcionMunicipio, ClaveLocalidad, DescripcionLocalidad) VALUES
@@ -53,8 +58,24 @@ INSERT INTO [Tabla]Configuraciones (Dato, Referencia, Usuario, Valor, Descripcio
     ('Campos', 'Articulos', '', ',Precio1 AS Precio,Existencias', 'Columnas del listado de artículos', '2026-01-01'),
     ('Filtros', 'Articulos', '', 'Codigo,CodigoBarras,Descripcion', 'Columnas de búsqueda de artículos', '2026-01-01'),
     ('Filtros', 'Clientes', '', 'NombreEmpresa', 'Columnas de búsqueda de clientes', '2026-01-01'),
-    ('Filtros', 'Cobros', '', 'C.Folio,P.NombreEmpresa', 'Columnas de búsqueda de cobranza', '2026-01-01'),
-    ('Externo', '', '', '(localdb)\MSSQLLocalDB;PelviVanExterno;facturacion;Facturacion.2026', 'Base de datos externa de facturación', '2026-01-01')
+    ('Filtros', 'Cobros', '', 'C.Folio,P.NombreEmpresa', 'Columnas de búsqueda de cobranza', '2026-01-01')
+GO
+-- E0001 is the shop: the payment slip prints after each payment in Cobranza.
+IF '[Tabla]' = 'E0001'
+INSERT INTO [Tabla]Configuraciones (Dato, Referencia, Usuario, Valor, Descripcion, FechaModificacion) VALUES
+    ('ImprimirComprobante', 'Cobros', '', '1', 'Imprimir el comprobante de cada cobro', '2026-01-01')
+GO
+-- E0002 invoices the external database (setting Externo), which leaves it only Facturación. Its
+-- queries give each document the series of its own table, so no two kinds share a Serie-Folio.
+IF '[Tabla]' = 'E0002'
+INSERT INTO [Tabla]Configuraciones (Dato, Referencia, Usuario, Valor, Descripcion, FechaModificacion) VALUES
+    ('Externo', '', '', '(localdb)\MSSQLLocalDB;PelviVanExterno;facturacion;Facturacion.2026', 'Base de datos externa de facturación', '2026-01-01'),
+    ('QueryExterno1', '', '', 'SELECT SerieTicket Serie, Id IdDocumento, * FROM ticket WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieTicket, Id', 'Tickets por facturar', '2026-01-01'),
+    ('QueryExterno2', '', '', 'SELECT SerieFactura Serie, Id IdDocumento, * FROM factura WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieFactura, Id', 'Facturas por timbrar', '2026-01-01'),
+    ('QueryExterno3', '', '', 'SELECT SerieTicket Serie, Id IdDocumento, * FROM ticketf WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieTicket, Id', 'Tickets facturados', '2026-01-01'),
+    ('QueryExterno4', '', '', 'SELECT SerieFactura Serie, Id IdDocumento, * FROM facturaf WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieFactura, Id', 'Facturas timbradas', '2026-01-01'),
+    ('QueryExterno5', '', '', 'SELECT SerieDevolucion Serie, Id IdDocumento, * FROM devolucion WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieDevolucion, Id', 'Devoluciones por timbrar', '2026-01-01'),
+    ('QueryExterno6', '', '', 'SELECT SerieDevolucion Serie, Id IdDocumento, * FROM credito WHERE 1=1 [AND] Id = [FILTRO] ORDER BY SerieDevolucion, Id', 'Notas de crédito timbradas', '2026-01-01')
 GO
 INSERT INTO [Tabla]moneda (Codigo, Descripcion, TipoCambio, FechaModificacion) VALUES
     ('MXN', 'Peso mexicano', 1, '2026-01-01'),
@@ -66,13 +87,16 @@ GO
 INSERT INTO [Tabla]impuestos (Codigo, TipoImpuesto, CodigoSAT, Monto, OrdenCalculo, Acumulable, Estado, FechaModificacion) VALUES
     ('IVA16', 'Traslado', '002', 16, 1, 0, 'Activo', '2026-01-01')
 GO
+-- The stocked articles are 'Producto', the category whose stock sales check and lower. '/' is the
+-- generic article that the generic-article buttons and typing "/" add, with the price typed.
 INSERT INTO [Tabla]articulos (Codigo, CodigoBarras, Descripcion, Estado, Clasificacion, Categoria, CodigoMoneda, Existencias,
     CostoPromedioPieza, UltimoCostoPieza, PrecioVentaPieza, Precio1, Precio2, Precio3, Precio4, Precio5, UnidadMedidaPieza,
     UnidadMedidaPiezaDescripcion, ClaveProdServ, PiezasPorCaja, VentaPorPesada, FechaCreacion, FechaModificacion, FechaModificacionExistencias) VALUES
-    ('A001', '7501000000011', 'Refresco de cola 600 ml', 'Activo', 'Bebidas', 'Abarrotes', 'MXN', 120, 9, 9, 18, 18, 17, 16, 16, 16, 'H87', 'Pieza', '50202306', 24, 0, '2026-01-01', '2026-01-01', '2026-01-01'),
-    ('A002', '7501000000028', 'Galletas de avena 300 g', 'Activo', 'Galletas', 'Abarrotes', 'MXN', 60, 14, 14, 27.5, 27.5, 26, 25, 25, 25, 'H87', 'Pieza', '50181900', 12, 0, '2026-01-01', '2026-01-01', '2026-01-01'),
-    ('A003', '7501000000035', 'Queso fresco', 'Activo', 'Lácteos', 'Abarrotes', 'MXN', 15.5, 80, 80, 140, 140, 135, 130, 130, 130, 'KGM', 'Kilogramo', '50131800', 1, 1, '2026-01-01', '2026-01-01', '2026-01-01'),
-    ('A004', '7501000000042', 'Cuaderno profesional', 'Activo', 'Papelería', 'Papelería', 'MXN', 40, 22, 22, 45, 45, 43, 40, 40, 40, 'H87', 'Pieza', '14111514', 10, 0, '2026-01-01', '2026-01-01', '2026-01-01')
+    ('A001', '7501000000011', 'Refresco de cola 600 ml', 'Activo', 'Bebidas', 'Producto', 'MXN', 120, 9, 9, 18, 18, 17, 16, 16, 16, 'H87', 'Pieza', '50202306', 24, 0, '2026-01-01', '2026-01-01', '2026-01-01'),
+    ('A002', '7501000000028', 'Galletas de avena 300 g', 'Activo', 'Galletas', 'Producto', 'MXN', 60, 14, 14, 27.5, 27.5, 26, 25, 25, 25, 'H87', 'Pieza', '50181900', 12, 0, '2026-01-01', '2026-01-01', '2026-01-01'),
+    ('A003', '7501000000035', 'Queso fresco', 'Activo', 'Lácteos', 'Producto', 'MXN', 15.5, 80, 80, 140, 140, 135, 130, 130, 130, 'KGM', 'Kilogramo', '50131800', 1, 1, '2026-01-01', '2026-01-01', '2026-01-01'),
+    ('A004', '7501000000042', 'Cuaderno profesional', 'Activo', 'Papelería', 'Producto', 'MXN', 40, 22, 22, 45, 45, 43, 40, 40, 40, 'H87', 'Pieza', '14111514', 10, 0, '2026-01-01', '2026-01-01', '2026-01-01'),
+    ('/', '/', 'Artículo genérico', 'Activo', 'Genérico', 'Servicio', 'MXN', 0, 0, 0, 0, 0, 0, 0, 0, 0, 'H87', 'Pieza', '01010101', 1, 0, '2026-01-01', '2026-01-01', '2026-01-01')
 GO
 INSERT INTO [Tabla]articulosimpuestos (CodigoArticulo, CodigoImpuesto, Estado, FechaCreacion, FechaModificacion) VALUES
     ('A001', 'IVA16', 'Activo', '2026-01-01', '2026-01-01'),
@@ -91,5 +115,5 @@ INSERT INTO [Tabla]clientesdireccion (CodigoCliente, Sucursal, Calle, NoInterior
     ('C001', 'NORTE', 'Av. Patria', '', '2500', 'Zapopan Norte', '45130', 'Zapopan', 'Jalisco', 'MEX', '3300000002', '', 'Activo', '2026-01-01', '2026-01-01'),
     ('C002', 'MATRIZ', 'Calle Morelos', '', '15', 'Centro', '44100', 'Guadalajara', 'Jalisco', 'MEX', '3300000003', '', 'Activo', '2026-01-01', '2026-01-01')
 GO
-INSERT INTO [Tabla]rutas (Codigo, Descripcion) VALUES ('R1', 'Ruta centro')
+INSERT INTO [Tabla]rutas (Codigo, Descripcion, FechaModificacion) VALUES ('R1', 'Ruta centro', '2026-01-01')
 GO

@@ -25,6 +25,16 @@ namespace PelviVan.Tests
         }
 
         [Fact]
+        public void Los_usuarios_tienen_los_permisos_de_cancelar_y_sus_limites_nombran_un_precio()
+        {
+            string Usuarios = clsAccesoDatos.Esquema(false).Single(i => i.Contains("CREATE TABLE usuarios ("));
+            Assert.Contains("FacturasCancelar NVARCHAR", Usuarios);
+            Assert.Contains("CreditosCancelar NVARCHAR", Usuarios);
+            Assert.Contains("LimiteInferiorPrecio NVARCHAR", Usuarios);
+            Assert.Contains("LimiteSuperiorPrecio NVARCHAR", Usuarios);
+        }
+
+        [Fact]
         public void La_secuencia_de_las_huellas_se_crea_antes_que_su_tabla()
         {
             var Instrucciones = clsAccesoDatos.Esquema(true);
