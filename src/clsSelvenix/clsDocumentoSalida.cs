@@ -218,10 +218,13 @@ namespace PelviVan.clsSelvenix
             Error = "";
             FoliosEnviados = "";
             string Fecha = AD.FechaIngles();
+            // Una salida sin artículos no se envía, el servicio la rechazaría; se quita, como en
+            // EliminarSalidas, antes de que la sincronización cierre las que están en captura.
+            AD.RegistroModificado("DELETE S FROM [Tabla]documentosalida S WHERE S.Estado = 'Capturando' AND NOT EXISTS " +
+                "(SELECT * FROM [Tabla]desglosesalida D WHERE D.FolioDocumento = S.Folio)");
             for (int i = 0; Elementos != null && i < Elementos.GetLength(0); i++)
             {
                 string Folio = Elementos[i, 0], Destino = Elementos[i, 1];
-                // Una salida sin artículos no se cierra ni se envía: el servicio la rechazaría.
                 if (AD.DatoTablas("SELECT COUNT(*) FROM [Tabla]desglosesalida WHERE FolioDocumento = @p0", "", Folio) == "0")
                     continue;
                 if (Destino == "")

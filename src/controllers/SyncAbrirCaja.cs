@@ -52,7 +52,12 @@ namespace PelviVan.controllers
                 // An empty reply counts as a failure and is never stored as a folio.
                 if (folioCaja == "") folioCaja = "Error: No se pudo obtener Folio Caja o no se guardo la caja en web";
                 // Any reply containing "Error" or "error" leaves the local folio unchanged.
-                if (!folioCaja.Contains("Error") && !folioCaja.Contains("error") && folioCaja != "") CajaModel.actualizarFolio(folio, folioCaja);
+                if (!folioCaja.Contains("Error") && !folioCaja.Contains("error") && folioCaja != "")
+                {
+                    CajaModel.actualizarFolio(folio, folioCaja);
+                    // The session's till keeps following its row under the server's folio.
+                    if (App.SessionFolioCaja == folio) App.SessionFolioCaja = folioCaja;
+                }
                 else Error = folioCaja;
             }
             return Error;

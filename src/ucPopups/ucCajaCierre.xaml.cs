@@ -86,18 +86,29 @@ namespace PelviVan.ucPopups
                 "", "", Folio, Efectivo, App.SessionCurrentUser, Fecha);
             if (Resultado == null) return "No se pudo cerrar la caja " + Folio;
 
-            // La caja ya quedó cerrada: una falla al imprimir o al subir solo se registra, y la
-            // caja de la sesión se quita después de subir el corte, que la busca por su folio.
+            // La caja ya quedó cerrada: una falla al imprimir, al guardar el PDF o al subir solo
+            // se registra, cada una con su error. Con conexión, la apertura se sube antes, para
+            // que el corte se imprima y se guarde con el folio que le da el servidor (la caja de
+            // la sesión lo toma); el resto se sube después, porque al subir el cierre se borran
+            // los datos de la caja que lee la impresión.
             try
             {
                 clsWpfModelo WM = new clsWpfModelo();
-                WM.ImpresionModoTexto(out string Error, Folio, "CorteCaja", "1", true, "");
-                if (Error != "") logger.Error(Error, "ucCajaCierre.Imprimir");
-                WM.GuardarPDF(out Error, Folio, "CorteCaja", "1", false);
-                if (WM.hayInternet())
+                bool Internet = WM.hayInternet();
+                if (Internet)
                 {
-                    new clsSincronizar().SubirDatos(out Error, true);
-                    if (Error != "") logger.Error(Error, "ucCajaCierre.SubirDatos");
+                    string ErrorApertura = new SyncAbrirCaja().init();
+                    if (ErrorApertura != "") logger.Error(ErrorApertura, "ucCajaCierre.SubirApertura");
+                    Folio = App.SessionFolioCaja;
+                }
+                WM.ImpresionModoTexto(out string ErrorImpresion, Folio, "CorteCaja", "1", true, "");
+                if (ErrorImpresion != "") logger.Error(ErrorImpresion, "ucCajaCierre.Imprimir");
+                WM.GuardarPDF(out string ErrorPDF, Folio, "CorteCaja", "1", false);
+                if (ErrorPDF != "") logger.Error(ErrorPDF, "ucCajaCierre.GuardarPDF");
+                if (Internet)
+                {
+                    new clsSincronizar().SubirDatos(out string ErrorSubida, true);
+                    if (ErrorSubida != "") logger.Error(ErrorSubida, "ucCajaCierre.SubirDatos");
                 }
             }
             catch (Exception ex)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -16,6 +17,9 @@ namespace ServidorWeb
     {
         /// <summary>Lo que no se pudo guardar en la última subida, para VerificarDatosSubidaBajada.</summary>
         static string UltimoError = "";
+
+        /// <summary>La cultura con la que el programa escribe los importes que sube en texto (CorteCajaModel).</summary>
+        static readonly CultureInfo CulturaPrograma = new CultureInfo("es-MX");
 
         static string B64(string Texto)
         {
@@ -45,7 +49,7 @@ namespace ServidorWeb
                 case "DescargaXml":
                     return DescargaXml(Valor("Metodo"), Valor("Usuario"), Valor("Contrasena"), Valor("CodigoEmpresa"), Valor("Tabla"), Valor("Condicion"), Valor("Datos"));
                 case "ActualizarAplicacion":
-                    return new byte[0];
+                    return Actualizacion(Valor("Aplicacion"), Valor("Version"));
                 case "generacfdi":
                 case "descargacfdi":
                 case "cancelacfdi":
@@ -55,6 +59,17 @@ namespace ServidorWeb
                 default:
                     throw new Exception("El servicio no tiene el método " + Metodo);
             }
+        }
+
+        /// <summary>
+        /// El instalador de esa versión de la aplicación, actualizaciones\&lt;Aplicacion&gt;_&lt;Version&gt;.msi
+        /// junto al servidor; sin él, nada, que el programa toma como "no hay versión nueva".
+        /// </summary>
+        static byte[] Actualizacion(string Aplicacion, string Version)
+        {
+            string Nombre = Aplicacion + "_" + Version + ".msi";
+            string Ruta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "actualizaciones", Nombre);
+            return Nombre.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !Nombre.Contains("..") && File.Exists(Ruta) ? File.ReadAllBytes(Ruta) : new byte[0];
         }
 
         /// <summary>Un usuario de la tabla usuarios, no eliminado, con esa contraseña.</summary>
@@ -164,7 +179,8 @@ namespace ServidorWeb
                     {
                         string Folio = BaseDatos.SiguienteFolio(Acceso, Transaccion, Prefijo + "cortecaja", "Folio", "K");
                         BaseDatos.Ejecutar(Acceso, Transaccion, "INSERT INTO " + Prefijo + "cortecaja (Folio, Estado, SaldoInicial, UsuarioApertura, FechaApertura) " +
-                            "VALUES (@p0, '', @p1, @p2, @p3)", Folio, Convert.ToDecimal(Apertura[0]), Apertura[1], Convert.ToDateTime(Apertura[2]));
+                            "VALUES (@p0, '', @p1, @p2, @p3)", Folio, Convert.ToDecimal(Apertura[0], CulturaPrograma), Apertura[1],
+                            Convert.ToDateTime(Apertura[2], CulturaPrograma));
                         return Folio;
                     });
                 case "documentoventa":
@@ -187,8 +203,12 @@ namespace ServidorWeb
                     return EnTransaccion((Acceso, Transaccion) =>
                     {
                         string Tabla = Accion == "clienteshuellas" ? Prefijo + "ClientesHuellas" : "usuarioshuellas";
+                        // Un registro que llega con el Id que le dio el servidor reemplaza ese registro
+                        // (así se sube también una huella eliminada); uno nuevo toma el siguiente Id.
                         DataTable Huella = Conjunto(Datos).Tables[0];
-                        long Id = (long)BaseDatos.Escalar(Acceso, Transaccion, "SELECT ISNULL(MAX(Id), 0) + 1 FROM " + Tabla + " WITH (TABLOCKX) WHERE Id > 0");
+                        long Id = Convert.ToInt64(Huella.Rows[0]["Id"], CultureInfo.InvariantCulture);
+                        if (Id <= 0 || BaseDatos.Ejecutar(Acceso, Transaccion, "DELETE FROM " + Tabla + " WHERE Id = @p0", Id) == 0)
+                            Id = (long)BaseDatos.Escalar(Acceso, Transaccion, "SELECT ISNULL(MAX(Id), 0) + 1 FROM " + Tabla + " WITH (TABLOCKX) WHERE Id > 0");
                         BaseDatos.Insertar(Acceso, Transaccion, Tabla, Huella, new Dictionary<string, object> { { "Id", Id } });
                         return Id + ";" + Huella.Rows[0]["Mascara"];
                     });
