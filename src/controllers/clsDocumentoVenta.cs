@@ -94,13 +94,13 @@ namespace PelviVan.controllers
                 if (tipoDescuento == "Dinero")
                 {
                     double descuentoDesglose = descuentoGeneral / totalDesgloses;
-                    Instruccion = "UPDATE [Tabla]desgloseventa SET Descuento2 = " + descuentoDesglose + ", TipoDescuento2 = '" + tipoDescuento + "',  Descuentos2 = " + descuentoDesglose + ", Total = (subimporte - Descuentos2), importe = (subimporte - Descuentos2) WHERE foliodocumento = '" + folioDocumento + "' AND id = " + id;
+                    Instruccion = "UPDATE [Tabla]desgloseventa SET Descuento2 = " + descuentoDesglose + ", TipoDescuento2 = '" + tipoDescuento + "',  Descuentos2 = " + descuentoDesglose + ", Total = (subimporte - " + descuentoDesglose + "), importe = (subimporte - " + descuentoDesglose + ") WHERE foliodocumento = '" + folioDocumento + "' AND id = " + id;
                     db.RegistroModificado(Instruccion);
                     totalDescuentos = descuentoGeneral;
                 }
                 else if (tipoDescuento == "Porcentaje")
                 {
-                    Instruccion = "UPDATE [Tabla]desgloseventa SET Descuento2 = " + descuentoGeneral + ", TipoDescuento2 = '" + tipoDescuento + "', Descuentos2 = ((subimporte/100)*"+descuentoGeneral+"), Total = (subimporte - Descuentos2), importe = (subimporte - Descuentos2) WHERE foliodocumento = '" + folioDocumento + "' AND id = " + id;
+                    Instruccion = "UPDATE [Tabla]desgloseventa SET Descuento2 = " + descuentoGeneral + ", TipoDescuento2 = '" + tipoDescuento + "', Descuentos2 = ((subimporte/100)*"+descuentoGeneral+"), Total = (subimporte - ((subimporte/100)*"+descuentoGeneral+")), importe = (subimporte - ((subimporte/100)*"+descuentoGeneral+")) WHERE foliodocumento = '" + folioDocumento + "' AND id = " + id;
                     db.RegistroModificado(Instruccion);
                     totalDescuentos += Convert.ToDouble(db.DatoTablas("SELECT Descuentos2 FROM [Tabla]desgloseventa WHERE id = " + id, ""));
                 }                

@@ -1695,6 +1695,8 @@ namespace PelviVan.ucMDI
                                 if (Error == "")
                                     MostrarSnackBar("Se envio la venta a la impresora");
                                 else MostrarSnackBar(Error);
+                                // The PDF is what "reprint the last document" prints on an empty sale.
+                                await GuardarPDF(varFolioDocumento.Text, _NumeroCopias);
                             }
                             catch (Exception c)
                             {

@@ -477,7 +477,9 @@ namespace PelviVan.ucPopups
         public static string obtenerFolio(string TipoMovimiento = "Cobros")
         {
             ModeloSelvenix.clsSelvenix.clsFolios Folios = new ModeloSelvenix.clsSelvenix.clsFolios();
-            _folio = Folios.Consecutivo(TipoMovimiento, "Folio", "FechaCreacion", "", "", "", "", "");
+            // Numbered over the temporary folios, as clsFinanzas numbers each abono, so the
+            // receipt's first abono carries the group's folio.
+            _folio = Folios.Consecutivo(TipoMovimiento, "Folio", "FechaCreacion", "", "", "Folio LIKE 'TMP%'", "", "");
             if (App.SessionAplicacion == "WPF")
             {
                 _folio = "TMP" + _folio;

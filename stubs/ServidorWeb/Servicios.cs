@@ -184,7 +184,8 @@ namespace ServidorWeb
                         return Folio;
                     });
                 case "documentoventa":
-                    return Documento(Prefijo, Conjunto(Datos), "documentoventa", "desgloseventa", "impuestosventa", "V");
+                    string FolioVenta = Documento(Prefijo, Conjunto(Datos), "documentoventa", "desgloseventa", "impuestosventa", "V");
+                    return EnTransaccion((Acceso, Transaccion) => CreditoEjercido(Acceso, Transaccion, Prefijo, FolioVenta));
                 case "documentosalida":
                     return Documento(Prefijo, Conjunto(Datos), "documentosalida", "desglosesalida", "impuestossalida", "S");
                 case "cobros":
@@ -196,6 +197,9 @@ namespace ServidorWeb
                         string Grupo = Abonos.Columns.Contains("FolioGrupo") ? Abonos.Rows[0]["FolioGrupo"].ToString() : "";
                         BaseDatos.Insertar(Acceso, Transaccion, Prefijo + Accion, Abonos, new Dictionary<string, object>
                             { { "Folio", Folio }, { "FolioGrupo", Grupo == "" || Grupo.Contains("TMP") ? Folio : Grupo } });
+                        if (Accion == "cobros" && Abonos.Columns.Contains("FolioVentaCompra"))
+                            foreach (DataRow Abono in Abonos.Rows)
+                                CreditoEjercido(Acceso, Transaccion, Prefijo, Abono["FolioVentaCompra"].ToString());
                         return Folio;
                     });
                 case "clienteshuellas":
@@ -219,6 +223,7 @@ namespace ServidorWeb
                         {
                             BaseDatos.Ejecutar(Acceso, Transaccion, "DELETE FROM " + Prefijo + "documentoventa WHERE Folio = @p0", Venta["Folio"]);
                             BaseDatos.Insertar(Acceso, Transaccion, Prefijo + "documentoventa", Venta.Table.Clone().Rows.Add(Venta.ItemArray).Table, new Dictionary<string, object>());
+                            CreditoEjercido(Acceso, Transaccion, Prefijo, Venta["Folio"].ToString());
                         }
                         return "Actualizado";
                     });
@@ -258,6 +263,18 @@ namespace ServidorWeb
                 BaseDatos.Insertar(Acceso, Transaccion, Empresa + Impuestos, Datos.Tables["impuestos"], Renglones);
                 return Folio;
             });
+        }
+
+        /// <summary>
+        /// El crédito ejercido del cliente de la venta: el saldo de sus ventas no canceladas, con
+        /// FechaModificacionCredito de ahora, para que la siguiente descarga de clientes lo traiga.
+        /// </summary>
+        static string CreditoEjercido(SqlConnection Acceso, SqlTransaction Transaccion, string Prefijo, string FolioVenta)
+        {
+            BaseDatos.Ejecutar(Acceso, Transaccion, "UPDATE C SET CreditoEjercido = (SELECT ISNULL(SUM(V.Saldo), 0) FROM " + Prefijo + "documentoventa V " +
+                "WHERE V.ReceptorFacturacion = C.Codigo AND ISNULL(V.Estado, '') <> 'Cancelado'), FechaModificacionCredito = @p1 FROM " + Prefijo + "clientes C " +
+                "WHERE C.Codigo IN (SELECT ReceptorFacturacion FROM " + Prefijo + "documentoventa WHERE Folio = @p0)", FolioVenta, FechaEmpresa(Prefijo));
+            return FolioVenta;
         }
 
         static string EnTransaccion(Func<SqlConnection, SqlTransaction, string> Trabajo)

@@ -43,6 +43,16 @@ namespace PelviVan.Tests
         }
 
         [Fact]
+        public void El_ticket_imprime_el_descuento_de_los_articulos_y_el_general_por_separado()
+        {
+            DataSet Datos = new DataSet();
+            Tabla(Datos, "dtsDocumento", "SubImporte,DescuentoIndividual,DescuentoGeneral,Total", "100.0000", "10.0000", "4.5000", "85.5000");
+
+            Assert.Equal("10.00", Campo("Ticket", "[     DESCINDIV]", Datos).Trim());
+            Assert.Equal("4.50", Campo("Ticket", "[     DESCUENTO]", Datos).Trim());
+        }
+
+        [Fact]
         public void El_corte_lee_sus_tablas_sin_el_prefijo_dts()
         {
             DataSet Datos = new DataSet();

@@ -35,9 +35,11 @@ namespace ModeloOpravy.clsOpravy
                 Mensaje = "No se pudo registrar el abono " + Folio;
                 return;
             }
+            // FechaAbono del documento es cuándo cambió aquí su saldo: la sincronización vuelve a
+            // subir (SyncVentas.VentasAbonadas) y a descargar los documentos abonados desde entonces.
             if (FolioVentaCompra != "" && FolioVentaCompra != "0")
-                AD.RegistroModificado("UPDATE [Tabla]documento" + TipoDocumento + " SET Abonos = ISNULL(Abonos, 0) + @p1, Saldo = ISNULL(Saldo, 0) - @p1 " +
-                    "WHERE Folio = @p0", "", "", FolioVentaCompra, Numero(Abono));
+                AD.RegistroModificado("UPDATE [Tabla]documento" + TipoDocumento + " SET Abonos = ISNULL(Abonos, 0) + @p1, Saldo = ISNULL(Saldo, 0) - @p1, " +
+                    "FechaAbono = @p2 WHERE Folio = @p0", "", "", FolioVentaCompra, Numero(Abono), AD.FechaIngles());
         }
 
         static decimal Numero(string Texto)
