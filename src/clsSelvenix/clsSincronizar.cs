@@ -254,10 +254,12 @@ namespace PelviVan.clsSelvenix
                 App.SessionCargandoDatos = "";
             }
 
-            // The last-sync date is saved only when the final Error is empty. The date saved is
-            // the server's current date, not the local clock, so the next window matches server
-            // timestamps.
-            if (Error == "")
+            // The last-sync date is saved only when the final Error is empty and every table was
+            // downloaded: a download of some tables leaves the others behind that date, and the
+            // fingerprints changed here since that date are the ones the next upload sends. The
+            // date saved is the server's current date, not the local clock, so the next window
+            // matches server timestamps.
+            if (Error == "" && tablas == null)
             {
                 string Mensaje = "";
                 string strFechaActual = "";

@@ -142,6 +142,8 @@ namespace PelviVan.clsSelvenix
                 {
                     MessageBox.Show("Verificación incorrecta, Usuario no verificado");
                 }
+                // The dialog closes whatever the outcome, so the reader stops with it.
+                Stop();
                 btnCancelar.Command.Execute(null);
 
 
@@ -352,6 +354,7 @@ namespace PelviVan.clsSelvenix
 
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
+            Stop();
             App.SessionBotonDialogo = "";
         }
     }

@@ -61,7 +61,10 @@ namespace PelviVan.controllers
                 DataSet Datos = new DataSet();
                 Datos.ReadXml(new StringReader(Respuesta));
                 if (Datos.Tables.Count == 0) return;
-                AplicarRegistros(out Error, Datos.Tables.Contains(Tabla) ? Datos.Tables[Tabla] : Datos.Tables[0], TablaLocal, Empresa, Actualizar, ArtExis);
+                // Una huella cambiada aquí desde la última sincronización es la que la siguiente
+                // subida envía (HuellasModelo, HuellasUsuariosModelo): la descarga no la reemplaza.
+                string Pendientes = Tabla.EndsWith("huellas", StringComparison.OrdinalIgnoreCase) ? ad.DatoConfiguracion("UltimaSincronizacion", "", "") : "";
+                AplicarRegistros(out Error, Datos.Tables.Contains(Tabla) ? Datos.Tables[Tabla] : Datos.Tables[0], TablaLocal, Empresa, Actualizar, ArtExis, Pendientes);
             }
             catch (Exception ex)
             {
@@ -72,9 +75,10 @@ namespace PelviVan.controllers
 
         /// <summary>
         /// Escribe los registros descargados en la tabla local. La llave es la llave primaria de
-        /// la tabla local; solo se escriben las columnas que existen en las dos tablas.
+        /// la tabla local; solo se escriben las columnas que existen en las dos tablas. Con
+        /// Pendientes (una fecha), el registro local modificado desde esa fecha se conserva.
         /// </summary>
-        private void AplicarRegistros(out string Error, DataTable Descargados, string TablaLocal, string Empresa, bool Actualizar, bool ArtExis)
+        private void AplicarRegistros(out string Error, DataTable Descargados, string TablaLocal, string Empresa, bool Actualizar, bool ArtExis, string Pendientes = "")
         {
             Error = "";
             string ConsultaColumnas = "SELECT c.name AS Nombre, c.is_identity AS Identidad, " +
@@ -99,20 +103,21 @@ namespace PelviVan.controllers
             List<string> Campos = Comunes.Select(c => c["Nombre"].ToString())
                 .Where(c => !ArtExis || Llave.Contains(c) || c.StartsWith("Existencias") || c == "FechaModificacionExistencias").ToList();
             string Donde = " WHERE " + string.Join(" AND ", Llave.Select(c => "[" + c + "] = @p" + Campos.IndexOf(c)));
+            string Conservar = Pendientes == "" ? "" : " AND (FechaModificacion IS NULL OR FechaModificacion < @p" + Campos.Count + ")";
 
             foreach (DataRow Registro in Descargados.Rows)
             {
-                object[] Valores = Campos.Select(c => Registro[c]).ToArray();
+                object[] Valores = Campos.Select(c => Registro[c]).Concat(Pendientes == "" ? new object[0] : new object[] { Pendientes }).ToArray();
                 string Resultado;
                 if (ArtExis)
                     Resultado = ad.RegistroModificado("UPDATE " + TablaLocal + " SET " +
                         string.Join(", ", Campos.Where(c => !Llave.Contains(c)).Select(c => "[" + c + "] = @p" + Campos.IndexOf(c))) + Donde, "", Empresa, Valores);
                 else
                 {
-                    Resultado = ad.RegistroModificado("DELETE FROM " + TablaLocal + Donde, "", Empresa, Valores);
+                    Resultado = ad.RegistroModificado("DELETE FROM " + TablaLocal + Donde + Conservar, "", Empresa, Valores);
                     if (Resultado != null && Actualizar)
                         Resultado = ad.RegistroModificado((Identidad ? "SET IDENTITY_INSERT " + TablaLocal + " ON; " : "") +
-                            "INSERT INTO " + TablaLocal + " (" + string.Join(", ", Campos.Select(c => "[" + c + "]")) + ") VALUES (" +
+                            (Conservar == "" ? "" : "IF NOT EXISTS (SELECT * FROM " + TablaLocal + Donde + ") ") + "INSERT INTO " + TablaLocal + " (" + string.Join(", ", Campos.Select(c => "[" + c + "]")) + ") VALUES (" +
                             string.Join(", ", Campos.Select((c, i) => "@p" + i)) + ")" +
                             (Identidad ? "; SET IDENTITY_INSERT " + TablaLocal + " OFF" : ""), "", Empresa, Valores);
                 }

@@ -1,9 +1,11 @@
 // Plain stand-in for the fingerprint reader's SDK (namespaces DPFP, DPFP.Capture,
 // DPFP.Processing, DPFP.Verification, DPFP.Gui, DPFP.Gui.Enrollment), a device library that no
-// registry serves. It reads no real finger: while a capture runs, a small window offers the ten
-// fingers, and choosing one delivers a sample of that finger. A template made from a finger holds
-// its number, so it matches a sample of the same finger and no other, and keeps its bytes through
-// Serialize and DeSerialize. The enrollment control enrolls or deletes the finger that is chosen.
+// registry serves. It reads no real finger: it is one reader, whose window, shown while a capture
+// runs and without taking the focus, says whose hand is on it (one of a few persons) and offers
+// the ten fingers; choosing one delivers a sample of that person's finger to the capture started
+// last, if it still runs. A template made from a finger holds the person and the finger, so it
+// matches a sample of the same person's same finger and no other, and keeps its bytes through
+// Serialize and DeSerialize. The enrollment control enrolls or deletes the chosen person's finger.
 using System;
 using System.Drawing;
 using System.Text;
@@ -11,31 +13,34 @@ using System.Windows.Forms;
 
 namespace DPFP
 {
-    /// <summary>Lo que leyó el lector: el dedo elegido, del 1 al 10.</summary>
+    /// <summary>Lo que leyó el lector: la persona (desde 1) y su dedo, del 1 al 10.</summary>
     public class Sample
     {
-        internal int Dedo;
+        internal int Persona, Dedo;
     }
 
     public class FeatureSet
     {
-        internal int Dedo;
+        internal int Persona, Dedo;
     }
 
     public class Template
     {
         byte[] datos = new byte[0];
 
-        /// <summary>La plantilla del dedo, como la guarda el programa.</summary>
-        internal static Template DelDedo(int Dedo)
+        /// <summary>La plantilla del dedo de la persona, como la guarda el programa.</summary>
+        internal static Template DelDedo(int Persona, int Dedo)
         {
             Template Plantilla = new Template();
-            Plantilla.DeSerialize(Encoding.ASCII.GetBytes("Dedo " + Dedo));
+            Plantilla.DeSerialize(Encoding.ASCII.GetBytes("Persona " + Persona + " Dedo " + Dedo));
             return Plantilla;
         }
 
-        /// <summary>El dedo de la plantilla; 0 si no es de un dedo.</summary>
-        internal int Dedo => Encoding.ASCII.GetString(datos).StartsWith("Dedo ") && int.TryParse(Encoding.ASCII.GetString(datos).Substring(5), out int Dedo) ? Dedo : 0;
+        /// <summary>Si la plantilla es del mismo dedo de la misma persona que las características.</summary>
+        internal bool Coincide(FeatureSet Caracteristicas)
+        {
+            return Caracteristicas.Dedo > 0 && Encoding.ASCII.GetString(datos) == "Persona " + Caracteristicas.Persona + " Dedo " + Caracteristicas.Dedo;
+        }
 
         public void Serialize(ref byte[] data)
         {
@@ -48,11 +53,13 @@ namespace DPFP
         }
     }
 
-    /// <summary>Los nombres de los dedos, del 1 al 10.</summary>
+    /// <summary>Los nombres de los dedos, del 1 al 10, y las personas que pueden poner la mano.</summary>
     static class Dedos
     {
         public static readonly string[] Nombres = { "Pulgar derecho", "Índice derecho", "Medio derecho", "Anular derecho", "Meñique derecho",
             "Pulgar izquierdo", "Índice izquierdo", "Medio izquierdo", "Anular izquierdo", "Meñique izquierdo" };
+
+        public static readonly string[] Personas = { "Persona 1", "Persona 2", "Persona 3", "Persona 4" };
     }
 }
 
@@ -71,13 +78,16 @@ namespace DPFP.Capture
     }
 
     /// <summary>
-    /// Mientras captura muestra la ventana del lector; elegir un dedo avisa que se tocó el
-    /// lector, entrega la muestra de ese dedo y avisa que se retiró.
+    /// El lector es uno solo: mientras haya una captura muestra su ventana, sin quitar el foco al
+    /// programa. Elegir un dedo avisa a la captura iniciada al último, si aún captura, que se tocó
+    /// el lector, le entrega la muestra del dedo de la persona elegida y avisa que se retiró.
     /// </summary>
     public class Capture : IDisposable
     {
         const string NumeroSerie = "LECTOR-SIMULADO";
-        Form Ventana;
+        static VentanaLector Ventana;
+        static Capture Ultima;
+        static int Persona = 1;
 
         public EventHandler EventHandler { get; set; }
         public bool Capturando { get; private set; }
@@ -85,34 +95,94 @@ namespace DPFP.Capture
         public void StartCapture()
         {
             Capturando = true;
-            if (Ventana != null) return;
-            Ventana = new Form { Text = "Lector de huellas (simulado)", FormBorderStyle = FormBorderStyle.FixedToolWindow, TopMost = true,
-                ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, StartPosition = FormStartPosition.Manual,
-                Location = new Point(Screen.PrimaryScreen.WorkingArea.Right - 360, Screen.PrimaryScreen.WorkingArea.Bottom - 260) };
-            FlowLayoutPanel Botones = new FlowLayoutPanel { AutoSize = true, Width = 340, Padding = new Padding(4) };
-            for (int Dedo = 1; Dedo <= 10; Dedo++)
+            Ultima = this;
+            if (Ventana == null)
             {
-                Button Boton = new Button { Text = Dedos.Nombres[Dedo - 1], Width = 160, Height = 30, Tag = Dedo };
-                Boton.Click += (s, e) => Leer((int)((Button)s).Tag);
-                Botones.Controls.Add(Boton);
+                Ventana = new VentanaLector();
+                Ventana.FormClosed += (s, e) => Ventana = null;
+                Ventana.Show();
             }
-            Ventana.Controls.Add(Botones);
-            Ventana.FormClosed += (s, e) => Ventana = null;
-            Ventana.Show();
             EventHandler?.OnReaderConnect(this, NumeroSerie);
         }
 
-        void Leer(int Dedo)
+        /// <summary>La ventana del lector: la persona que pone la mano y sus diez dedos.</summary>
+        class VentanaLector : Form
         {
-            if (!Capturando || EventHandler == null) return;
-            EventHandler.OnFingerTouch(this, NumeroSerie);
-            EventHandler.OnComplete(this, NumeroSerie, new Sample { Dedo = Dedo });
-            EventHandler.OnFingerGone(this, NumeroSerie);
+            const int WS_EX_NOACTIVATE = 0x08000000, WM_MOUSEACTIVATE = 0x21, MA_NOACTIVATE = 3;
+            readonly Label[] Manos = new Label[Dedos.Personas.Length];
+
+            public VentanaLector()
+            {
+                Text = "Lector de huellas (simulado)";
+                FormBorderStyle = FormBorderStyle.FixedToolWindow;
+                TopMost = true;
+                ShowInTaskbar = false;
+                AutoSize = true;
+                AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                StartPosition = FormStartPosition.Manual;
+                Location = new Point(Screen.PrimaryScreen.WorkingArea.Right - 360, Screen.PrimaryScreen.WorkingArea.Bottom - 300);
+                FlowLayoutPanel Botones = new FlowLayoutPanel { AutoSize = true, Width = 340, Padding = new Padding(4) };
+                // Etiquetas y no botones: una etiqueta no toma el foco al elegirla.
+                for (int i = 0; i < Manos.Length; i++)
+                {
+                    Manos[i] = Tecla(Dedos.Personas[i], 78, i + 1, p => { Persona = p; Marcar(); });
+                    Botones.Controls.Add(Manos[i]);
+                }
+                Botones.SetFlowBreak(Manos[Manos.Length - 1], true);
+                for (int Dedo = 1; Dedo <= 10; Dedo++)
+                    Botones.Controls.Add(Tecla(Dedos.Nombres[Dedo - 1], 160, Dedo, Leer));
+                Controls.Add(Botones);
+                Marcar();
+            }
+
+            static Label Tecla(string Texto, int Ancho, int Valor, Action<int> Elegir)
+            {
+                Label Etiqueta = new Label { Text = Texto, Width = Ancho, Height = 30, BorderStyle = BorderStyle.FixedSingle,
+                    TextAlign = ContentAlignment.MiddleCenter, BackColor = SystemColors.Control, Cursor = Cursors.Hand };
+                Etiqueta.Click += (s, e) => Elegir(Valor);
+                return Etiqueta;
+            }
+
+            void Marcar()
+            {
+                for (int i = 0; i < Manos.Length; i++) Manos[i].BackColor = i + 1 == Persona ? SystemColors.Highlight : SystemColors.Control;
+            }
+
+            protected override bool ShowWithoutActivation => true;
+
+            protected override CreateParams CreateParams
+            {
+                get
+                {
+                    CreateParams Parametros = base.CreateParams;
+                    Parametros.ExStyle |= WS_EX_NOACTIVATE;
+                    return Parametros;
+                }
+            }
+
+            protected override void WndProc(ref Message m)
+            {
+                if (m.Msg == WM_MOUSEACTIVATE)
+                    m.Result = (IntPtr)MA_NOACTIVATE;
+                else
+                    base.WndProc(ref m);
+            }
+        }
+
+        static void Leer(int Dedo)
+        {
+            Capture Captura = Ultima;
+            if (Captura == null || !Captura.Capturando || Captura.EventHandler == null) return;
+            Captura.EventHandler.OnFingerTouch(Captura, NumeroSerie);
+            Captura.EventHandler.OnComplete(Captura, NumeroSerie, new Sample { Persona = Persona, Dedo = Dedo });
+            Captura.EventHandler.OnFingerGone(Captura, NumeroSerie);
         }
 
         public void StopCapture()
         {
             Capturando = false;
+            if (Ultima != this) return;
+            Ultima = null;
             Form Abierta = Ventana;
             if (Abierta == null) return;
             if (Abierta.InvokeRequired)
@@ -134,10 +204,10 @@ namespace DPFP.Processing
 
     public class FeatureExtraction
     {
-        /// <summary>Las características de la muestra: su dedo, con calidad buena.</summary>
+        /// <summary>Las características de la muestra: la persona y su dedo, con calidad buena.</summary>
         public void CreateFeatureSet(Sample Sample, DataPurpose Purpose, ref Capture.CaptureFeedback Feedback, ref FeatureSet Features)
         {
-            Features = new FeatureSet { Dedo = Sample?.Dedo ?? 0 };
+            Features = new FeatureSet { Persona = Sample?.Persona ?? 0, Dedo = Sample?.Dedo ?? 0 };
             Feedback = Features.Dedo > 0 ? Capture.CaptureFeedback.Good : Capture.CaptureFeedback.None;
         }
     }
@@ -152,10 +222,10 @@ namespace DPFP.Verification
             public bool Verified;
         }
 
-        /// <summary>Coincide la plantilla hecha con el mismo dedo de las características.</summary>
+        /// <summary>Coincide la plantilla hecha con el mismo dedo de la misma persona de las características.</summary>
         public void Verify(FeatureSet Features, Template Template, ref Result Result)
         {
-            Result.Verified = Features != null && Template != null && Features.Dedo > 0 && Template.Dedo == Features.Dedo;
+            Result.Verified = Features != null && Template != null && Template.Coincide(Features);
         }
     }
 }
@@ -173,22 +243,29 @@ namespace DPFP.Gui.Enrollment
     public delegate void OnSampleQualityHandler(object Control, string ReaderSerialNumber, int Finger, Capture.CaptureFeedback CaptureFeedback);
 
     /// <summary>
-    /// El panel de registro: un botón por dedo, marcado si está registrado. Elegir un dedo sin
-    /// registrar lo registra con su plantilla (OnEnroll); elegir uno registrado lo quita
-    /// (OnDelete). La máscara ya incluye el cambio cuando se avisa, y vuelve a su valor si quien
-    /// atiende el aviso responde Failure.
+    /// El panel de registro: la persona que pone la mano y un botón por dedo, marcado si está
+    /// registrado. Elegir un dedo sin registrar lo registra con la plantilla de ese dedo de la
+    /// persona (OnEnroll); elegir uno registrado lo quita (OnDelete). La máscara ya incluye el
+    /// cambio cuando se avisa, y vuelve a su valor si quien atiende el aviso responde Failure.
     /// </summary>
     public class EnrollmentControl : UserControl
     {
         const string NumeroSerie = "LECTOR-SIMULADO";
         readonly CheckBox[] Botones = new CheckBox[10];
-        int mascara;
+        int mascara, persona = 1;
 
         public EnrollmentControl()
         {
             FlowLayoutPanel Panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
-            Panel.Controls.Add(new Label { Text = "Elija el dedo que va a registrar o a quitar (lector simulado):", AutoSize = true });
+            Panel.Controls.Add(new Label { Text = "Elija la persona y el dedo que va a registrar o a quitar (lector simulado):", AutoSize = true });
             Panel.SetFlowBreak(Panel.Controls[0], true);
+            for (int i = 0; i < Dedos.Personas.Length; i++)
+            {
+                RadioButton Mano = new RadioButton { Text = Dedos.Personas[i], Checked = i == 0, AutoSize = true, Tag = i + 1 };
+                Mano.CheckedChanged += (s, e) => { if (((RadioButton)s).Checked) persona = (int)((RadioButton)s).Tag; };
+                Panel.Controls.Add(Mano);
+            }
+            Panel.SetFlowBreak(Panel.Controls[Panel.Controls.Count - 1], true);
             for (int Dedo = 1; Dedo <= 10; Dedo++)
             {
                 CheckBox Boton = new CheckBox { Text = Dedos.Nombres[Dedo - 1], Appearance = Appearance.Button, AutoCheck = false, Width = 150, Tag = Dedo };
@@ -231,7 +308,7 @@ namespace DPFP.Gui.Enrollment
                 OnSampleQuality?.Invoke(this, NumeroSerie, Dedo, DPFP.Capture.CaptureFeedback.Good);
                 OnFingerRemove?.Invoke(this, NumeroSerie, Dedo);
                 EnrolledFingerMask = mascara | Bit;
-                OnEnroll?.Invoke(this, Dedo, Template.DelDedo(Dedo), ref Estado);
+                OnEnroll?.Invoke(this, Dedo, Template.DelDedo(persona, Dedo), ref Estado);
                 if (Estado == EventHandlerStatus.Success) OnComplete?.Invoke(this, NumeroSerie, Dedo);
             }
             if (Estado == EventHandlerStatus.Failure) EnrolledFingerMask = Anterior;
