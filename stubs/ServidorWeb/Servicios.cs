@@ -185,7 +185,11 @@ namespace ServidorWeb
                     });
                 case "documentoventa":
                     string FolioVenta = Documento(Prefijo, Conjunto(Datos), "documentoventa", "desgloseventa", "impuestosventa", "V");
-                    return EnTransaccion((Acceso, Transaccion) => CreditoEjercido(Acceso, Transaccion, Prefijo, FolioVenta));
+                    return EnTransaccion((Acceso, Transaccion) =>
+                    {
+                        CreditoEjercido(Acceso, Transaccion, Prefijo, FolioVenta);
+                        return FolioVenta;
+                    });
                 case "documentosalida":
                     return Documento(Prefijo, Conjunto(Datos), "documentosalida", "desglosesalida", "impuestossalida", "S");
                 case "cobros":
@@ -269,12 +273,11 @@ namespace ServidorWeb
         /// El crédito ejercido del cliente de la venta: el saldo de sus ventas no canceladas, con
         /// FechaModificacionCredito de ahora, para que la siguiente descarga de clientes lo traiga.
         /// </summary>
-        static string CreditoEjercido(SqlConnection Acceso, SqlTransaction Transaccion, string Prefijo, string FolioVenta)
+        static void CreditoEjercido(SqlConnection Acceso, SqlTransaction Transaccion, string Prefijo, string FolioVenta)
         {
             BaseDatos.Ejecutar(Acceso, Transaccion, "UPDATE C SET CreditoEjercido = (SELECT ISNULL(SUM(V.Saldo), 0) FROM " + Prefijo + "documentoventa V " +
                 "WHERE V.ReceptorFacturacion = C.Codigo AND ISNULL(V.Estado, '') <> 'Cancelado'), FechaModificacionCredito = @p1 FROM " + Prefijo + "clientes C " +
                 "WHERE C.Codigo IN (SELECT ReceptorFacturacion FROM " + Prefijo + "documentoventa WHERE Folio = @p0)", FolioVenta, FechaEmpresa(Prefijo));
-            return FolioVenta;
         }
 
         static string EnTransaccion(Func<SqlConnection, SqlTransaction, string> Trabajo)
