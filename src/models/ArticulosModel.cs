@@ -14,15 +14,15 @@ namespace PelviVan.models
 
         public DataTable findByAttributes(string codigo)
         {
-            string uCodBarras = string.Format("AND (Codigo = '{0}' OR CodigoBarras = '{0}')", codigo);
+            string uCodBarras = "AND (Codigo = @p0 OR CodigoBarras = @p0)";
 
             string registrosConsultar = string.Format("SELECT {0} FROM [Tabla]{1} WHERE Estado='Activo' {2}", camposSeleccionados, tabla, uCodBarras);
-            return ad.RegistroConsultado(out error, registrosConsultar);
+            return ad.RegistroConsultado(out error, registrosConsultar, codigo);
         }
 
         public decimal obtenerPrecioFinal(DataTable Articulo, string precioPreferente, string codigoCliente)
         {
-            if (precioPreferente.IndexOf("Historico") > 0)
+            if (precioPreferente.IndexOf("Historico") >= 0)
             {
                 return 0;
             }

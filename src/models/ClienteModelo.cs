@@ -26,9 +26,9 @@ namespace PelviVan.models
         public DataTable buscarCliente(string codigo)
         {
             DataTable cliente = new DataTable();
-            string uCodigo = string.Format("Codigo = '{0}'", codigo);
+            string uCodigo = "Codigo = @p0";
             string registrosConsultar = string.Format("SELECT {0} FROM [Tabla]{1} WHERE {2}", camposSeleccionados, tabla, uCodigo);
-            cliente = ad.RegistroConsultado(out error, registrosConsultar);
+            cliente = ad.RegistroConsultado(out error, registrosConsultar, codigo);
 
             if (error != "")
             {                
@@ -40,8 +40,8 @@ namespace PelviVan.models
 
         public string cambiarPrecioPreferente(string codigoCliente, string pPreferente)
         {
-            string consulta = string.Format("UPDATE [Tabla]{0} SET PrecioPreferente = '{1}' WHERE Codigo = '{2}'", tabla, pPreferente, codigoCliente);
-            string getExeption = ad.RegistroModificado(consulta);
+            string consulta = string.Format("UPDATE [Tabla]{0} SET PrecioPreferente = @p0 WHERE Codigo = @p1", tabla);
+            string getExeption = ad.RegistroModificado(consulta, "", "", pPreferente, codigoCliente);
             if (getExeption == "")
             {
                 return  pPreferente;
@@ -55,8 +55,13 @@ namespace PelviVan.models
 
         public string obtenerPrecioPreferente(string codigoCliente)
         {
-            string consulta = string.Format("SELECT PrecioPreferente FROM [Tabla]{0} WHERE Codigo = '{1}'", tabla, codigoCliente);
-            DataTable cliente = ad.RegistroConsultado(out error, consulta);
+            string consulta = string.Format("SELECT PrecioPreferente FROM [Tabla]{0} WHERE Codigo = @p0", tabla);
+            DataTable cliente = ad.RegistroConsultado(out error, consulta, codigoCliente);
+            if (cliente == null || cliente.Rows.Count == 0)
+            {
+                logger.Error("Error obteniendo el PrecioPreferente, CodigoCliente {0} {1}", codigoCliente, error);
+                return "";
+            }
 
             return cliente.Rows[0]["PrecioPreferente"].ToString();
         }

@@ -27,8 +27,8 @@ namespace PelviVan.models
 
         public string buscarClienteDireccionAttr(string codigoCliente, string campoParaBuscar)
         {
-            string consulta = string.Format("SELECT {0} FROM [Tabla]{1} WHERE CodigoCliente = '{2}'", campoParaBuscar, tabla, codigoCliente);
-            DataTable clienteDireccion = ad.RegistroConsultado(out error, consulta);
+            string consulta = string.Format("SELECT [{0}] FROM [Tabla]{1} WHERE CodigoCliente = @p0", campoParaBuscar.Replace("]", "]]"), tabla);
+            DataTable clienteDireccion = ad.RegistroConsultado(out error, consulta, codigoCliente);
             if (clienteDireccion.Rows.Count > 0)
             {
                 string valor = clienteDireccion.Rows[0][campoParaBuscar].ToString();
@@ -38,8 +38,8 @@ namespace PelviVan.models
         }
         public string cambiarClienteDireccion(string codigoCliente, string campoParaActualizar, string valor)
         {
-            string consulta = string.Format("UPDATE [Tabla]{0} SET {1} = '{2}' WHERE CodigoCliente = '{3}'", tabla, campoParaActualizar, valor, codigoCliente);            
-            string getExeption = ad.RegistroModificado(consulta);            
+            string consulta = string.Format("UPDATE [Tabla]{0} SET [{1}] = @p0 WHERE CodigoCliente = @p1", tabla, campoParaActualizar.Replace("]", "]]"));
+            string getExeption = ad.RegistroModificado(consulta, "", "", valor, codigoCliente);            
             if (getExeption == "")
             {
                 return valor;

@@ -31,17 +31,17 @@ namespace PelviVan.models
         {
             string consulta = string.Format("SELECT MAX({0}) FROM [Tabla]{1}", camposSeleccionados, tabla);
             DataTable cantidadRegistros = ad.RegistroConsultado(out error, consulta);
-            if (cantidadRegistros.Rows.Count == 0)
+            if (cantidadRegistros.Rows[0][0] == DBNull.Value)
             {              
                 return "1";
             }
-            else return "";
+            else return (long.Parse(new string(cantidadRegistros.Rows[0][0].ToString().Where(char.IsDigit).ToArray())) + 1).ToString();
         }
 
         public bool actualizarAbonoTotalGrupo(String folio)
         {
-            string query = string.Format("UPDATE [Tabla]{0} SET abonoTotalGrupo = (SELECT SUM(abonoTotal) FROM [Tabla]{0} WHERE FolioGrupo = '{1}') WHERE FolioGrupo = '{1}'", tabla, folio);
-            string error = ad.RegistroModificado(query);            
+            string query = string.Format("UPDATE [Tabla]{0} SET abonoTotalGrupo = (SELECT SUM(abonoTotal) FROM [Tabla]{0} WHERE FolioGrupo = @p0) WHERE FolioGrupo = @p0", tabla);
+            string error = ad.RegistroModificado(query, "", "", folio);            
             if (error == "")
                 return true;
             else
@@ -53,8 +53,8 @@ namespace PelviVan.models
 
         public bool actualizarFolio(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]Cobros SET Folio='" + newFolio + "' WHERE Folio='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]Cobros SET Folio=@p0 WHERE Folio=@p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             if (error == "")
                 return true;
             else
@@ -66,8 +66,8 @@ namespace PelviVan.models
 
         public bool ActualizarFolioPago(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]pagos SET Folio='" + newFolio + "', FolioGrupo='" + newFolio + "' WHERE Folio='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]pagos SET Folio=@p0, FolioGrupo=@p0 WHERE Folio=@p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             if (error == "")
                 return true;
             else
@@ -79,8 +79,8 @@ namespace PelviVan.models
 
         public bool ActualizarFolioVentaCompra(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]Cobros SET FolioVentaCompra='" + newFolio + "' WHERE FolioVentaCompra='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]Cobros SET FolioVentaCompra=@p0 WHERE FolioVentaCompra=@p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             if (error == "")
                 return true;
             else
@@ -88,8 +88,8 @@ namespace PelviVan.models
         }
         public bool actualizarFolioGrupo(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]Cobros SET FolioGrupo = '" + newFolio + "' WHERE FolioGrupo = '" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]Cobros SET FolioGrupo = @p0 WHERE FolioGrupo = @p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             if (error == "")
                 return true;
             else

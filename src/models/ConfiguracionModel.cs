@@ -33,8 +33,8 @@ namespace PelviVan.models
 
         public bool obtenerConfiguracionCheckbox(string dato, string referencia = referenciaDefault, string usuario = usuarioDefault)
         {
-            string consulta = string.Format("SELECT Valor FROM [Tabla]{0} WHERE Dato = '{1}' AND Referencia = '{2}' AND Usuario = '{3}'", tabla, dato, referencia, usuario);
-            DataTable configuracionUsuario = ad.RegistroConsultado(out error, consulta);
+            string consulta = string.Format("SELECT Valor FROM [Tabla]{0} WHERE Dato = @p0 AND Referencia = @p1 AND Usuario = @p2", tabla);
+            DataTable configuracionUsuario = ad.RegistroConsultado(out error, consulta, dato, referencia, usuario);
             if (configuracionUsuario != null)
             {
                 if (configuracionUsuario.Rows.Count > 0)
@@ -50,8 +50,8 @@ namespace PelviVan.models
 
         public bool editarConfiguracionCheckbox(string valor, string dato, string referencia = referenciaDefault, string usuario = usuarioDefault)
         {
-            string query = string.Format("UPDATE [Tabla]{0} SET Valor='{1}' WHERE Dato='{2}' AND Referencia='{3}' AND Usuario='{4}'", tabla, valor, dato, referencia, usuario);
-            string error = ad.RegistroModificado(query);
+            string query = string.Format("UPDATE [Tabla]{0} SET Valor=@p0 WHERE Dato=@p1 AND Referencia=@p2 AND Usuario=@p3", tabla);
+            string error = ad.RegistroModificado(query, "", "", valor, dato, referencia, usuario);
             
             //if there is no error, the configuration return the new value
             if (error == "")
@@ -79,8 +79,8 @@ namespace PelviVan.models
 
         public string obtenerConfiguracionNoBoleana(string dato, string referencia = referenciaDefault, string usuario = usuarioDefault)
         {            
-            string consulta = string.Format("SELECT Valor FROM [Tabla]{0} WHERE Dato = '{1}' AND Referencia = '{2}' AND Usuario = '{3}'", tabla, dato, referencia, usuario);
-            DataTable configuracionUsuario = ad.RegistroConsultado(out error, consulta);
+            string consulta = string.Format("SELECT Valor FROM [Tabla]{0} WHERE Dato = @p0 AND Referencia = @p1 AND Usuario = @p2", tabla);
+            DataTable configuracionUsuario = ad.RegistroConsultado(out error, consulta, dato, referencia, usuario);
             if (configuracionUsuario != null)
             {
                 try
@@ -98,8 +98,8 @@ namespace PelviVan.models
 
         public string editarConfiguracionNoBoleana(string valor, string dato, string referencia = referenciaDefault, string usuario = usuarioDefault)
         {
-            string query = string.Format("UPDATE [Tabla]{0} SET Valor='{1}' WHERE Dato='{2}' AND Referencia='{3}' AND Usuario='{4}'", tabla, valor, dato, referencia, usuario);
-            string error = ad.RegistroModificado(query);
+            string query = string.Format("UPDATE [Tabla]{0} SET Valor=@p0 WHERE Dato=@p1 AND Referencia=@p2 AND Usuario=@p3", tabla);
+            string error = ad.RegistroModificado(query, "", "", valor, dato, referencia, usuario);
 
             //if there is no error, the configuration return the new value
             if (error == "")

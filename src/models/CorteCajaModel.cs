@@ -31,16 +31,16 @@ namespace PelviVan.models
 
         public DataTable obtenerCaja(string folio)
         {
-            string consulta = string.Format("SELECT {0} FROM [Tabla]{1} WHERE Folio = '{2}'", camposSeleccionados, tabla, folio);
+            string consulta = string.Format("SELECT {0} FROM [Tabla]{1} WHERE Folio = @p0", camposSeleccionados, tabla);
            
-            DataTable caja = ad.RegistroConsultado(out error, consulta);
+            DataTable caja = ad.RegistroConsultado(out error, consulta, folio);
             return caja;
         }
 
         public DataTable obtenerCajaFolio(String Folio)
         {
-            string consulta = "SELECT * FROM [Tabla]cortecaja WHERE Folio = '" + Folio + "'";
-            DataTable caja = ad.RegistroConsultado(out error, consulta);
+            string consulta = "SELECT * FROM [Tabla]cortecaja WHERE Folio = @p0";
+            DataTable caja = ad.RegistroConsultado(out error, consulta, Folio);
             return caja;
         }
 
@@ -96,16 +96,16 @@ namespace PelviVan.models
         public bool actualizarFolio(string oldFolio, string newFolio)
         {
             String fecha = ad.FechaActual();
-            string query = "UPDATE [Tabla]CorteCaja SET Folio='" + newFolio + "' WHERE Folio='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
-             query = "UPDATE [Tabla]cortemontos SET FolioCorte='" + newFolio + "' WHERE FolioCorte='" + oldFolio + "'";
-             error = ad.RegistroModificado(query);
-             query = "UPDATE [Tabla]cobros SET FolioCaja='" + newFolio + "' WHERE FolioCaja='" + oldFolio + "'";
-             error = ad.RegistroModificado(query);
-             query = "UPDATE [Tabla]pagos SET FolioCaja='" + newFolio + "' WHERE FolioCaja='" + oldFolio + "'";
-             error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]CorteCaja SET Folio=@p0 WHERE Folio=@p1";
+            bool correcto = ad.RegistroModificado(query, "", "", newFolio, oldFolio) == "";
+             query = "UPDATE [Tabla]cortemontos SET FolioCorte=@p0 WHERE FolioCorte=@p1";
+             correcto &= ad.RegistroModificado(query, "", "", newFolio, oldFolio) == "";
+             query = "UPDATE [Tabla]cobros SET FolioCaja=@p0 WHERE FolioCaja=@p1";
+             correcto &= ad.RegistroModificado(query, "", "", newFolio, oldFolio) == "";
+             query = "UPDATE [Tabla]pagos SET FolioCaja=@p0 WHERE FolioCaja=@p1";
+             correcto &= ad.RegistroModificado(query, "", "", newFolio, oldFolio) == "";
             
-            if (error == "")
+            if (correcto)
                 return true;
             else
             {                

@@ -27,16 +27,16 @@ namespace PelviVan.models
         public DataTable obtenerCorteMonto(string folioDocumento)
         {
             string exeption = "";
-            string sql = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioCorte = '{1}'", tabla, folioDocumento);
-            DataTable resultado = ad.RegistroConsultado(out exeption, sql);
+            string sql = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioCorte = @p0", tabla);
+            DataTable resultado = ad.RegistroConsultado(out exeption, sql, folioDocumento);
             if (exeption != "") logger.Error(exeption, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
             return resultado;
         }
 
         public bool actualizarCorteMontos(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]CorteMontos SET FolioCorte = '" + newFolio + "' WHERE FolioCorte = '" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]CorteMontos SET FolioCorte = @p0 WHERE FolioCorte = @p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
 
             if (error == "")
                 return true;

@@ -29,8 +29,8 @@ namespace PelviVan.models
 
         public bool actualizarDocumentoFolio(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]DocumentoSalida SET Folio='" + newFolio + "', FolioSalidaEntrada='" + newFolio + "' WHERE Folio='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]DocumentoSalida SET Folio=@p0, FolioSalidaEntrada=@p0 WHERE Folio=@p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             if (error == "")
                 return true;
             else

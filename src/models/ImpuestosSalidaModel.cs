@@ -17,9 +17,9 @@ namespace PelviVan.models
         public DataTable ObtenerImpuestos(string folioDocumento)
         {
 
-            string consulta = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioDocumento = '{1}'", tabla, folioDocumento);
+            string consulta = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioDocumento = @p0", tabla);
             string error = "";
-            DataTable Tabla = ad.RegistroConsultado(out error, consulta);
+            DataTable Tabla = ad.RegistroConsultado(out error, consulta, folioDocumento);
             if (error != "") logger.Error(error, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
 
             return Tabla;
@@ -27,8 +27,8 @@ namespace PelviVan.models
 
         public bool actualizarImpuestos(string oldFolio, string newFolio)
         {
-            string query = "UPDATE [Tabla]ImpuestosSalida SET FolioDocumento='" + newFolio + "' WHERE FolioDocumento='" + oldFolio + "'";
-            string error = ad.RegistroModificado(query);
+            string query = "UPDATE [Tabla]ImpuestosSalida SET FolioDocumento=@p0 WHERE FolioDocumento=@p1";
+            string error = ad.RegistroModificado(query, "", "", newFolio, oldFolio);
             // if error return false 
             if (error == "")
                 return true;
