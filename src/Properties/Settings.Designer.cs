@@ -77,5 +77,23 @@ namespace PelviVan.Properties {
                 return ((string)(this["ServidorFTP"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("usuario@servidor.example")]
+        public string UsuarioFTP {
+            get {
+                return ((string)(this["UsuarioFTP"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("FTP_PASSWORD")]
+        public string ContrasenaFTP {
+            get {
+                return ((string)(this["ContrasenaFTP"]));
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace PelviVan.clsSelvenix
                 //Indicamos el tipo de metodo que queremos utilizar, En este caso Stor = subir archvo
                 ftpWebRequest.Method = "STOR";
                 //Indicamos nuestros credenciales para accesar al servidor FTP
-                ftpWebRequest.Credentials = new NetworkCredential("usuario@servidor.example", "FTP_PASSWORD");
+                ftpWebRequest.Credentials = new NetworkCredential(Properties.Settings.Default.UsuarioFTP, Properties.Settings.Default.ContrasenaFTP);
                 //Indicamos el canal de datos para por donde se transferiran los archivos hacia el servidor FTP
                 ftpWebRequest.UsePassive = true;
                 //indicamos el tipo de transferencia que deseas hacer
