@@ -1236,8 +1236,8 @@ namespace PelviVan
         {
             try
             {
-                // While another load is running nothing is synced, and verBoton and verProgreso
-                // keep the values the caller set.
+                // While another load is running nothing is synced, and the button and the
+                // progress bar are shown as before the click.
                 if (App.SessionCargandoDatos == "")
                 {
                     await Task.Run(() =>
@@ -1282,11 +1282,18 @@ namespace PelviVan
                         }
                     });
                 }
-                else MessageBox.Show(App.SessionCargandoDatos + "... espere unos segundos.");
+                else
+                {
+                    MessageBox.Show(App.SessionCargandoDatos + "... espere unos segundos.");
+                    verBoton = true;
+                    verProgreso = false;
+                }
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "winMaster.SincronizarDatos");
+                verBoton = true;
+                verProgreso = false;
             }
         }
         /// <summary>
@@ -2137,11 +2144,14 @@ namespace PelviVan
         {
             try
             {
-                // The articles, their taxes and series are deleted before the sync. If the sync is
-                // refused because another load is running, these tables stay empty.
-                ad.RegistroModificado("DELETE FROM [Tabla]articulos","","");
-                ad.RegistroModificado("DELETE FROM [Tabla]articulosimpuestos", "", "");
-                ad.RegistroModificado("DELETE FROM [Tabla]series", "", "");
+                // The articles, their taxes and series are deleted before the sync, only when the
+                // sync can run: no other load running and internet reachable.
+                if (App.SessionCargandoDatos == "" && hayInternet())
+                {
+                    ad.RegistroModificado("DELETE FROM [Tabla]articulos","","");
+                    ad.RegistroModificado("DELETE FROM [Tabla]articulosimpuestos", "", "");
+                    ad.RegistroModificado("DELETE FROM [Tabla]series", "", "");
+                }
                 await SincronizarDatos();
             }
             catch (Exception ex)

@@ -440,12 +440,13 @@ namespace PelviVan.ucMDI
                 Error = ex.Message;
             }
         }
-        private void DatosClientesSeleccionados(out string Error)
+        private void DatosClientesSeleccionados(out string Error, bool AbrirSelector = true)
         {
             Tabla = Salida.ListadoClientesSeleccionados(out Error);
             // The client picker opens only when the selection list failed or is empty and the last
             // dialog was not accepted, which avoids reopening it right after a confirmed choice.
-            if ((Error != "" || Tabla.Rows.Count == 0) && App.SessionBotonDialogo != "Aceptar")
+            // The picker itself refreshes the list without opening itself again.
+            if ((Error != "" || Tabla.Rows.Count == 0) && App.SessionBotonDialogo != "Aceptar" && AbrirSelector)
             {
                 SeleccionarCliente();
             }
@@ -709,7 +710,7 @@ namespace PelviVan.ucMDI
 
 
                 LlenarDesglose(out Error, "Salida");
-                DatosClientesSeleccionados(out Error);
+                DatosClientesSeleccionados(out Error, false);
             }
             catch (Exception ex)
             {
@@ -1337,6 +1338,13 @@ namespace PelviVan.ucMDI
                             cmbTipoDescuento.Text, Convert.ToBoolean(SeleccionCliente.Acumular__Venta__Checkbox.IsChecked), Convert.ToBoolean(SeleccionCliente.CapturarPreferido___Compra__Checkbox.IsChecked), "", 0,
                             Convert.ToBoolean(SeleccionCliente.InventarioArticulos__Invetario__Checkbox.IsChecked), PrecioAsignado.Text,
                             null, "", 0, false, "0", 0, "", "Guardar", ucCobro.obtenerPuntos());
+                        // A document that was not saved is not charged.
+                        if (Error != "")
+                        {
+                            MostrarSnackBar(Error);
+                            Cobrando = false;
+                            return;
+                        }
 
 
 
@@ -1452,7 +1460,8 @@ namespace PelviVan.ucMDI
                         }
                         catch (Exception ex)
                         {
-                            Console.WriteLine(ex);
+                            logger.Error(ex, "ucDocSalidas.CobrarDocumento.Cobro");
+                            MostrarSnackBar("Error al cobrar el documento: " + ex.Message);
                         }
 
                         DatosClientesSeleccionados(out Error);

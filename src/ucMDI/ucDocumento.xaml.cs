@@ -483,13 +483,15 @@ namespace PelviVan.ucMDI
                         FechaPrometido = Convert.ToDateTime(App.SessionValoresDocumento[17]).ToString("yyyy-MM-dd HH:mm:ss");
                         varNombreValidacion.Text = App.SessionValoresDocumento[18];
                         // Asks about repricing only when the newly chosen price list differs from
-                        // the one shown and the sale already has lines. Otherwise the client
-                        // change is just saved.
+                        // the one shown and the sale already has lines. Otherwise, or when the
+                        // repricing is declined, the client change is just saved.
+                        bool CambiarPrecios = false;
                         if (precioPreferente != precioAsigado && gridDesglose.Items.Count > 0)
                         {
                             ucPopupPregunta preguntaPrecio = new ucPopupPregunta("Se ha cambiado el precio preferente, ¿Deseas cambiar el precio de los articulos al precio asigado?");
                             await DialogHostEx.ShowDialog(this, preguntaPrecio);
-                            if (App.SessionBotonDialogo == "Aceptar")//CAMBIO DE PRECIOS A LOS ARTICULOS EN EL DESGLOSE.
+                            CambiarPrecios = App.SessionBotonDialogo == "Aceptar";
+                            if (CambiarPrecios)//CAMBIO DE PRECIOS A LOS ARTICULOS EN EL DESGLOSE.
                             {
                                 clsDocumentoVenta DocumentoVenta = new clsDocumentoVenta();
                                 // Each line is re-added under its existing Id (idDesglose) with
@@ -558,7 +560,7 @@ namespace PelviVan.ucMDI
                                 }
                             }
                         }      
-                        else
+                        if (!CambiarPrecios)
                         {
                             App.SessionValoresDocumento[3] = precioPreferente;
                             _SessionValoresDocumento = App.SessionValoresDocumento;
@@ -1626,6 +1628,13 @@ namespace PelviVan.ucMDI
                     Convert.ToBoolean(SeleccionCliente.CapturarPreferido___Compra__Checkbox.IsChecked), "", 0,
                     Convert.ToBoolean(SeleccionCliente.InventarioArticulos__Invetario__Checkbox.IsChecked),
                     PrecioAsignado.Text, null, "", 0, false, "0", 0, "", "Guardar", ucCobro.obtenerPuntos()); //Acabar Guardado de documento envía al modelo!!!
+                    // A document that was not saved is not charged.
+                    if (Error != "")
+                    {
+                        MostrarSnackBar(Error);
+                        Cobrando = false;
+                        return;
+                    }
                     try
                     {
                         if (CobrosCrear == "1")
@@ -1717,7 +1726,8 @@ namespace PelviVan.ucMDI
                     }    
                     catch (Exception c)
                     {
-                        Console.WriteLine(c);
+                        logger.Error(c, "ucDocumento.CobrarDocumento.Cobro");
+                        MostrarSnackBar("Error al cobrar la venta: " + c.Message);
                     }
                     // After each completed sale the counter client is loaded again.
                     DatosClienteSeleccionado(out Error, "", "", "");

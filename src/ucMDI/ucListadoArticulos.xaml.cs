@@ -401,13 +401,13 @@ namespace PelviVan.ucMDI
             try
             {
                 // This is reset first, so text that doesn't parse, or that overflows Int16 (above
-                // 32767), leaves the page at 1.
+                // 32767), leaves the page at 1 without reloading, and the box as the user left it.
                 Pagina = 1;
                 Pagina = Convert.ToInt16(this.txtNumPag.Text);
             }
             catch
             {
-
+                return;
             }
             // An out-of-range number is left in the box without reloading. Pagina still holds that
             // value, though, until the next valid change.

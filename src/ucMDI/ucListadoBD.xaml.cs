@@ -174,8 +174,9 @@ namespace PelviVan.ucMDI
                 DataRowView registroColumnas = (DataRowView)gridBD.SelectedItems[i];
                 String precioArray;
                 String NombreTabla = Convert.ToString(registroColumnas.Row.ItemArray[0]);
-                String CatalogoTabla = Convert.ToString(registroColumnas.Row.ItemArray[1]);
-                String TablaOriginal = Convert.ToString(registroColumnas.Row.ItemArray[2]);
+                // A query of fewer than three columns leaves the missing ones empty.
+                String CatalogoTabla = registroColumnas.Row.ItemArray.Length > 1 ? Convert.ToString(registroColumnas.Row.ItemArray[1]) : "";
+                String TablaOriginal = registroColumnas.Row.ItemArray.Length > 2 ? Convert.ToString(registroColumnas.Row.ItemArray[2]) : "";
                 precioArray = Convert.ToString(registroColumnas.Row.ItemArray[hayPrecio ? IndiceColumnaPrecio : 0]);
                 ElementosSeleccionados[i, 0] = NombreTabla;
                 ElementosSeleccionados[i, 1] = CatalogoTabla;
@@ -222,6 +223,8 @@ namespace PelviVan.ucMDI
         {
             if (inicio)
             {
+                // An empty box, or one that holds no page number, keeps the last page.
+                if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
                 if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
                 if (Pagina != "" && Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
@@ -233,7 +236,7 @@ namespace PelviVan.ucMDI
 
         private void btn_Sig_Click(object sender, RoutedEventArgs e)
         {
-            if (Convert.ToInt16(Pagina) < Convert.ToInt16(LimitePagina))
+            if (Convert.ToInt16(Pagina) < Convert.ToInt16(lbDivPag.Content.ToString()))
             {
                 txtNumPag.Text = Convert.ToString(Convert.ToInt16(Pagina) + 1);
             }

@@ -185,7 +185,8 @@ namespace PelviVan.ucMDI
             // Contains matches both "Capturando Huella", set when a capture starts, and
             // "Capturando Huellas", set when the panel opens. So the prompt appears whenever
             // unsaved work may exist.
-            if (App.SessionCargandoDatos.Contains("Capturando Huella"))
+            // Re-selecting the previous row after a refused discard asks nothing.
+            if (App.SessionCargandoDatos.Contains("Capturando Huella") && gridClientes.SelectedIndex != elementoSelect)
             {
                 ucPopupPregunta aviso = new ucPopups.ucPopupPregunta(
                     ("Aún no se ha guardado las huellas, ¿Desea descartalas?"));
@@ -205,8 +206,8 @@ namespace PelviVan.ucMDI
                     // Rejecting the discard re-selects the previous row. CambioCliente is set to
                     // false so the selection change this causes does not reload the mask for
                     // another client.
-                    gridClientes.SelectedItem = elementoSelect;
                     CambioCliente = false;
+                    gridClientes.SelectedIndex = elementoSelect;
                     return;
                 }
             }
@@ -378,6 +379,14 @@ namespace PelviVan.ucMDI
                 // matches the Mascara column against this value.
                 MascaraIndividual = Mask - Enroll.EnrolledFingerMask;
                 Mask = Enroll.EnrolledFingerMask;
+                // A finger captured since the last save leaves the captures to be saved.
+                int Indice = Array.IndexOf(Mascaras, MascaraIndividual, 0, numElemento);
+                if (Indice >= 0)
+                {
+                    Array.Copy(Huellas, Indice + 1, Huellas, Indice, numElemento - Indice - 1);
+                    Array.Copy(Mascaras, Indice + 1, Mascaras, Indice, numElemento - Indice - 1);
+                    numElemento--;
+                }
                 ExchangeData(true); // from screen to data model
                 // The delete is written to the database right away as a status change. It does not
                 // wait for Guardar.
@@ -495,6 +504,9 @@ namespace PelviVan.ucMDI
 
         private void Btn_Cancelar(object sender, RoutedEventArgs e)
         {
+            // The captures are discarded, and the next row selection loads its client.
+            numElemento = 0;
+            CambioCliente = true;
             expHuella.IsExpanded = false;
             expHuella.IsEnabled = false;
             App.SessionCargandoDatos = "";
@@ -532,12 +544,14 @@ namespace PelviVan.ucMDI
         {
             if (inicio == true)
             {
+                // An empty box, or one that holds no page number, keeps the last page, so the user
+                // can clear it while typing.
+                if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
                 // Changing txtNumPag.Text below calls this handler again, which reloads the list
                 // for the clamped page.
                 if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
-                // An empty box is skipped so the user can clear it while typing. A number past the
-                // last page is reset to the last page.
+                // A number past the last page is reset to the last page.
                 if (Pagina != "" && Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
                 {
                     txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));

@@ -326,8 +326,8 @@ namespace PelviVan.ucMDI
                         def = rows.Row.ItemArray[2].ToString();
 
                     // Column 2 of each selected row is compared with the first selected row.
-                    // Charging is only allowed to proceed when puedoCobrar is true.
-                    puedoCobrar = def == rows.Row.ItemArray[2].ToString();
+                    // Charging is only allowed to proceed when every row matches.
+                    puedoCobrar = (i == 0 || puedoCobrar) && def == rows.Row.ItemArray[2].ToString();
                     ElementosSeleccionados[i] = rowString;
                 }
                 // Only the balance is accumulated in the loop. Subtotal, discount and quantity are
@@ -513,10 +513,12 @@ namespace PelviVan.ucMDI
         {
             if (inicio)
             {
+                // An empty box, or one that holds no page number, is allowed while the user is
+                // typing: it keeps the last page and does not reload.
+                if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
                 if (Pagina != "") LlenarListado(txtBuscarElemento.Text, filtroNotas(Configuracion.obtenerConfiguracionNoBoleana("FiltrarPor", "Venta", "")));
-                // A page number above the page count is brought back to the last page. An empty
-                // box is allowed while the user is typing and does not reload.
+                // A page number above the page count is brought back to the last page.
                 if (Pagina != "" &&  Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString())) txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
             }
         }
