@@ -35,6 +35,7 @@ namespace PelviVan.controllers
             string cierreEtiqueta = "";
             string folio = "";
             string serializedData = "";
+            int Subidas = 0;
             for (int i = 0; i < cajas.Rows.Count; i++)
             {
                 DataTable cortemontos = CorteModel.obtenerCorteMonto(cajas.Rows[i]["Folio"].ToString());
@@ -57,36 +58,36 @@ namespace PelviVan.controllers
                         serializedData = sw.ToString();
                         serializedData = serializarBase64(serializedData);
                         folio = cajas.Rows[i]["Folio"].ToString();
-                        cierreEtiqueta = ad.wsDescargaXml(out Error, "SubirDatos", "", App.SessionCurrentUser
+                        cierreEtiqueta = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
                             , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
                         // The reply is stored as returned, without deserializarBase64.
                         if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
                         {
                             CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
-                            // Runs after the folio update. Local cortemontos data is cleared only
-                            // once no shift is still active.
-                            if (!CajaModel.CajasActivas()) CorteModel.BorrarDatos();
+                            Subidas++;
                         }
-                        else Error = cierreEtiqueta;
+                        else Error += cierreEtiqueta;
 
                     }
                     catch
                     {
                         string datosVerificadosApertura = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, serializedData, app);
-                        Error = datosVerificadosApertura;
+                        Error += datosVerificadosApertura;
                     }
 
 
                 }
                 else
                 {
-                    // A later shift's wsDescargaXml call can overwrite this message.
-                    Error = "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
+                    Error += "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
                 }
 
 
 
             }
+            // Once every closed shift is uploaded, the local data is cleared if no shift is still
+            // active.
+            if (Subidas > 0 && Subidas == cajas.Rows.Count && !CajaModel.CajasActivas()) CorteModel.BorrarDatos();
             return Error;
         }
 
@@ -124,26 +125,26 @@ namespace PelviVan.controllers
                         serializedData = sw.ToString();
                         serializedData = serializarBase64(serializedData);
                         folio = cajas.Rows[i]["Folio"].ToString();
-                        cierreEtiqueta = ad.wsDescargaXml(out Error, "SubirDatos", "", App.SessionCurrentUser
+                        cierreEtiqueta = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
                             , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
                         if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
                         {
                             CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
                         }
-                        else Error = cierreEtiqueta;
+                        else Error += cierreEtiqueta;
 
                     }
                     catch
                     {
                         string datosVerificadosApertura = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, serializedData, app);
-                        Error = datosVerificadosApertura;
+                        Error += datosVerificadosApertura;
                     }
 
 
                 }
                 else
                 {
-                    Error = "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
+                    Error += "Error: Esta caja no tiene corte montos " + cajas.Rows[i]["Folio"].ToString();
                 }
 
 

@@ -31,7 +31,7 @@ namespace PelviVan.controllers
                 for (int i = 0; i < cobros.Rows.Count; i++)
                 {
                     DataTable tblCobros = new DataTable();
-                    tblCobros = ad.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cobros WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                    tblCobros = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]cobros WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                     DataSet dataCobros = new DataSet();
                     dataCobros.Tables.Add(tblCobros);
                     dataCobros.Tables[0].TableName = "cobros";
@@ -46,7 +46,7 @@ namespace PelviVan.controllers
                     string xmlData = "";
                     try
                     {
-                        xmlData = ad.wsDescargaXml(out Error, "SubirDatos", "",
+                        xmlData = ad.wsDescargaXml(out _, "SubirDatos", "",
                         App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, fornmatedAction, "", serializedDataCobros);
 
                         folio = deserializarBase64(xmlData);
@@ -69,20 +69,20 @@ namespace PelviVan.controllers
                     {
                         ad.RegistroModificado("DELETE FROM [Tabla]cobros WHERE Folio = '" + folioCobro.Replace("'", "''") + "'", "", "");
                     }
-                    else Error = folio;
+                    else Error += folio;
                 }
             }
             catch (Exception ex)
             {
-                Error = ex.Message;
+                Error += ex.Message;
             }
 
             return Error;
         }
 
         /// <summary>
-        /// Uploads pagos whose folio contains "TMP" and are not "Cancelado". A row is picked up
-        /// again until its folio no longer contains "TMP".
+        /// Uploads once each folio of the pagos whose folio contains "TMP" and are not "Cancelado".
+        /// A folio is picked up again until it no longer contains "TMP".
         /// </summary>
         public string SubirPagos()
         {
@@ -91,13 +91,13 @@ namespace PelviVan.controllers
             string Error = "";
             try
             {
-                string buscar = "SELECT * FROM [Tabla]pagos WHERE Folio LIKE '%TMP%'"+" AND Estado <> 'Cancelado'";
+                string buscar = "SELECT DISTINCT Folio FROM [Tabla]pagos WHERE Folio LIKE '%TMP%'"+" AND Estado <> 'Cancelado'";
                 cobros = ad.RegistroConsultado(out Error, buscar);
                 for (int i = 0; i < cobros.Rows.Count; i++)
                 {
                     DataTable tblPagos = new DataTable();
                     // This query has no Estado filter, so every row with this folio is sent.
-                    tblPagos = ad.RegistroConsultado(out Error, "SELECT * FROM [Tabla]pagos WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                    tblPagos = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]pagos WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                     DataSet dataCobros = new DataSet();
                     dataCobros.Tables.Add(tblPagos);
                     dataCobros.Tables[0].TableName = "pagos";
@@ -113,7 +113,7 @@ namespace PelviVan.controllers
 
                     try
                     {
-                        xmlData = ad.wsDescargaXml(out Error, "SubirDatos", "",
+                        xmlData = ad.wsDescargaXml(out _, "SubirDatos", "",
                         App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, fornmatedAction, "", serializedDataPagos);
                         folio = deserializarBase64(xmlData);
                     }
@@ -124,16 +124,18 @@ namespace PelviVan.controllers
                         App.SessionCargandoDatos = "";
                     }
 
+                    // An empty reply is treated as a failure.
+                    if (folio == "") folio = "Error: No se pudo guardar el pago o no se pudo obtener el Folio";
                     if (!folio.Contains("Error") && !folio.Contains("error"))
                     {
                         cobroModel.ActualizarFolioPago(folioPago, folio);
                     }
-                    else Error = folio;
+                    else Error += folio;
                 }
             }
             catch (Exception ex)
             {
-                Error = ex.Message;
+                Error += ex.Message;
             }
 
             return Error;

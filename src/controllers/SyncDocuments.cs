@@ -56,8 +56,7 @@ namespace PelviVan.controllers
              }
             catch (Exception objError)
             {
-                // Bad base64 yields an empty string, which passes the callers' "Error" text
-                // checks.
+                // Bad base64 yields an empty string, which the callers take as a failed upload.
                 logger.Error(objError, "Error desserealizando el Folio nuevo");
             }
             return (texto);

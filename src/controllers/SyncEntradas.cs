@@ -57,7 +57,7 @@ namespace PelviVan.controllers
 
                     try
                     {
-                        mensajeWebService = ad.wsDescargaXml(out error, "SubirEntrada", "",
+                        mensajeWebService = ad.wsDescargaXml(out _, "SubirEntrada", "",
                             App.SessionCurrentUser, App.SessionContrasenaUsuario, codigo, "documentoentrada", App.SessionCodigo, xmlStr);
                         errorAccesoDatos = deserializarBase64(mensajeWebService);
                     }
@@ -70,7 +70,8 @@ namespace PelviVan.controllers
                         errorAccesoDatos = "Error al sincronizar documentoentrada, intente de nuevo " + mensajeVerif;
                         App.SessionCargandoDatos = "";// no quitaba la ventanita que siempre sale lo hacemos manualmente
                     }
-                    //si no ocurre un error
+                    //si no ocurre un error; una respuesta vacía es un error
+                    if (errorAccesoDatos == "") errorAccesoDatos = "Error: No se pudo guardar el documento o no se pudo obtener el Folio";
                     if (!errorAccesoDatos.Contains("Error") && !errorAccesoDatos.Contains("error"))
                     {
                         DocEntrada.actualizarDocumentoFolio(folioActualEnDoc, errorAccesoDatos);
@@ -79,7 +80,7 @@ namespace PelviVan.controllers
                     }
                     else
                     {
-                        error = errorAccesoDatos;
+                        error += errorAccesoDatos;
                     }
                 }
                 else // si no tiene desgloses es porque se borró como tal el documento completo 

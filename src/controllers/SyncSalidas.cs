@@ -60,7 +60,7 @@ namespace PelviVan.controllers
                  
                     try
                     {
-                        mensajeWebService = ad.wsDescargaXml(out error, "SubirDatos", "",
+                        mensajeWebService = ad.wsDescargaXml(out _, "SubirDatos", "",
                             App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, 
                             "documentosalida", "", xmlStr);
                         errorAccesoDatos = deserializarBase64(mensajeWebService);
@@ -74,7 +74,8 @@ namespace PelviVan.controllers
                         errorAccesoDatos = "Error al sincronizar documentosalida, intente de nuevo " + mensajeVerif;
                         App.SessionCargandoDatos = "";// no quitaba la ventanita que siempre sale lo hacemos manualmente
                     }
-                    //si no ocurre un error
+                    //si no ocurre un error; una respuesta vacía es un error
+                    if (errorAccesoDatos == "") errorAccesoDatos = "Error: No se pudo guardar el documento o no se pudo obtener el Folio";
                     if (!errorAccesoDatos.Contains("Error") && !errorAccesoDatos.Contains("error"))
                     {
                         DocSalida.actualizarDocumentoFolio(folioActualEnDoc, errorAccesoDatos);
@@ -83,7 +84,7 @@ namespace PelviVan.controllers
                     }
                     else
                     {
-                        error = errorAccesoDatos;
+                        error += errorAccesoDatos;
                     }
                 }
                 else // si no tiene desgloses es porque se borró como tal el documento completo 

@@ -68,7 +68,7 @@ namespace PelviVan.controllers
                     xml = serializarBase64(xml);
                     try
                     {
-                        nuevoFolio = ad.wsDescargaXml(out error, "SubirDatos", "", App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "documentoventa", "", xml);
+                        nuevoFolio = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "documentoventa", "", xml);
                         serializado = deserializarBase64(nuevoFolio);
                     }
                     catch
@@ -79,7 +79,9 @@ namespace PelviVan.controllers
                     }
 
                     // The folio is renamed in all four tables only after a reply with no error
-                    // text, so a failed upload keeps the old folio for the next run.
+                    // text, so a failed upload keeps the old folio for the next run. An empty
+                    // reply is a failure.
+                    if (serializado == "") serializado = "Error: No se pudo guardar el documento o no se pudo obtener el Folio";
                     if (!serializado.Contains("Error") && !serializado.Contains("error"))
                     {
                         //actualizar el folio en la base de datos
@@ -88,7 +90,7 @@ namespace PelviVan.controllers
                         ImpVenta.actualizarImpuestos(Folio, serializado);
                         Cobros.ActualizarFolioVentaCompra(Folio, serializado);
                     }
-                    else error = serializado;
+                    else error += serializado;
 
                 }
                 else
@@ -123,7 +125,7 @@ namespace PelviVan.controllers
                         //convertir los datos a un dataset 
                         DataSet ds = new System.Data.DataSet();
                         DataTable dato = new DataTable();
-                        dato = ad.RegistroConsultado(out error, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + dtRegistro.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                        dato = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + dtRegistro.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                         ds.Tables.Add(dato);
                         ds.Tables[0].TableName = "documentoventa";
 
@@ -134,16 +136,17 @@ namespace PelviVan.controllers
                         folios = serializarBase64(folios);
                         try
                         {
-                            nuevoFolio = ad.wsDescargaXml(out error, "SubirDatos", "", App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "actualizardoc", "", folios);
+                            nuevoFolio = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "actualizardoc", "", folios);
                             serializado = deserializarBase64(nuevoFolio);
                             // Only "Error" with a capital E is checked here, unlike the checks in
                             // init.
-                            if (serializado.Contains("Error")) error = serializado;
+                            if (serializado.Contains("Error")) error += serializado;
                         }
                         catch
                         {
                             String verificacion = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, folios, app);
                             serializado = "Error al sincronizar documentoventa, intente de nuevo " + verificacion;
+                            error += serializado;
                             App.SessionCargandoDatos = "";
                         }
                     }

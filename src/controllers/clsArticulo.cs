@@ -137,7 +137,13 @@ namespace PelviVan.controllers
                     Acceso.ImprimirEtiquetaArticulos(CodigoArticulo + ";" + Id, CodigoBarras, Descripcion, valorUnitario.ToString(), NumeroEtiquetas, NombreImpesora, NombreFormato, ModoImpresion);
                 }
             }
-            catch (Exception ex) { Error = ex.Message; }
+            catch (Exception ex)
+            {
+                // A line that could not be saved reaches the caller as its error, data[0].
+                Error = ex.Message;
+                Helper.logger.Error(ex, "clsArticulo.obtenerCantidad");
+                if (data.Count == 0) data.Add(Error);
+            }
             return data;
         }
 
@@ -176,7 +182,11 @@ namespace PelviVan.controllers
                     TipoCambioDestino = Convert.ToDecimal(AD.DatoTablas(Instruccion, ""));
                     Precio *= TipoCambioOrigen / TipoCambioDestino;
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    // The price stays in its own currency; the missing exchange rate is logged.
+                    Helper.logger.Error(ex, "clsArticulo.ConversionMonedas {0} a {1}", MonedaOrigen, MonedaDestino);
+                }
             }
 
             return Precio;
@@ -312,7 +322,8 @@ namespace PelviVan.controllers
                         Campos = Campos.Substring(0, Campos.Length - 1);
                     }
 
-                    Campos = "SELECT Codigo,CodigoBarras,Descripcion" + Campos + ",Estado FROM [Tabla]" + NombreListado + " B WHERE Codigo != 'CONCEPTOFACTURA' ";
+                    // The placeholder articles stay hidden when Listado removes the search after [AND].
+                    Campos = "SELECT Codigo,CodigoBarras,Descripcion" + Campos + ",Estado FROM [Tabla]" + NombreListado + " B WHERE Codigo != 'CONCEPTOFACTURA' AND" + Condicion2;
 
                     if (Condicion != "" && Condicion != null) { Campos = Campos + " [AND] " + Condicion; }
                     else { Campos += " [AND] "; }

@@ -143,7 +143,7 @@ namespace PelviVan.controllers
         public Boolean AfectaInventario(string NombreValidacion)
         {
             DataTable Consultado = null;
-            string IdValidacion = NombreValidacion.Substring(0, 1);
+            string IdValidacion = NombreValidacion.Split('-')[0].Trim();
             Boolean ValidacionInventario = true;
             try
             {
@@ -348,7 +348,7 @@ namespace PelviVan.controllers
                     Instruccion = "UPDATE [Tabla]articulos SET Existencias = (SELECT Existencias FROM [Tabla]articulos WHERE Codigo = '" + CodigoArticulo + "') " + inventario + "(SELECT(Cantidad - Actualizados) FROM [Tabla]desglose" + Documento + " WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NoArt + "' AND FolioDocumento = '" + FolioDocumento + "')WHERE Codigo = '" + CodigoArticulo + "'";
                     Funcion.RegistroModificado(Instruccion);
 
-                    Instruccion = "UPDATE [Tabla]desgloseVenta SET Actualizados = Cantidad WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NoArt + "' AND FolioDocumento = '" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Actualizados = Cantidad WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NoArt + "' AND FolioDocumento = '" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
                 }
                 
@@ -714,6 +714,7 @@ namespace PelviVan.controllers
             string TipoAplicacion = Consultado.Rows[0]["TipoAplicacion"].ToString();
             decimal MontoOtorgado = Convert.ToDecimal(Consultado.Rows[0]["MontoOtorgado"]);
             decimal dsCantidad = 0;
+            bool DescuentoPorCantidad = false;
             switch (Consultado.Rows[0]["TipoPromocion"].ToString())
             {
                 case "Descuento":
@@ -726,6 +727,7 @@ namespace PelviVan.controllers
                         Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Descuento = " + Descuento + " / Cantidad WHERE FolioDocumento LIKE '" + FolioDocumento + "' " +
                             "AND CodigoArticulo LIKE '" + CodigoArticulo + "' AND Estado = 'Activo'";
                         Funcion.RegistroModificado(Instruccion, "", "");
+                        DescuentoPorCantidad = true;
                     }
                     break;
                 case "PrecioLista":
@@ -744,9 +746,10 @@ namespace PelviVan.controllers
             string DescuentoActual = Descuento.ToString();
             if (TipoDescuento == "Pieza")
                 DescuentoActual = "(" + Descuento + "/" + Cantidad + ") * Cantidad";
+            // The general discount already stands per quantity on the lines.
             Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Descuento = " + DescuentoActual + " WHERE FolioDocumento LIKE '" + FolioDocumento + "' " +
                 "AND CodigoArticulo LIKE '" + CodigoArticulo + "' AND Estado = 'Activo'";
-            Funcion.RegistroModificado(Instruccion, "", "");
+            if (!DescuentoPorCantidad) Funcion.RegistroModificado(Instruccion, "", "");
             Instruccion = "SELECT NumeroArticulo FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento LIKE '" + FolioDocumento + "' " +
                 "AND CodigoArticulo LIKE '" + CodigoArticulo + "' AND Estado = 'Activo'";
             Promocion = Funcion.RegistroConsultado(out Error, Instruccion);

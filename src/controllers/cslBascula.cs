@@ -49,17 +49,17 @@ namespace PelviVan.controllers
                     
                     peso = serialPort.ReadExisting();
                     // Up to two extra reads 400 ms apart, 1.4 s in all. This runs while the reply
-                    // lacks "=" or "k", or holds "?". ReadExisting replaces peso, so partial text
-                    // from an earlier read is dropped.
+                    // lacks "=" or "k", or holds "?". A reply split across reads is joined; one
+                    // that holds "?" is replaced by the next.
                     if (!(peso.Contains("=") || peso.Contains("k")) || peso.Contains("?"))
                     {
                         System.Threading.Thread.Sleep(400);
-                        peso = serialPort.ReadExisting();
+                        peso = (peso.Contains("?") ? "" : peso) + serialPort.ReadExisting();
                     }
                     if (!(peso.Contains("=") || peso.Contains("k")) || peso.Contains("?"))
                     {
                         System.Threading.Thread.Sleep(400);
-                        peso = serialPort.ReadExisting();
+                        peso = (peso.Contains("?") ? "" : peso) + serialPort.ReadExisting();
                     }
                     serialPort.Close();
                     // Example: "=  1.250kg" becomes "=  1.250", which splits into "" and "
