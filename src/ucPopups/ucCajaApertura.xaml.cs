@@ -71,26 +71,30 @@ namespace PelviVan.ucPopups
 
         private void contarEfectivo(object sender, RoutedEventArgs e)
         {
-            // Each field holds a count of that denomination. For example, 3 × $500 + 4 × $0.50 =
-            // 1502.
-            double t1000 = txt1000.Text != "" ? Convert.ToDouble(txt1000.Text) * 1000 : 0;
-            double t500 = txt500.Text != "" ? Convert.ToDouble(txt500.Text) * 500 : 0;
-            double t200 = txt200.Text != "" ? Convert.ToDouble(txt200.Text) * 200 : 0;
-            double t100 = txt100.Text != "" ? Convert.ToDouble(txt100.Text) * 100 : 0;
-            double t50 = txt50.Text != "" ? Convert.ToDouble(txt50.Text) * 50 : 0;
-            double t20 = txt20.Text != "" ? Convert.ToDouble(txt20.Text) * 20 : 0;
-            double t10 = txt10.Text != "" ? Convert.ToDouble(txt10.Text) * 10 : 0;
-            double t5 = txt5.Text != "" ? Convert.ToDouble(txt5.Text) * 5 : 0;
-            double t2 = txt2.Text != "" ? Convert.ToDouble(txt2.Text) * 2 : 0;
-            double t1 = txt1.Text != "" ? Convert.ToDouble(txt1.Text) * 1 : 0;
-            double tcen50 = txtcen50.Text != "" ? Convert.ToDouble(txtcen50.Text) * 0.50 : 0;
-            double total = t1000 + t500 + t200 + t100 + t50 + t20 + t10 + t5 + t2 + t1 + tcen50;
-            // The computed total replaces the starting balance, and the view switches back to the
-            // balance panel so it can be confirmed.
-            txtSaldoInicial.Text = total.ToString();
-            btnAceptar.Visibility = Visibility.Visible;
-            PnlTabulador.Visibility = Visibility.Collapsed;
-            PnlCorte.Visibility = Visibility.Visible;
+            try
+            {
+                // Each field holds a count of that denomination. For example, 3 × $500 + 4 × $0.50 =
+                // 1502.
+                double t1000 = txt1000.Text != "" ? Convert.ToDouble(txt1000.Text) * 1000 : 0;
+                double t500 = txt500.Text != "" ? Convert.ToDouble(txt500.Text) * 500 : 0;
+                double t200 = txt200.Text != "" ? Convert.ToDouble(txt200.Text) * 200 : 0;
+                double t100 = txt100.Text != "" ? Convert.ToDouble(txt100.Text) * 100 : 0;
+                double t50 = txt50.Text != "" ? Convert.ToDouble(txt50.Text) * 50 : 0;
+                double t20 = txt20.Text != "" ? Convert.ToDouble(txt20.Text) * 20 : 0;
+                double t10 = txt10.Text != "" ? Convert.ToDouble(txt10.Text) * 10 : 0;
+                double t5 = txt5.Text != "" ? Convert.ToDouble(txt5.Text) * 5 : 0;
+                double t2 = txt2.Text != "" ? Convert.ToDouble(txt2.Text) * 2 : 0;
+                double t1 = txt1.Text != "" ? Convert.ToDouble(txt1.Text) * 1 : 0;
+                double tcen50 = txtcen50.Text != "" ? Convert.ToDouble(txtcen50.Text) * 0.50 : 0;
+                double total = t1000 + t500 + t200 + t100 + t50 + t20 + t10 + t5 + t2 + t1 + tcen50;
+                // The computed total replaces the starting balance, and the view switches back to the
+                // balance panel so it can be confirmed.
+                txtSaldoInicial.Text = total.ToString();
+                btnAceptar.Visibility = Visibility.Visible;
+                PnlTabulador.Visibility = Visibility.Collapsed;
+                PnlCorte.Visibility = Visibility.Visible;
+            }
+            catch { MessageBox.Show("Cada cantidad debe ser un número."); }
         }
 
         private void hide_btns(object sender, RoutedEventArgs e)

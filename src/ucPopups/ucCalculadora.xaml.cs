@@ -80,7 +80,13 @@ namespace PelviVan.ucPopups
 
                 else if (btn.Tag.ToString() == ".")
                 {
-                    // si es el punto, validar que no haya otro y concatenarlo
+                    // si es el punto, validar que no haya otro y concatenarlo; after an operator or
+                    // = it starts the new operand, like a digit.
+                    if (limpiarPantalla == true)
+                    {
+                        txtResultado.Text = "";
+                        limpiarPantalla = false;
+                    }
                     if (txtResultado.Text.IndexOf(".") >= 0 )
                         return;
 
@@ -112,6 +118,8 @@ namespace PelviVan.ucPopups
                 // determinar el operador que se uso y validar "="
                 if (btn.Tag.ToString() != "=")
                 {
+                    // An operator with no operand on the display is ignored.
+                    if (txtResultado.Text == "") return;
                     // guardar el operador en array y no operador
                     NoOperacion++;
                     Operando[NoOperacion] = Convert.ToDouble(txtResultado.Text);

@@ -227,7 +227,8 @@ namespace PelviVan.ucPopups
                             }
                         }
 
-                        NuevoCreditoEjercido((CreditoEjercido + Convert.ToDouble(txtSaldo.Text)), CodigoCliente);
+                        // A negative balance is change given back, not credit.
+                        NuevoCreditoEjercido((CreditoEjercido + Math.Max(0, Convert.ToDouble(txtSaldo.Text))), CodigoCliente);
                         if (Convert.ToDouble(txtSaldo.Text) > 0) SaldoSync = true;
                     }
 
@@ -349,6 +350,9 @@ namespace PelviVan.ucPopups
                 string mensaje = "";
                 string sql = "SELECT * FROM [Tabla]Clientes WHERE Codigo = '" + TextoSql(codigo) + "';";
                 dt = ad.RegistroConsultado(out mensaje, sql);
+                // An empty credit value counts as 0.
+                foreach (string Campo in new[] { "CreditoEjercido", "LimiteCredito", "CreditoVencido" })
+                    if (dt.Rows[0][Campo].ToString() == "") dt.Rows[0][Campo] = 0;
                 CreditoEjercido = Convert.ToDouble(dt.Rows[0]["CreditoEjercido"].ToString());
                 LimiteCredito = Convert.ToDouble(dt.Rows[0]["LimiteCredito"].ToString());
 
@@ -608,7 +612,7 @@ namespace PelviVan.ucPopups
                 {
                     MessageBox.Show("No se pueden usar puntos con el cliente Predefinido");
                     UsarPuntos = false;
-                    if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Convert.ToDouble(txtTotal2.Text) + Convert.ToDouble(txtTotal3.Text))));
+                    if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
                 }
                 else
                 {
@@ -624,7 +628,7 @@ namespace PelviVan.ucPopups
             else
             {
                 UsarPuntos = false;
-                if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Convert.ToDouble(txtTotal2.Text) + Convert.ToDouble(txtTotal3.Text))));
+                if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
             }
         }
 
@@ -642,6 +646,7 @@ namespace PelviVan.ucPopups
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
             Stop();
+            End();
             cobrando = false;
         }
 
@@ -808,6 +813,9 @@ namespace PelviVan.ucPopups
         {
             if (CodigoCliente != "cobranza")
             {
+                // The capture started by an earlier call is stopped and released first.
+                Stop();
+                End();
                 Init();
                 Start();
                 string mensaje = "";
@@ -1018,8 +1026,8 @@ namespace PelviVan.ucPopups
                 else if (MontoSeleccionado == "txtTotal3") txtMonto = txtTotal3.Text;
                 if (result)
                 {
-                    int mas = 0;
-                    if (MontoModificado && txtMonto != "") mas = Convert.ToInt16(txtMonto);
+                    decimal mas = 0;
+                    if (MontoModificado && txtMonto != "") decimal.TryParse(txtMonto, out mas);
                     mas += Convert.ToInt16(btn.Tag.ToString());
                     txtMonto = mas.ToString();
                 }

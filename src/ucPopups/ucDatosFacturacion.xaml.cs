@@ -218,7 +218,8 @@ namespace PelviVan.ucPopups
             if (verificardatos(out datos))
             {
                 // The button stays disabled while stamping, so a second click cannot start a
-                // second request. It is re-enabled only when generacfdi reports an error.
+                // second request. It is re-enabled when generacfdi reports an error; a stamped
+                // document closes the dialog.
                 btnAceptar.IsEnabled = false;
                 TA.generacfdi(out Error, SerieDocumento, txtFolioFactura.Text, txtFormaPago.Text, txtMetodoPago.Text, cmbUsoCFDI.Text, dpFechaDocumento.Text, tpHoraDocumento.Text, 
                     txtLocalidad.Text, cmbMunicipio.Text, cmbEntidadFederativa.Text, TipoDocumento, txtTipoCambio.Text, cmbCodigoMoneda.Text, txtCorreo.Text, CodigoCliente, txtRazonSocial.Text, 
@@ -229,7 +230,7 @@ namespace PelviVan.ucPopups
                     btnAceptar.IsEnabled = true;
                 }
                 else
-                    btnAceptar.Command = DialogHost.CloseDialogCommand;
+                    DialogHost.CloseDialogCommand.Execute(null, btnAceptar);
             }
             else
             {

@@ -54,7 +54,11 @@ namespace PelviVan.ucPopups
                 LimiteInferior = Limites.Rows[0]["LimiteInferiorPrecio"].ToString();
                 this.FillComboBox();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Without the user's limits no price list is offered, and Aceptar refuses the line.
+                MessageBox.Show("No se pudieron obtener los limites de precio del usuario: " + ex.Message);
+            }
             //Termina la obtencion
             txtCantidad.Focus();
             txtCantidad.SelectAll();
@@ -83,7 +87,11 @@ namespace PelviVan.ucPopups
                     MessageBox.Show("El precio es mayor al limite permitido por el usuario");
                     return;
                 }
-            } catch { }
+            } catch {
+                // A price whose limits can't be checked is not accepted.
+                MessageBox.Show("No se pudieron revisar los limites de precio del articulo");
+                return;
+            }
                 _data.Add(txtDescripcionAvanzada.Text);
                 _data.Add(txtCantidad.Text);
                 _data.Add(txtPrecio.Text);

@@ -29,8 +29,8 @@ namespace PelviVan.ucPopups
         }
 
         /// <summary>
-        /// Each row is sent as {Folio, Cantidad}. The button's close command also closes the
-        /// dialog, whatever this call reports.
+        /// Each row is sent as {Folio, Cantidad}. The dialog closes once they are saved; an error
+        /// is shown and leaves it open.
         /// </summary>
         private void Aceptar(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -51,6 +51,12 @@ namespace PelviVan.ucPopups
             // The code and mode saved in LlenarListado are used here, so this method depends on
             // LlenarListado having run in the constructor.
             Salida.AgregarDesgloseSalidas(out Error, ElementosSeleccionados, _CodigoArticulo, _EditandoCantidades);
+            if (Error != "")
+            {
+                MessageBox.Show(Error);
+                return;
+            }
+            DialogHost.CloseDialogCommand.Execute(null, btnAceptar);
 
         }
 

@@ -24,11 +24,6 @@ namespace PelviVan.ucPopups
         clsDocumentoSalida Salida = new clsDocumentoSalida();
         private string Error;
         DataTable Tabla = new DataTable();
-        /// <summary>
-        /// Index of the next grid row whose destination combo box gets filled. It depends on the
-        /// combo boxes loading in row order.
-        /// </summary>
-        int IdFilaCargada = 0;
 
         public ucEmpresasDestino()
         {
@@ -107,13 +102,12 @@ namespace PelviVan.ucPopups
         {
             try
             {
-                if (gridEmpresaDestino.SelectedItem != null)
+                // The combo's own row keeps the chosen company code, not its display name, because
+                // SelectedValuePath is CodigoEmpresa.
+                System.Windows.Controls.ComboBox comboBox = sender as System.Windows.Controls.ComboBox;
+                if (comboBox.DataContext is DataRowView cargaDetails)
                 {
-                    // The grid row keeps the chosen company code, not its display name, because
-                    // SelectedValuePath is CodigoEmpresa.
-                    System.Windows.Controls.ComboBox comboBox = sender as System.Windows.Controls.ComboBox;
                     string value = comboBox.SelectedValue.ToString();
-                    DataRowView cargaDetails = (DataRowView)gridEmpresaDestino.SelectedItems[0];
                     cargaDetails["Referencia"] = value;
                 }
             }
@@ -123,22 +117,19 @@ namespace PelviVan.ucPopups
         private void ComboBox_Loaded(object sender, RoutedEventArgs e)
         {
             System.Windows.Controls.ComboBox comboBox = sender as System.Windows.Controls.ComboBox;
-            // Only an empty combo box gets filled, so one that loads again keeps its items and the
-            // row counter does not move.
+            // Only an empty combo box gets filled, from its own row, so one that loads again keeps
+            // its items.
             if (comboBox.Items.IsEmpty)
             {
                 try
                 {
-                    DataRowView fila = (DataRowView)gridEmpresaDestino.Items[IdFilaCargada];
+                    DataRowView fila = (DataRowView)comboBox.DataContext;
                     string value = fila.Row.Table.Columns.Contains("Referencia") ? fila["Referencia"].ToString() : "";
                     var emp = Salida.ListadoEmpresas(out Error);
                     comboBox.ItemsSource = emp;
                     comboBox.DisplayMemberPath = "NombreSucursal";
                     comboBox.SelectedValuePath = "CodigoEmpresa";
                     comboBox.SelectedValue = value;
-                    // The counter advances only after a successful fill. If the fill throws, the
-                    // next combo box picks up the same row.
-                    IdFilaCargada += 1;
                 }
                 catch { }
             }

@@ -181,6 +181,8 @@ namespace PelviVan.ucPopups
         {
             if (inicio)
             {
+                // An empty box, or one that holds no page number, keeps the last page.
+                if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
                 if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
                 // Setting txtNumPag.Text raises this handler again, which reloads the clamped

@@ -77,13 +77,20 @@ namespace PelviVan.ucPopups
                     WM.ValoresSesionEmpresa(Codigo, Sucursal, NombreComercial);
                     WM.EmpresaSeleccionada(out Error, Codigo, App.SessionCurrentUser, App.SessionContrasenaUsuario);
                 });
+                if (Error != "") throw new InvalidOperationException(Error);
 
                 btnCancelar.Visibility = Visibility.Visible;
                 btnCancelar.Command.Execute(null);
             }
             catch (Exception ex)
             {
+                // The company was not selected: the list is offered again.
                 logger.Error(ex, "Error seleccionando la empresa.");
+                App.SessionBotonDialogo = "";
+                barAvance.Visibility = Visibility.Hidden;
+                lstListaEmpresas.IsEnabled = true;
+                btnAceptar.IsEnabled = true;
+                MessageBox.Show(ex.Message);
             }
         }
 
