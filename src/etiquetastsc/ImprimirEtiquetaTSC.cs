@@ -113,8 +113,8 @@ namespace PelviVan.etiquetastsc
                                         System.Data.DataSet dt1 = new System.Data.DataSet();
                                         byte[] bytearr;
                                         // Base64 of UTF-8 DataSet XML, of which only the first
-                                        // cell is used. On failure valor keeps its earlier
-                                        // content.
+                                        // cell is used. Any failure aborts the label rather than
+                                        // print another value.
                                         bytearr = Convert.FromBase64String(contenido);
 
                                         System.Text.Encoding utf8 = System.Text.Encoding.GetEncoding("utf-8");
@@ -129,6 +129,7 @@ namespace PelviVan.etiquetastsc
                                     catch (Exception excepcion)
                                     {
                                         mensajeBuscar = "Error al buscar el documento" + excepcion;
+                                        throw new Exception("Error al buscar la serie: " + excepcion.Message);
                                     }
                                 }
                                 else if (impTxt != "")
@@ -182,10 +183,9 @@ namespace PelviVan.etiquetastsc
 
                                 try
                                 {
-                                    // A non-numeric value throws here and skips the rotation and
-                                    // style reads below. Such text therefore keeps rotation 0 and
-                                    // style 0, and its quotes stay.
-                                    valor = String.Format(leer[7].Trim(), Convert.ToDouble(valor));
+                                    // A numeric value is formatted with column 7; other text is
+                                    // kept as it is, and both read their rotation and style.
+                                    try { valor = String.Format(leer[7].Trim(), Convert.ToDouble(valor)); } catch { }
 
                                     if (valor.Contains("'"))
                                         valor = valor.Replace('\'', ' ');
@@ -220,7 +220,8 @@ namespace PelviVan.etiquetastsc
                     catch (Exception excep)
                     {
                         // Any failure in a line aborts the whole print, with the column 4 text
-                        // appended to the message.
+                        // appended to the message, and closes the port opened by CONFIGURACION.
+                        try { clsImpresionTSC.closeport(); } catch { }
                         throw new Exception(excep.Message + leer[4].Trim());
                     }
                 }

@@ -17,14 +17,16 @@ namespace PelviVan.etiquetaszebra
     class ImprimirEtiquetaZPL
     {
         /// <summary>
-        /// This is a field, not a local. Each element command is appended to it, and at the end it
-        /// is replaced by the wrapped ^XA...^XZ label.
+        /// This is a field, not a local. Each call starts it empty, each element command is appended
+        /// to it, and at the end it is replaced by the wrapped ^XA...^XZ label.
         /// </summary>
         private string instructions;
 
         public string ImprimirEtiquetaZpl(string Codigo, string CantidadEtiquetas, string FormatoImpresion, string Impresora, string codigoBarras = "", DataRow datosDocumento = null)
         {
             int posx, posy, tamano, tamano2;
+            // Each call builds its own label.
+            instructions = "";
             // Template positions and sizes are divided by this, which multiplies them by 80 to
             // give dots: 2.5 becomes 200. Convert.ToInt16 then throws above 32767, so values over
             // 409.59 fail the line.
@@ -115,9 +117,8 @@ namespace PelviVan.etiquetaszebra
                                         DataSet dt1 = new DataSet();
                                         byte[] bytearr;
                                         // The service answers with Base64 of a UTF-8 DataSet XML,
-                                        // and only the first column of the first row is read. On
-                                        // any failure the message goes to mensajeBuscar and valor
-                                        // keeps what it held before.
+                                        // and only the first column of the first row is read. Any
+                                        // failure aborts the label rather than print another value.
                                         bytearr = Convert.FromBase64String(contenido);
 
                                         System.Text.Encoding utf8 = System.Text.Encoding.GetEncoding("utf-8");
@@ -135,6 +136,7 @@ namespace PelviVan.etiquetaszebra
                                     catch (Exception excepcion)
                                     {
                                         mensajeBuscar = "Error al buscar el documento" + excepcion;
+                                        throw new Exception("Error al buscar la serie: " + excepcion.Message);
                                     }
                                 }
                                 else if (campoArticuloAlternativo != "")

@@ -110,8 +110,12 @@ namespace PelviVan.ucPopups
                 // for the recount.
                 Series = ((DataView)gridArticulosSeries.ItemsSource).ToTable();
                 int ValorSuma = 0;
-                // Non-numeric input makes Convert.ToInt32 throw here.
-                ValorSuma = Convert.ToInt32(((TextBox)e.EditingElement).Text);
+                // A quantity that is no whole number stays in edit.
+                if (!int.TryParse(((TextBox)e.EditingElement).Text, out ValorSuma))
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 Series.Rows[RowIndex][ColumnIndex] = ValorSuma.ToString();
                 CambioCantidad(Series);
             }
@@ -190,10 +194,10 @@ namespace PelviVan.ucPopups
                 clsImprimirEtiqueta Imprimir = new clsImprimirEtiqueta();
                 foreach (var Item in gridArticulosImprimir.Items)
                 {
-                    // Scrolling the item into view after a layout pass makes the row container
+                    // Scrolling the item into view, then a layout pass, makes the row container
                     // exist, so GetCellContent does not return null for off-screen rows.
-                    gridArticulosImprimir.UpdateLayout();
                     gridArticulosImprimir.ScrollIntoView(Item);
+                    gridArticulosImprimir.UpdateLayout();
                     DataGridRow dtgRow = (DataGridRow)gridArticulosImprimir.ItemContainerGenerator.ContainerFromItem(Item);
 
                     // An article with series prints one label set per checked serial, using that
@@ -208,9 +212,9 @@ namespace PelviVan.ucPopups
 
                         foreach (var Items in gridArticulosSeries.Items)
                         {
-                            CheckBox chkBox = CheckBox.GetCellContent(Items) as CheckBox;
-                            gridArticulosSeries.UpdateLayout();
                             gridArticulosSeries.ScrollIntoView(Items);
+                            gridArticulosSeries.UpdateLayout();
+                            CheckBox chkBox = CheckBox.GetCellContent(Items) as CheckBox;
                             DataGridRow dtgRow2 = (DataGridRow)gridArticulosSeries.ItemContainerGenerator.ContainerFromItem(Items);
                             // In the series grid, column indexes are shifted by the checkbox
                             // column: 1 is CodigoArticulo, 2 CodigoSerie, 3 Cantidad.

@@ -63,9 +63,11 @@ namespace PelviVan.ucPopups
                         if (TablaSeries.Rows.Count > 0)
                         {
                             CodigoArticulo = (((TextBlock)GridDesglose.Columns[1].GetCellContent(row))).Text;
+                            string NumeroArticulo = (((TextBlock)GridDesglose.Columns[2].GetCellContent(row))).Text;
                             for (int x = 0; x < TablaSeries.Rows.Count; x++)
                             {
-                                if (CodigoArticulo == TablaSeries.Rows[x]["CodigoArticulo"].ToString())
+                                // Each line prints only its own series.
+                                if (CodigoArticulo == TablaSeries.Rows[x]["CodigoArticulo"].ToString() && NumeroArticulo == TablaSeries.Rows[x]["NumeroArticulo"].ToString())
                                 {
                                     CodigoSerie = TablaSeries.Rows[x]["CodigoSerie"].ToString();
                                     ValorUnitario = (((TextBlock)GridDesglose.Columns[4].GetCellContent(row))).Text;
@@ -182,6 +184,9 @@ namespace PelviVan.ucPopups
                 string camloDocumento = "";
                 string resultado = "";
                 DataSet DatosTabla = new DataSet();
+                // The series of an earlier document don't carry over.
+                TablaSeries = new DataTable();
+                DesgloseSeries = null;
                 tabDocumento = "desglose" + valorCombo + " AS des, [Tabla]articulos as art";
                 wheDocumento = "des.FolioDocumento = '" + escaparSql(dataRowView["Folio"].ToString()) + "' AND des.Estado = 'Activo' AND art.Codigo = des.CodigoArticulo";
                 camDocumento = "des.CodigoArticulo AS Codigo, des.NumeroArticulo AS 'NumeroArticulo',art.CodigoBarras AS 'CodigoBarras', art.Descripcion AS 'Descripcion',des.Cantidad AS Cantidad, des.ValorUnitario AS Precio,des.subImporte AS 'Sub-Importe', des.Importe AS Importe";
@@ -256,9 +261,11 @@ namespace PelviVan.ucPopups
                     TablaDesglose = DatosTabla.Tables[0];
                     datosDocumento = DatosTabla.Tables[2].Rows[0];
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    // A document that did not load is neither shown nor printed.
+                    MessageBox.Show("Error al cargar el documento: " + ex.Message);
+                    return;
                 }
                 btnAceptar.IsEnabled = true;
                 GridDesglose.Visibility = Visibility.Visible;
@@ -361,9 +368,9 @@ namespace PelviVan.ucPopups
             foreach (var item in GridDesglose.Items)
             {
                 CheckBox c = (column.GetCellContent(item) as CheckBox);
-                DataGridRow row = (DataGridRow)GridDesglose.ItemContainerGenerator.ContainerFromItem(item);
-                Codigo = (((TextBlock)GridDesglose.Columns[1].GetCellContent(row))).Text;
-                NumeroArticulo = (((TextBlock)GridDesglose.Columns[2].GetCellContent(row))).Text;
+                // The line's data, since a row scrolled out of view has no cells.
+                Codigo = ((DataRowView)item)["Codigo"].ToString();
+                NumeroArticulo = ((DataRowView)item)["NumeroArticulo"].ToString();
                 if (Codigo != "" && c?.IsChecked == true && DesgloseSeries != null)
                 {
                     for (int x = 0; x < DesgloseSeries.Rows.Count; x++)
@@ -394,7 +401,12 @@ namespace PelviVan.ucPopups
             if (GridSeries.Visibility == Visibility.Visible && (column != 0))
             {
                 TablaSeries = ((DataView)GridSeries.ItemsSource).ToTable();
-                int Cantidad = System.Convert.ToInt32(((TextBox)e.EditingElement).Text);     
+                // A quantity that is no whole number stays in edit.
+                if (!int.TryParse(((TextBox)e.EditingElement).Text, out int Cantidad))
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 TablaSeries.Rows[row][column] = Cantidad.ToString();
                 for(int x = 0; x < DesgloseSeries.Rows.Count; x++)
                 {
@@ -419,15 +431,18 @@ namespace PelviVan.ucPopups
             for(int x = 0;x < TablaDesglose.Rows.Count; x++)
             {
                     cantidad = 0;
+                    bool tieneSeries = false;
                     codigo = TablaDesglose.Rows[x]["Codigo"].ToString();
+                    // Each line adds up its own series; a line without them keeps its quantity.
                     for(int y = 0; y < TablaSeries.Rows.Count; y++)
                     {
-                        if(codigo == TablaSeries.Rows[y]["CodigoArticulo"].ToString())
+                        if(codigo == TablaSeries.Rows[y]["CodigoArticulo"].ToString() && TablaDesglose.Rows[x]["NumeroArticulo"].ToString() == TablaSeries.Rows[y]["NumeroArticulo"].ToString())
                         {
                             cantidad = cantidad + System.Convert.ToDecimal(TablaSeries.Rows[y]["Cantidad"].ToString());
+                            tieneSeries = true;
                         }
                     }
-                TablaDesglose.Rows[x]["Cantidad"] = cantidad.ToString();
+                if (tieneSeries) TablaDesglose.Rows[x]["Cantidad"] = cantidad.ToString();
             }
             GridDesglose.ItemsSource = TablaDesglose.DefaultView;
         }
