@@ -200,7 +200,7 @@ namespace PelviVan.clsOpravy
                 }
 
                 string desglose = DatoRegistro("SELECT IdDesglose FROM " + CodigoEmpresa + "" + Documento + " WHERE Id=@Registro", conexion, Registro);
-                string cadenaDesgloseMaquinaria = "SELECT * FROM " + CodigoEmpresa + "desglosecotizacion WHERE IdDocumento=@Desglose";
+                string cadenaDesgloseMaquinaria = "SELECT * FROM " + CodigoEmpresa + "desglosecotizacion WHERE Id=@Desglose";
                 if (Aplicacion == "MVC")//Elige el pase de este metodo en WPF o MVC
                 {
                     SqlDataAdapter adapter = new SqlDataAdapter(cadenaDesgloseMaquinaria, Funcion.ConexionBD());

@@ -38,7 +38,7 @@ namespace PelviVan.clsSelvenix
             {
 
                 System.Data.DataTable dtPunto = new DataTable();
-                SqlConnection objconn = new SqlConnection(@"server=(localdb)\opravy");
+                SqlConnection objconn = new SqlConnection(@"server=(localdb)\opravy; Integrated Security=true");
                 using (objconn)
                 {
                     try
@@ -275,7 +275,8 @@ namespace PelviVan.clsSelvenix
             string DatoSeguro = (Dato ?? "").Replace("'", "''");
 
             string DatoActual = wsDatoTablas(out Error, "SELECT Dato+Valor FROM configuraciones WHERE Dato ='" + DatoSeguro + "'", "", "", "", "", "");
-            if (DatoActual != "" && DatoActual != null)
+            // A failed lookup ("Error" outside WPF) is a setting that isn't stored yet.
+            if (DatoActual != "" && DatoActual != null && Error == "")
             {
 
                 Busca = "UPDATE configuraciones SET Valor='" + Valor.Replace("'", "''") + "' WHERE Dato='" + DatoSeguro + "'";
@@ -355,7 +356,10 @@ namespace PelviVan.clsSelvenix
                 {
                     Error = "Registro Consultado: " + err.Message;
                     logger.Error(err, Busca);
-                    return "";
+                    if (ValorPredeterminado == "") return "";
+                    // As in WPF, a missing setting is stored with its default, which is returned.
+                    GuardarenConfiguraciones(Campo, ValorPredeterminado);
+                    return ValorPredeterminado;
                 }
                 finally
                 {
@@ -502,7 +506,7 @@ namespace PelviVan.clsSelvenix
             int HorarioLocal;
             String Error = "";
             
-                HorarioLocal = Convert.ToInt16(DatoConfiguracion(out Error, "HorarioLocal"));                 
+                HorarioLocal = Convert.ToInt16(DatoConfiguracion(out Error, "HorarioLocal", "0"));
             
             
         
@@ -529,7 +533,7 @@ namespace PelviVan.clsSelvenix
             double decimales;
             // declaracion de variable 
             Int64 Entero = (Int64)Cantidad;
-            decimales = Cantidad - Entero;
+            decimales = Math.Abs(Cantidad - Entero);
             string Letras = this.NumeroAtexto(Entero);
             Letras = Letras + " PESOS " + Formato(decimales, "Moneda").Substring(2, 2) + "/100 M.N.";
             return Letras;
@@ -544,7 +548,11 @@ namespace PelviVan.clsSelvenix
         protected string NumeroAtexto(Int64 Entero)
         {
             string Texto = "";
-            if (Entero == 0)
+            if (Entero < 0)
+            {
+                Texto = "MENOS " + NumeroAtexto(-Entero);
+            }
+            else if (Entero == 0)
             {
                 Texto = "CERO";
             }

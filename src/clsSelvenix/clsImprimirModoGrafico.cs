@@ -31,6 +31,7 @@ namespace PelviVan.clsSelvenix
         private bool Resta = false;
         private bool Division = false;
         private bool Multi = false;
+        private bool Concatenar = false;
 
         private DataSet _Datos;
         private string RutaArchivo;
@@ -235,17 +236,16 @@ namespace PelviVan.clsSelvenix
                                 show = ChecarSaldo(_Datos);
                                 EstaBN = true;
                             }
-                            // A Pagare block without a size still prints regardless of balance,
-                            // because EstaBN stays false and the later Esta branch takes its
-                            // lines.
                             Esta = true;
                         }
                         else
                         {
                             Comando = Linea.Replace("<-", "");
+                            // A Pagare block without a size also prints only with a balance.
                             if(Comando.Contains("Pagare"))
                             {
                                 show = ChecarSaldo(_Datos);
+                                EstaBN = true;
                             }
                             Esta = true;
                         }
@@ -410,8 +410,11 @@ namespace PelviVan.clsSelvenix
             {
                 string[] Campos = Campo.Split('&');
                 Campo = "";
+                // The parts are read from the current row and drawn only once joined.
+                Concatenar = true;
                 for (int i = 0; i < Campos.Length; i++)
-                    Campo += ProcesaCampo(Campos[i], Datos, null, Tamano);
+                    Campo += ProcesaCampo(Campos[i], Datos, FilaSeleccionada, Tamano);
+                Concatenar = false;
                 Result = true;
             }
 
@@ -516,7 +519,7 @@ namespace PelviVan.clsSelvenix
 
             // Operands of an operation are resolved without drawing; only the final result is
             // drawn.
-            if (!EstaEnOperacion && !Suma && !Resta && !Division && !Multi)
+            if (!EstaEnOperacion && !Suma && !Resta && !Division && !Multi && !Concatenar)
             {
                 ImprimeTexto(Campo, strFormato);
             }
@@ -528,7 +531,7 @@ namespace PelviVan.clsSelvenix
         }
 
         /// <summary>
-        /// Evaluates one kind of operator per field, checked in order +, -, *, Div; the first
+        /// Evaluates one kind of operator per field, checked in order +, -, *, /; the first
         /// operand is the start value and the others are applied left to right. Unparsable operands
         /// are skipped. Result is formatted with two decimals, e.g. 10.5+2 gives "12.50".
         /// </summary>
@@ -592,7 +595,7 @@ namespace PelviVan.clsSelvenix
                 }
                 Multi = false;
             }
-            else if (campo.Contains("Div"))
+            else if (campo.Contains("/"))
             {
                 Division = true;
                 string[] Campos = campo.Split('/');
@@ -651,7 +654,7 @@ namespace PelviVan.clsSelvenix
 
             if (!Comando2.Contains("."))
             {
-                StreamReader Reader = new StreamReader(RutaArchivo, Encoding.Default);
+                using (StreamReader Reader = new StreamReader(RutaArchivo, Encoding.Default))
                 while (!Reader.EndOfStream)
                 {
                     string[] Valor = Reader.ReadLine().Split(';');

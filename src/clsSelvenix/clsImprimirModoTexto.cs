@@ -120,7 +120,7 @@ namespace PelviVan.clsSelvenix
             bool show = false;
             bool Esta = false;
 
-            StreamReader Reader = new StreamReader(RutaArchivo, Encoding.Default);
+            using (StreamReader Reader = new StreamReader(RutaArchivo, Encoding.Default))
             while (!Reader.EndOfStream)
             {
                 try
@@ -263,7 +263,7 @@ namespace PelviVan.clsSelvenix
                 {
                     // Parts joined with "&" are separated by a single space.
                     Campo = Campo.Trim();
-                    Campo = Campo + " " + ProcesaCampo(Campos[i], Datos, null, Tamano);
+                    Campo = Campo + " " + ProcesaCampo(Campos[i], Datos, FilaSeleccionada, Tamano);
                 }
                 EsOperacion = true;
             }
@@ -273,7 +273,7 @@ namespace PelviVan.clsSelvenix
             {
                 if (!Campo.Contains("."))
                 {
-                    StreamReader Reader2 = new StreamReader(RutaArchivo, Encoding.Default);
+                    using (StreamReader Reader2 = new StreamReader(RutaArchivo, Encoding.Default))
                     while (!Reader2.EndOfStream)
                     {
                         string[] Valor = Reader2.ReadLine().Split(';');
@@ -444,7 +444,7 @@ namespace PelviVan.clsSelvenix
 
             if (!Comando2.Contains("."))
             {
-                StreamReader Reader2 = new StreamReader(RutaArchivo, Encoding.Default);
+                using (StreamReader Reader2 = new StreamReader(RutaArchivo, Encoding.Default))
                 while (!Reader2.EndOfStream)
                 {
                     string[] Valor = Reader2.ReadLine().Split(';');

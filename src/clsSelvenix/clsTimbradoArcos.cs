@@ -104,8 +104,8 @@ namespace PelviVan.clsSelvenix
 
                 string strInicial = string.Format("WITH data AS (SELECT ROW_NUMBER() OVER ({0}) NoFila,", finalInstruc);
                 // ROW_NUMBER starts at 1 while desde starts at 0, and BETWEEN includes both ends;
-                // page 1 of 25 asks for rows 0 to 25.
-                string strFinal = string.Format(") SELECT * FROM data WHERE Nofila BETWEEN {0} AND {1} {2}", desde, desde + LimitePagina, finalInstruc);
+                // page 1 of 25 asks for rows 1 to 25.
+                string strFinal = string.Format(") SELECT * FROM data WHERE Nofila BETWEEN {0} AND {1} {2}", desde + 1, desde + LimitePagina, finalInstruc);
 
                 // The "[" prefix lets Replace hit only the leading SELECT, so inner SELECTs are
                 // left alone.
@@ -220,8 +220,12 @@ namespace PelviVan.clsSelvenix
                 dtEncabezado = ADE.RegistroConsultado(out Detalle, "SELECT * FROM Facturas WHERE FacturaID = '" + EscapaSql(IdDocumento) + "' AND Serie = '" + EscapaSql(SerieDocumento) + "'");
                 Encabezado += Detalle;
 
-                // Rows[0] assumes the header query found the document; a missing row throws here
-                // before the combined error check below.
+                // A header that failed or found no document stops here with the error.
+                if (dtEncabezado == null || dtEncabezado.Rows.Count == 0)
+                {
+                    Error = "No se pudo cargar algún dato. " + Encabezado + " No se encontró el documento " + SerieDocumento + IdDocumento;
+                    return;
+                }
                 dtCliente = ADE.RegistroConsultado(out Detalle, "SELECT * FROM Clientes WHERE ClienteID = '" + EscapaSql(dtEncabezado.Rows[0]["ClienteID"]) + "'");
                 Encabezado += Detalle;
 
@@ -244,6 +248,11 @@ namespace PelviVan.clsSelvenix
                 TipoComprobante = "E";
                 dtEncabezado = ADE.RegistroConsultado(out Detalle, "SELECT * FROM Devoluciones WHERE DevolucionID = '" + EscapaSql(SerieDocumento + IdDocumento) +"'");
                 Encabezado += Detalle;
+                if (dtEncabezado == null || dtEncabezado.Rows.Count == 0)
+                {
+                    Error = "No se pudo cargar algún dato. " + Encabezado + " No se encontró el documento " + SerieDocumento + IdDocumento;
+                    return;
+                }
 
                 // Returns read the client from the "ClientID" column, invoices from "ClienteID".
                 dtCliente = ADE.RegistroConsultado(out Detalle, "SELECT * FROM Clientes WHERE ClienteID = '" + EscapaSql(dtEncabezado.Rows[0]["ClientID"]) + "'");

@@ -21,6 +21,7 @@ namespace PelviVan.Tests
         [InlineData(1000000, "UN MILLON DE PESOS 00/100 M.N.")]
         [InlineData(1500001, "UN MILLON QUINIENTOS MIL UN PESOS 00/100 M.N.")]
         [InlineData(2000007.25, "DOS MILLONES  SIETE PESOS 25/100 M.N.")]
+        [InlineData(-1234.5, "MENOS MIL DOSCIENTOS TREINTA Y CUATRO PESOS 50/100 M.N.")]
         public void CantidadEnLetra_escribe_cada_rango_con_sus_centavos(double Cantidad, string Esperado)
         {
             Assert.Equal(Esperado, General.CantidadEnLetra(Cantidad));

@@ -53,6 +53,19 @@ namespace PelviVan.Tests
         }
 
         [Fact]
+        public void Los_campos_unidos_con_ampersand_leen_el_renglon_que_se_imprime()
+        {
+            DataSet Datos = new DataSet();
+            DataTable Desglose = Tabla(Datos, "dtsDesglose", "Codigo,Descripcion", "A001", "Refresco");
+            Desglose.Rows.Add("A002", "Galletas");
+
+            string Texto = Campo("Ticket", "[Desglose.Codigo&Desglose.Descripcion]", Datos, Desglose.Rows[0]);
+
+            Assert.Contains("A001", Texto);
+            Assert.DoesNotContain("A002", Texto);
+        }
+
+        [Fact]
         public void El_corte_lee_sus_tablas_sin_el_prefijo_dts()
         {
             DataSet Datos = new DataSet();
