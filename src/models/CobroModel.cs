@@ -35,7 +35,7 @@ namespace PelviVan.models
             {              
                 return "1";
             }
-            else return (long.Parse(new string(cantidadRegistros.Rows[0][0].ToString().Where(char.IsDigit).ToArray())) + 1).ToString();
+            else return (long.Parse("0" + new string(cantidadRegistros.Rows[0][0].ToString().Where(char.IsDigit).ToArray())) + 1).ToString();
         }
 
         public bool actualizarAbonoTotalGrupo(String folio)
