@@ -226,8 +226,8 @@ namespace PelviVan.ucMDI
                 // An empty box, or one that holds no page number, keeps the last page.
                 if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
-                if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
-                if (Pagina != "" && Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
+                LlenarListado(txtBuscarElemento.Text);
+                if (Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
                 {
                     txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
                 }

@@ -550,9 +550,9 @@ namespace PelviVan.ucMDI
                 Pagina = txtNumPag.Text;
                 // Changing txtNumPag.Text below calls this handler again, which reloads the list
                 // for the clamped page.
-                if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
+                LlenarListado(txtBuscarElemento.Text);
                 // A number past the last page is reset to the last page.
-                if (Pagina != "" && Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
+                if (Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
                 {
                     txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
                 }

@@ -517,9 +517,9 @@ namespace PelviVan.ucMDI
                 // typing: it keeps the last page and does not reload.
                 if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
-                if (Pagina != "") LlenarListado(txtBuscarElemento.Text, filtroNotas(Configuracion.obtenerConfiguracionNoBoleana("FiltrarPor", "Venta", "")));
+                LlenarListado(txtBuscarElemento.Text, filtroNotas(Configuracion.obtenerConfiguracionNoBoleana("FiltrarPor", "Venta", "")));
                 // A page number above the page count is brought back to the last page.
-                if (Pagina != "" &&  Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString())) txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
+                if (Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString())) txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
             }
         }
 

@@ -184,10 +184,10 @@ namespace PelviVan.ucPopups
                 // An empty box, or one that holds no page number, keeps the last page.
                 if (!short.TryParse(txtNumPag.Text, out short Numero) || Numero < 1) return;
                 Pagina = txtNumPag.Text;
-                if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
+                LlenarListado(txtBuscarElemento.Text);
                 // Setting txtNumPag.Text raises this handler again, which reloads the clamped
                 // page.
-                if (Pagina != "" && Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
+                if (Convert.ToInt16(Pagina) > Convert.ToInt16(lbDivPag.Content.ToString()))
                 {
                     txtNumPag.Text = Convert.ToString(Convert.ToInt16(lbDivPag.Content.ToString()));
 
