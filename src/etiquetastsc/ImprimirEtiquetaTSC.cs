@@ -128,7 +128,6 @@ namespace PelviVan.etiquetastsc
                                     }
                                     catch (Exception excepcion)
                                     {
-                                        mensajeBuscar = "Error al buscar el documento" + excepcion;
                                         throw new Exception("Error al buscar la serie: " + excepcion.Message);
                                     }
                                 }

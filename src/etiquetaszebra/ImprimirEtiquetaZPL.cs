@@ -135,7 +135,6 @@ namespace PelviVan.etiquetaszebra
                                     }
                                     catch (Exception excepcion)
                                     {
-                                        mensajeBuscar = "Error al buscar el documento" + excepcion;
                                         throw new Exception("Error al buscar la serie: " + excepcion.Message);
                                     }
                                 }

@@ -276,7 +276,6 @@ namespace PelviVan.etiquetaszebra
 										}
 										catch (Exception ex)
 										{
-											Mensaje = "Error al buscar el documento" + ex;
 											// Any failure aborts the label rather than print another value.
 											throw new Exception("Error al buscar la serie: " + ex.Message);
 										}
