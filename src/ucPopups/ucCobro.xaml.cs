@@ -1027,7 +1027,7 @@ namespace PelviVan.ucPopups
                 if (result)
                 {
                     decimal mas = 0;
-                    if (MontoModificado && txtMonto != "") decimal.TryParse(txtMonto, out mas);
+                    if (MontoModificado && txtMonto != "") mas = Helper.stringToDecimal(txtMonto);
                     mas += Convert.ToInt16(btn.Tag.ToString());
                     txtMonto = mas.ToString();
                 }
