@@ -167,8 +167,9 @@ namespace PelviVan.controllers
             catch { return null; }
         }
 
-        public decimal ConversionMonedas(decimal Precio, string MonedaOrigen, string MonedaDestino)
+        public decimal ConversionMonedas(out string Error, decimal Precio, string MonedaOrigen, string MonedaDestino)
         {
+            Error = "";
             if (MonedaOrigen != MonedaDestino)
             {
                 try
@@ -180,11 +181,14 @@ namespace PelviVan.controllers
                     TipoCambioOrigen = Convert.ToDecimal(AD.DatoTablas(Instruccion, ""));
                     Instruccion = "SELECT TipoCambio FROM [Tabla]moneda WHERE Codigo LIKE '" + MonedaDestino?.Replace("'", "''") + "'";
                     TipoCambioDestino = Convert.ToDecimal(AD.DatoTablas(Instruccion, ""));
+                    if (TipoCambioOrigen == 0 || TipoCambioDestino == 0)
+                        throw new InvalidOperationException("Tipo de cambio en cero");
                     Precio *= TipoCambioOrigen / TipoCambioDestino;
                 }
                 catch (Exception ex)
                 {
-                    // The price stays in its own currency; the missing exchange rate is logged.
+                    // A missing or zero exchange rate is logged and reported; the price is not converted.
+                    Error = "No se encontró el tipo de cambio de " + MonedaOrigen + " a " + MonedaDestino;
                     Helper.logger.Error(ex, "clsArticulo.ConversionMonedas {0} a {1}", MonedaOrigen, MonedaDestino);
                 }
             }

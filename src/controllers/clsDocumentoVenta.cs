@@ -727,6 +727,8 @@ namespace PelviVan.controllers
                         Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Descuento = " + Descuento + " / Cantidad WHERE FolioDocumento LIKE '" + FolioDocumento + "' " +
                             "AND CodigoArticulo LIKE '" + CodigoArticulo + "' AND Estado = 'Activo'";
                         Funcion.RegistroModificado(Instruccion, "", "");
+                        // The line being saved takes the same per-quantity discount.
+                        if (Cantidad != 0) Descuento /= Cantidad;
                         DescuentoPorCantidad = true;
                     }
                     break;

@@ -204,8 +204,15 @@ namespace PelviVan.ucMDI
                             // data[1] --> folio actualizado
                             decimal ValorUnitario = Convert.ToDecimal(result.Rows[0][Precio].ToString());
                             // The unit price is converted from the article's own currency to MXN
-                            // before it is sent to the document.
-                            ValorUnitario = ClsArticulo.ConversionMonedas(ValorUnitario, result.Rows[0]["CodigoMoneda"].ToString(), "MXN");
+                            // before it is sent to the document; without an exchange rate the
+                            // article is not added.
+                            ValorUnitario = ClsArticulo.ConversionMonedas(out Error, ValorUnitario, result.Rows[0]["CodigoMoneda"].ToString(), "MXN");
+                            if (Error != "")
+                            {
+                                ucPopupAviso Popup = new ucPopupAviso(Error, "");
+                                await DialogHostEx.ShowDialog(this, Popup);
+                                return;
+                            }
                             // In manual capture mode label printing is switched off for this
                             // single add. The saved value is restored right after the call, so the
                             // user setting stays unchanged.
