@@ -618,7 +618,7 @@ namespace PelviVan.ucPopups
                 {
                     UsarPuntos = true;
                     if (this.txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(recivedTotal)) txtTotal3.Text = Convert.ToString(recivedTotal);
-                    string result = Convert.ToString(Convert.ToDecimal(recivedTotal) - (Convert.ToDecimal(txtTotal3.Text) + Convert.ToDecimal(txtTotal2.Text)));
+                    string result = Convert.ToString(Convert.ToDecimal(recivedTotal) - (Convert.ToDecimal(txtTotal3.Text) + Helper.stringToDecimal(txtTotal2.Text)));
                     if (Convert.ToDecimal(result) <= 0) result = "0";
                     txtTotal.Text = txtTotal.Text;
                     txtTotal_KeyDown(null, null);
