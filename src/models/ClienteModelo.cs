@@ -25,10 +25,9 @@ namespace PelviVan.models
 
         public DataTable buscarCliente(string codigo)
         {
-            DataTable cliente = new DataTable();
             string uCodigo = "Codigo = @p0";
             string registrosConsultar = string.Format("SELECT {0} FROM [Tabla]{1} WHERE {2}", camposSeleccionados, tabla, uCodigo);
-            cliente = ad.RegistroConsultado(out error, registrosConsultar, codigo);
+            DataTable cliente = ad.RegistroConsultado(out error, registrosConsultar, codigo);
 
             if (error != "")
             {                
@@ -41,8 +40,8 @@ namespace PelviVan.models
         public string cambiarPrecioPreferente(string codigoCliente, string pPreferente)
         {
             string consulta = string.Format("UPDATE [Tabla]{0} SET PrecioPreferente = @p0 WHERE Codigo = @p1", tabla);
-            string getExeption = ad.RegistroModificado(consulta, "", "", pPreferente, codigoCliente);
-            if (getExeption == "")
+            string error = ad.RegistroModificado(consulta, "", "", pPreferente, codigoCliente);
+            if (error == "")
             {
                 return  pPreferente;
             }

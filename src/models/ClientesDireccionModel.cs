@@ -31,16 +31,15 @@ namespace PelviVan.models
             DataTable clienteDireccion = ad.RegistroConsultado(out error, consulta, codigoCliente);
             if (clienteDireccion.Rows.Count > 0)
             {
-                string valor = clienteDireccion.Rows[0][campoParaBuscar].ToString();
-                return valor;
+                return clienteDireccion.Rows[0][campoParaBuscar].ToString();
             }
             return "";
         }
         public string cambiarClienteDireccion(string codigoCliente, string campoParaActualizar, string valor)
         {
             string consulta = string.Format("UPDATE [Tabla]{0} SET [{1}] = @p0 WHERE CodigoCliente = @p1", tabla, campoParaActualizar.Replace("]", "]]"));
-            string getExeption = ad.RegistroModificado(consulta, "", "", valor, codigoCliente);            
-            if (getExeption == "")
+            string error = ad.RegistroModificado(consulta, "", "", valor, codigoCliente);            
+            if (error == "")
             {
                 return valor;
             }

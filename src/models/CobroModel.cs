@@ -101,35 +101,35 @@ namespace PelviVan.models
 
         public DataTable obtenerCobros()
         {
-            string exeption = "";
+            string error = "";
             string consulta = "SELECT c.* FROM [Tabla]Cobros c INNER JOIN [Tabla]documentoventa v ON c.FolioVentaCompra=v.Folio INNER JOIN [Tabla]desgloseventa d ON v.Folio=d.FolioDocumento WHERE c.Folio LIKE '%TMP%' AND v.Folio LIKE '%TMP%' AND v.FolioCaja NOT LIKE '%TMP%' ";
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "")
-                logger.Error(exeption, "Error obteniendo los cobros");
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "")
+                logger.Error(error, "Error obteniendo los cobros");
 
             return resultado;
         }
 
         public DataTable obtenerCobranza()
         {
-            string exeption = "";
+            string error = "";
             string consulta = "SELECT c.* FROM [Tabla]Cobros c INNER JOIN [Tabla]documentoventa v ON c.FolioVentaCompra=v.Folio LEFT JOIN [Tabla]desgloseventa d ON v.Folio=d.FolioDocumento WHERE c.Folio LIKE '%TMP%' AND v.Folio NOT LIKE '%TMP%' AND d.Id IS NULL GROUP BY c.Folio";
 
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "")
-                logger.Error(exeption, "Error obteniendo el listado de cobranza");
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "")
+                logger.Error(error, "Error obteniendo el listado de cobranza");
 
             return resultado;
         }
 
         public DataTable obtenerCobrosSubidos()
         {
-            string exeption = "";
+            string error = "";
             string consulta = "SELECT c.* FROM [Tabla]Cobros c INNER JOIN [Tabla]documentoventa v ON c.FolioVentaCompra=v.Folio INNER JOIN [Tabla]desgloseventa d ON v.Folio=d.FolioDocumento WHERE c.Folio LIKE '%TMP%' AND v.Folio NOT LIKE '%TMP%' AND d.Id IS NOT NULL GROUP BY c.Folio";
 
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "")
-                logger.Error(exeption, "Error obteniendo el listado de cobros subidos");
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "")
+                logger.Error(error, "Error obteniendo el listado de cobros subidos");
 
             return resultado;
         }
@@ -140,7 +140,7 @@ namespace PelviVan.models
             DataTable Cobro = new DataTable();
             try
             {
-                if (!(App.SessionFolioCaja.ToString().Contains("TMP")) && App.SessionFolioCaja.ToString() != "")
+                if (!(App.SessionFolioCaja.Contains("TMP")) && App.SessionFolioCaja != "")
                     ad.RegistroModificado("UPDATE [Tabla]cobros SET FolioCaja='" + App.SessionFolioCaja + "' WHERE FolioCaja LIKE '%TMP%'");
             }
             catch { }
@@ -159,8 +159,6 @@ namespace PelviVan.models
 
         public DataTable ActualizarConsulta(DataTable Tabla)
         {
-            clsSelvenix.clsAccesoDatos ad = new clsSelvenix.clsAccesoDatos();            
-
             for (int i = 0; i < Tabla.Rows.Count; i++)
                 Tabla.Rows[i]["FolioVentaCompra"] = ad.DatoTablas("SELECT FolioVentaCompra FROM [Tabla]cobros WHERE Folio='" + Tabla.Rows[i]["Folio"].ToString() + "'", "");
 

@@ -115,18 +115,18 @@ namespace PelviVan.models
         public DataTable obtenerConfiguracionGeneral(string date)
         {
             string consulta = string.Format("SELECT * FROM [Tabla]{0} WHERE FechaModificacion > '{1}' AND Usuario = ''", tabla, date);
-            string exeption = "";
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "") logger.Error(exeption, "Error obteniendo los datos de {0} Generales", tabla);
+            string error = "";
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "") logger.Error(error, "Error obteniendo los datos de {0} Generales", tabla);
             return resultado;
         }
 
         public DataTable obtenerConfiguracionUsuarios(string date)
         {
             string consulta = string.Format("SELECT * FROM [Tabla]{0} WHERE FechaModificacion > '{1}' AND Usuario != ''", tabla, date);
-            string exeption = "";
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "") logger.Error(exeption, "Error obteniendo los datos de {0} Usuario", tabla);
+            string error = "";
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "") logger.Error(error, "Error obteniendo los datos de {0} Usuario", tabla);
             return resultado;
         }
     }

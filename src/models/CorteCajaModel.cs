@@ -23,8 +23,8 @@ namespace PelviVan.models
         #region Constructor
         public CorteCajaModel()
         {
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX");
-            Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-MX");            
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-MX");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("es-MX");            
             ad = new clsSelvenix.clsAccesoDatos();
         }
         #endregion
@@ -46,18 +46,15 @@ namespace PelviVan.models
 
         public DataTable obtenerCajas()
         {
-            string exeption = "";
+            string error;
             string consulta = "SELECT Folio, Estado, SaldoInicial, CajaChica, UsuarioApertura, FechaApertura, SaldoInicial  FROM [Tabla]CorteCaja WHERE Folio LIKE '%TMP%'";
-            DataTable resultado = new DataTable();
-            resultado = ad.RegistroConsultado(out exeption, consulta);
-            return resultado;
+            return ad.RegistroConsultado(out error, consulta);
         }
         public bool CajasActivas()
         {
             bool activa = false;
             string consulta = "SELECT * FROM [Tabla]cortecaja WHERE Estado<>'Cerrada'";
-            DataTable Tabla = new DataTable();
-            Tabla = ad.RegistroConsultado(out error, consulta);
+            DataTable Tabla = ad.RegistroConsultado(out error, consulta);
             if (Tabla.Rows.Count > 0) activa = true;
             return activa;
         }
@@ -65,14 +62,12 @@ namespace PelviVan.models
         public string obtenerCajaActiva()
         {
             string consulta = "SELECT Folio FROM [Tabla]cortecaja WHERE Folio='" + App.SessionFolioCaja + "'";
-            string caja = ad.DatoTablas(consulta, "");
-            return caja;
+            return ad.DatoTablas(consulta, "");
         }
 
         public void CerrarCaja()
         {
-            string consulta = "";
-            consulta = "DELETE FROM [Tabla]cortecaja ";
+            string consulta = "DELETE FROM [Tabla]cortecaja ";
             ad.RegistroModificado(consulta);
             consulta = "DELETE FROM [Tabla]cortemontos ";
             ad.RegistroModificado(consulta);
@@ -84,13 +79,9 @@ namespace PelviVan.models
 
         public DataTable obtenerCajasCerradas(string date)
         {
-           
-            string consulta = "";
-            string exeption = "";
-            consulta = "SELECT * FROM [Tabla]CorteCaja WHERE Estado='Cerrada'";
-            DataTable resultado = new DataTable();
-            resultado = ad.RegistroConsultado(out exeption, consulta);
-            return resultado;
+            string error;
+            string consulta = "SELECT * FROM [Tabla]CorteCaja WHERE Estado='Cerrada'";
+            return ad.RegistroConsultado(out error, consulta);
         }
 
         public bool actualizarFolio(string oldFolio, string newFolio)

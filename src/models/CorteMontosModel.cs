@@ -26,10 +26,10 @@ namespace PelviVan.models
         
         public DataTable obtenerCorteMonto(string folioDocumento)
         {
-            string exeption = "";
+            string error = "";
             string sql = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioCorte = @p0", tabla);
-            DataTable resultado = ad.RegistroConsultado(out exeption, sql, folioDocumento);
-            if (exeption != "") logger.Error(exeption, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
+            DataTable resultado = ad.RegistroConsultado(out error, sql, folioDocumento);
+            if (error != "") logger.Error(error, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
             return resultado;
         }
 

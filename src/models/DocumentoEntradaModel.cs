@@ -18,12 +18,12 @@ namespace PelviVan.models
         public DataTable getUpdateData(string date)
         {
             // Se limpia los registros en estado de captura
-            string exeption;
+            string error;
             string consulta = "UPDATE [Tabla]documentoentrada SET Estado = '' WHERE Folio LIKE'TMP%' AND Estado = 'Capturando'";
             ad.RegistroModificado(consulta);
             consulta = "SELECT * FROM [Tabla]documentoentrada WHERE Folio LIKE'%TMP%' AND (Estado <> 'EnEspera' AND Estado <> 'Cancelada') ORDER BY FechaCreacion ASC";
-            DataTable resultado = ad.RegistroConsultado(out exeption, consulta);
-            if (exeption != "") logger.Error(exeption, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
+            DataTable resultado = ad.RegistroConsultado(out error, consulta);
+            if (error != "") logger.Error(error, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
             return resultado;
         }
 

@@ -16,12 +16,9 @@ namespace PelviVan.models
 
         public DataTable ObtenerHuellas()
         {
-            DataTable dt = new DataTable();
             string consulta = "SELECT * FROM [Tabla]ClientesHuellas WHERE FechaCreacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "'" +
                 " OR FechaModificacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "';";
-            dt = ad.RegistroConsultado(out error, consulta);
-
-            return dt;
+            return ad.RegistroConsultado(out error, consulta);
         }
     }
 }

@@ -16,15 +16,12 @@ namespace PelviVan.models
         public DataTable ObtenerHuellas()
         {
             string error = "";
-            DataTable dt = new DataTable();
 
             ad.Aplicacion = "WPF";
             ad.DireccionBD = @"C:\Selvenix\PelviVan";
             string consulta = "SELECT * FROM usuarioshuellas WHERE FechaCreacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "'" +
                 " OR FechaModificacion >= '" + ad.DatoConfiguracion("UltimaSincronizacion", "", "") + "';";
-            dt = ad.RegistroConsultado(out error, consulta);
-
-            return dt;
+            return ad.RegistroConsultado(out error, consulta);
         }
     }
 }
