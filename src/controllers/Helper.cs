@@ -70,7 +70,7 @@ namespace PelviVan.controllers
         {
             string Error = "";
             double totalEnCaja = 0;
-            DataTable folioCaja = ad.RegistroConsultado(out Error, ("SELECT Folio, Estado FROM [Tabla]cortecaja WHERE Estado=''"));
+            DataTable folioCaja = ad.RegistroConsultado(out Error, "SELECT Folio, Estado FROM [Tabla]cortecaja WHERE Estado=''");
             DataTable efectivoConfiguracion = ad.RegistroConsultado(out Error, "SELECT EfectivoAvisoCaja, EfectivoMaximoCaja FROM usuarios WHERE usuario = '" + (App.SessionCurrentUser ?? "").Replace("'", "''") + "' AND CodigoEmpresa = '[Tabla]'");
             // Empty when no shift with Estado '' exists. It is then never used, because the check
             // below also needs that shift.
@@ -120,8 +120,7 @@ namespace PelviVan.controllers
         {
             Error = "";
             string consulta = string.Format("SELECT FOLIO FROM [Tabla]{0} WHERE Estado != '{1}'", "CorteCaja", "Cerrada");
-            DataTable data = new DataTable();
-            data = ad.RegistroConsultado(out Error, consulta);
+            DataTable data = ad.RegistroConsultado(out Error, consulta);
             string cajasEnOtrasEmpresas = ValidarCajasEmpresas();
             if (Error == "" && data.Rows.Count > 0 && cajasEnOtrasEmpresas =="")
             {
@@ -145,8 +144,7 @@ namespace PelviVan.controllers
             string cajaAbiertaEmpresa = "";
             string Error = "";
 
-            DataTable empresasActivas = new DataTable();
-            empresasActivas = ad.RegistroConsultado(out Error, "SELECT Codigo FROM empresas WHERE Estado='Activo' AND Codigo<>'" + (App.SessionCodigo ?? "").Replace("'", "''") + "'");
+            DataTable empresasActivas = ad.RegistroConsultado(out Error, "SELECT Codigo FROM empresas WHERE Estado='Activo' AND Codigo<>'" + (App.SessionCodigo ?? "").Replace("'", "''") + "'");
 
             try
             {

@@ -32,7 +32,7 @@ namespace PelviVan.controllers
             DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
 
             string Error = "";
-            string cierreEtiqueta = "";
+            string folioCierre = "";
             string folio = "";
             string serializedData = "";
             int Subidas = 0;
@@ -58,15 +58,15 @@ namespace PelviVan.controllers
                         serializedData = sw.ToString();
                         serializedData = serializarBase64(serializedData);
                         folio = cajas.Rows[i]["Folio"].ToString();
-                        cierreEtiqueta = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
+                        folioCierre = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
                             , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
                         // The reply is stored as returned, without deserializarBase64.
-                        if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
+                        if (!folioCierre.Contains("Error") && !folioCierre.Contains("error"))
                         {
-                            CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
+                            CorteModel.actualizarCorteMontos(folio, folioCierre);
                             Subidas++;
                         }
-                        else Error += cierreEtiqueta;
+                        else Error += folioCierre;
 
                     }
                     catch
@@ -102,7 +102,7 @@ namespace PelviVan.controllers
             DataTable cajas = CajaModel.obtenerCajasCerradas(syncTime);
 
             string Error = "";
-            string cierreEtiqueta = "";
+            string folioCierre = "";
             string folio = "";
             string serializedData = "";
             for (int i = 0; i < cajas.Rows.Count; i++)
@@ -125,13 +125,13 @@ namespace PelviVan.controllers
                         serializedData = sw.ToString();
                         serializedData = serializarBase64(serializedData);
                         folio = cajas.Rows[i]["Folio"].ToString();
-                        cierreEtiqueta = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
+                        folioCierre = ad.wsDescargaXml(out _, "SubirDatos", "", App.SessionCurrentUser
                             , App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", "", serializedData);
-                        if (!cierreEtiqueta.Contains("Error") && !cierreEtiqueta.Contains("error"))
+                        if (!folioCierre.Contains("Error") && !folioCierre.Contains("error"))
                         {
-                            CorteModel.actualizarCorteMontos(folio, cierreEtiqueta);
+                            CorteModel.actualizarCorteMontos(folio, folioCierre);
                         }
-                        else Error += cierreEtiqueta;
+                        else Error += folioCierre;
 
                     }
                     catch

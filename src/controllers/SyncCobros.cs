@@ -30,8 +30,7 @@ namespace PelviVan.controllers
                 cobros = cobro.ConsultarCobros();
                 for (int i = 0; i < cobros.Rows.Count; i++)
                 {
-                    DataTable tblCobros = new DataTable();
-                    tblCobros = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]cobros WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                    DataTable tblCobros = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]cobros WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                     DataSet dataCobros = new DataSet();
                     dataCobros.Tables.Add(tblCobros);
                     dataCobros.Tables[0].TableName = "cobros";
@@ -41,13 +40,13 @@ namespace PelviVan.controllers
                     string serializedDataCobros = swCobros.ToString();
                     serializedDataCobros = serializarBase64(serializedDataCobros);
                     string folioCobro = cobros.Rows[i]["Folio"].ToString();
-                    string fornmatedAction = "cobros";
+                    string accion = "cobros";
                     string folio = "";
                     string xmlData = "";
                     try
                     {
                         xmlData = ad.wsDescargaXml(out _, "SubirDatos", "",
-                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, fornmatedAction, "", serializedDataCobros);
+                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, accion, "", serializedDataCobros);
 
                         folio = deserializarBase64(xmlData);
                     }
@@ -95,9 +94,8 @@ namespace PelviVan.controllers
                 cobros = ad.RegistroConsultado(out Error, buscar);
                 for (int i = 0; i < cobros.Rows.Count; i++)
                 {
-                    DataTable tblPagos = new DataTable();
                     // This query has no Estado filter, so every row with this folio is sent.
-                    tblPagos = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]pagos WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                    DataTable tblPagos = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]pagos WHERE Folio='" + cobros.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                     DataSet dataCobros = new DataSet();
                     dataCobros.Tables.Add(tblPagos);
                     dataCobros.Tables[0].TableName = "pagos";
@@ -107,14 +105,14 @@ namespace PelviVan.controllers
                     string serializedDataPagos = swCobros.ToString();
                     serializedDataPagos = serializarBase64(serializedDataPagos);
                     string folioPago = cobros.Rows[i]["Folio"].ToString();
-                    string fornmatedAction = "pagos";
+                    string accion = "pagos";
                     string folio = "";
                     string xmlData = "";
 
                     try
                     {
                         xmlData = ad.wsDescargaXml(out _, "SubirDatos", "",
-                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, fornmatedAction, "", serializedDataPagos);
+                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, accion, "", serializedDataPagos);
                         folio = deserializarBase64(xmlData);
                     }
                     catch

@@ -31,12 +31,11 @@ namespace PelviVan.controllers
             {
                 for (int i = 0; i < huellas.Rows.Count; i++)
                 {
-                    DataTable tdpubsCell = new DataTable();
                     // Id goes into the SQL unquoted, so it must be numeric.
-                    tdpubsCell = ad.RegistroConsultado(out Error, "SELECT * FROM [Tabla]ClientesHuellas WHERE Id = " + huellas.Rows[i]["Id"].ToString() + ";");
+                    DataTable dtCell = ad.RegistroConsultado(out Error, "SELECT * FROM [Tabla]ClientesHuellas WHERE Id = " + huellas.Rows[i]["Id"].ToString() + ";");
 
                     DataSet dataCell = new DataSet();
-                    dataCell.Tables.Add(tdpubsCell);
+                    dataCell.Tables.Add(dtCell);
                     dataCell.Tables[0].TableName = "ClientesHuellas";
 
                     StringWriter swCell = new StringWriter();
@@ -45,12 +44,12 @@ namespace PelviVan.controllers
                     serializedDataCell = serializarBase64(serializedDataCell);
                     string cellImg = "";
                     string cellName = "";
-                    string fornmatedAction = "clienteshuellas";
+                    string accion = "clienteshuellas";
 
                     try
                     {
                         cellImg = ad.wsDescargaXml(out Error, "SubirDatos", "",
-                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, fornmatedAction, "", serializedDataCell);
+                        App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, accion, "", serializedDataCell);
                         cellName = deserializarBase64(cellImg);
                         if (!cellName.Contains("Error") && !cellName.Contains("error"))
                         {
@@ -62,11 +61,11 @@ namespace PelviVan.controllers
                             // Both values are checked before being put into the SQL text.
                             if (esNumero(nuevoId) && esNumero(nuevaMascara))
                             {
-                                ad.RegistroModificado("UPDATE [Tabla]ClientesHuellas SET Id = " + nuevoId + ", Mascara = " + nuevaMascara + " WHERE Id = " + tdpubsCell.Rows[0][0].ToString(), "", "");
+                                ad.RegistroModificado("UPDATE [Tabla]ClientesHuellas SET Id = " + nuevoId + ", Mascara = " + nuevaMascara + " WHERE Id = " + dtCell.Rows[0][0].ToString(), "", "");
                             }
                             else
                             {
-                                Error = "Error: respuesta no valida al sincronizar huella " + tdpubsCell.Rows[0][0].ToString();
+                                Error = "Error: respuesta no valida al sincronizar huella " + dtCell.Rows[0][0].ToString();
                             }
                         }
                     }

@@ -124,8 +124,7 @@ namespace PelviVan.controllers
                     {
                         //convertir los datos a un dataset 
                         DataSet ds = new System.Data.DataSet();
-                        DataTable dato = new DataTable();
-                        dato = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + dtRegistro.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
+                        DataTable dato = ad.RegistroConsultado(out _, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + dtRegistro.Rows[i]["Folio"].ToString().Replace("'", "''") + "'");
                         ds.Tables.Add(dato);
                         ds.Tables[0].TableName = "documentoventa";
 

@@ -87,7 +87,7 @@ namespace PelviVan.controllers
                 if (App.SessionBasculaPort != null)
                 {
                     try{
-                            cslBascula bascula = new cslBascula();
+                            clsBascula bascula = new clsBascula();
                             pesoObtenido = bascula.obtenerPeso();
                             CantidadFinal = Convert.ToDecimal(pesoObtenido);
                     }catch { CantidadFinal = 0; }
@@ -113,7 +113,7 @@ namespace PelviVan.controllers
                 DocumentoVenta.RevisarPromociones(Documento, Folio, CodigoArticulo, Id, Cantidad, ref valorUnitario, ref Descuento,
                     TipoDescuento);
 
-                data = DocumentoVenta.guardarDesglose(out Error, Id, Documento, Folio, new clsDesgrlose().obtenerFolio(), NombreValidacion, FechaDocumento, FechaPrometido, "",
+                data = DocumentoVenta.guardarDesglose(out Error, Id, Documento, Folio, new clsDesglose().obtenerFolio(), NombreValidacion, FechaDocumento, FechaPrometido, "",
                     DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, SucursalFacturacion,
                     Observaciones, CorreoEnvio, "", DescripcionFallo, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,
                     Estado, FolioServicio, Vendedor, Ruta, TipoDescuento, Acumular, Preferido, DescripcionComplementaria, Cantidad,
@@ -126,7 +126,7 @@ namespace PelviVan.controllers
                     clsSelvenix.clsAccesoDatos Funcion = new clsSelvenix.clsAccesoDatos();
                     clsSelvenix.clsAccesoDatosGeneral FuncionGeneral = new clsSelvenix.clsAccesoDatosGeneral();
                     FuncionGeneral.DireccionBD = @"C:\Selvenix\PelviVan"; FuncionGeneral.Aplicacion = "WPF";
-                    string NombreImpesora = Funcion.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='NombreImpresora'", "");
+                    string NombreImpresora = Funcion.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='NombreImpresora'", "");
                     string Pesada = string.Format("{0:#0.00}", CantidadFinal); //Pesada formateada con 2 decimales
                     string ResultPesada = FormatoPesada(CantidadFinal);
 
@@ -134,7 +134,7 @@ namespace PelviVan.controllers
                     string NumeroEtiquetas = FuncionGeneral.DatoConfiguracion(out Error, "CopiasEtiquetasVenta", "1");
                     string ModoImpresion = FuncionGeneral.DatoConfiguracion(out Error, "ModoImpresionCodigos", "");
                     Id = DocumentoVenta.IDDesglose;
-                    Acceso.ImprimirEtiquetaArticulos(CodigoArticulo + ";" + Id, CodigoBarras, Descripcion, valorUnitario.ToString(), NumeroEtiquetas, NombreImpesora, NombreFormato, ModoImpresion);
+                    Acceso.ImprimirEtiquetaArticulos(CodigoArticulo + ";" + Id, CodigoBarras, Descripcion, valorUnitario.ToString(), NumeroEtiquetas, NombreImpresora, NombreFormato, ModoImpresion);
                 }
             }
             catch (Exception ex)
@@ -267,7 +267,7 @@ namespace PelviVan.controllers
                 string OrdenarPor = "Descripcion", TipoOrden = "ASC";
                 Error = "";
                 string Campos = "";
-                string ampos = "";
+                string CamposConfigurados = "";
                 string[] camposComoArray;
                 string campoFirstPart = "", campoSecondPart = "", separador = ",";
 
@@ -287,8 +287,8 @@ namespace PelviVan.controllers
                         Condicion = "(" + Condicion + ") AND " + Condicion2;
 
                     //Consulta los campos que se enviaran en el registro de Campos en Configuraciones
-                    ampos = AD.DatoConfiguracion("Campos", "", " Referencia = '" + NombreListado + "' AND Usuario = '' ");
-                    camposComoArray = ampos.Split(new char[] { ',' });
+                    CamposConfigurados = AD.DatoConfiguracion("Campos", "", " Referencia = '" + NombreListado + "' AND Usuario = '' ");
+                    camposComoArray = CamposConfigurados.Split(new char[] { ',' });
 
                     for (int i = 0; i < camposComoArray.Length; i++)
                     {
@@ -298,7 +298,7 @@ namespace PelviVan.controllers
                         {
                             campoFirstPart = camposComoArray[i].Substring(0, camposComoArray[i].IndexOf("AS"));
                             campoSecondPart = camposComoArray[i].Substring(camposComoArray[i].IndexOf("AS"));
-                            DataTable ttt = AD.RegistroConsultado(out Error, campoFirstPart.Replace("(", "").Replace(")", "").Replace("A." ,"").Replace("B.",""));
+                            AD.RegistroConsultado(out Error, campoFirstPart.Replace("(", "").Replace(")", "").Replace("A." ,"").Replace("B.",""));
                             if (Error != "")
                                 Campos = Campos + "''" + campoSecondPart + separador;
                             else
@@ -347,7 +347,7 @@ namespace PelviVan.controllers
         {
           
             Error = "";
-            string Campos = "", ampos = "";
+            string Campos = "", CamposConfigurados = "";
             string[] camposComoArray;
             string campoFirstPart = "", campoSecondPart = "", separador = ",";
 
@@ -367,8 +367,8 @@ namespace PelviVan.controllers
                     Condicion = "(" + Condicion + ") AND " + Condicion2;
 
                 //Consulta los campos que se enviaran en el registro de Campos en Configuraciones
-                ampos = AD.DatoConfiguracion("Campos", "", " Referencia = 'Articulos' AND Usuario = '' ");
-                camposComoArray = ampos.Split(new char[] { ',' });
+                CamposConfigurados = AD.DatoConfiguracion("Campos", "", " Referencia = 'Articulos' AND Usuario = '' ");
+                camposComoArray = CamposConfigurados.Split(new char[] { ',' });
                 for (int j = 0; j < camposComoArray.Length; j++)
                 {
                     if (j == camposComoArray.Length - 1)
@@ -377,7 +377,7 @@ namespace PelviVan.controllers
                     {
                         campoFirstPart = camposComoArray[j].Substring(0, camposComoArray[j].IndexOf("AS"));
                         campoSecondPart = camposComoArray[j].Substring(camposComoArray[j].IndexOf("AS"));
-                        DataTable LLL = AD.RegistroConsultado(out Error, campoFirstPart.Replace("(", "").Replace(")", "").Replace("A.", "").Replace("B.", ""));
+                        AD.RegistroConsultado(out Error, campoFirstPart.Replace("(", "").Replace(")", "").Replace("A.", "").Replace("B.", ""));
                         if (Error != "")
                             Campos = Campos + "''" + campoSecondPart + separador;
                         else

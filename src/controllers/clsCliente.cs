@@ -14,13 +14,12 @@ namespace PelviVan.controllers
 
         public DataTable ObtenerCliente(string CodigoCliente)
         {
-            DataTable dt = new DataTable();
-            dt = model.buscarCliente(CodigoCliente);
+            DataTable dt = model.buscarCliente(CodigoCliente);
 
             return dt;
         }
 
-        public string actualiarPrecionPreferente(string codigoCliente, string pPreferente)
+        public string actualizarPrecioPreferente(string codigoCliente, string pPreferente)
         {
             return model.cambiarPrecioPreferente(codigoCliente, pPreferente);
         }

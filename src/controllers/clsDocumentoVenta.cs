@@ -183,7 +183,7 @@ namespace PelviVan.controllers
             FolioRegistrado = "";
 
             Error = "";
-            string estadoS = "";
+            string IdValidacion = "";
             DataTable validacion = null;
             FormatoFecha = "yyyy-MM-dd HH:mm:ss";
             Fecha = Funcion.FechaActual();
@@ -242,18 +242,18 @@ namespace PelviVan.controllers
             if (Documento != "CreditoCliente" && Documento != "FacturaCliente" && Documento != "FacturaProveedor" && !Documento.Contains("cfdi") && Documento != "Entrada" && Documento != "Salida" && Documento != "Rechazo" && Documento != "Devolucion")
             {
                 if ((Estado == "") || (Estado == null) || (Estado == "Activo"))
-                    estadoS = Funcion.DatoTablas("SELECT Id FROM [Tabla]configuracionesvalidacion WHERE Documento = '" + Documento + "' AND (Predeterminado = 'Cobranza' OR Predeterminado = 'Final')", CodigoEmpresa);
+                    IdValidacion = Funcion.DatoTablas("SELECT Id FROM [Tabla]configuracionesvalidacion WHERE Documento = '" + Documento + "' AND (Predeterminado = 'Cobranza' OR Predeterminado = 'Final')", CodigoEmpresa);
                 else if (Estado.Contains("-"))
                 {
                     string[] dt = Estado.Split('-');
-                    estadoS = dt[0].ToString();
-                    estadoS = estadoS.Replace(" ", "");
+                    IdValidacion = dt[0].ToString();
+                    IdValidacion = IdValidacion.Replace(" ", "");
                 }
                 else if (!Estado.Contains("-"))
-                    estadoS = Estado;
+                    IdValidacion = Estado;
                 if (Error == "El inventario se afectó en negativo")
                     Advertencia = Error;
-                validacion = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]configuracionesValidacion WHERE Id = '" + estadoS + "'");
+                validacion = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]configuracionesValidacion WHERE Id = '" + IdValidacion + "'");
                 try
                 {
                     AfectaInventarioValidacion = validacion.Rows[0]["AfectaInventario"].ToString();
@@ -506,12 +506,12 @@ namespace PelviVan.controllers
                             DataTable ConsultaImpuestos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]impuestos" + Documento + " C INNER JOIN [Tabla]impuestos I ON I.Codigo = C.CodigoImpuesto WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Consultado.Rows[i]["CodigoArticulo"] + "' AND Acumulable = '" + Impuestos.Rows[MAX]["OrdenCalculo"].ToString() + "'");
                             if (ConsultaImpuestos.Rows.Count > 0)
                             {
-                                decimal ACumular = 0;
+                                decimal ImporteAcumulable = 0;
                                 for (int MAXI = 0; MAXI < ConsultaImpuestos.Rows.Count; MAXI++)
                                 {
-                                    ACumular = Convert.ToDecimal(ConsultaImpuestos.Rows[MAXI]["Importe"]);
+                                    ImporteAcumulable = Convert.ToDecimal(ConsultaImpuestos.Rows[MAXI]["Importe"]);
                                 }
-                                AcumulableSuma = " + " + ACumular + " ";
+                                AcumulableSuma = " + " + ImporteAcumulable + " ";
                             }
                         }
                         if (Impuestos.Rows[MAX]["TipoImpuesto"].ToString() != "Trasladado")
@@ -625,12 +625,12 @@ namespace PelviVan.controllers
                             DataTable ConsultaImpuestos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]impuestos" + Documento + " C INNER JOIN [Tabla]impuestos I ON I.Codigo = C.CodigoImpuesto WHERE " + CampoReferencia + " IN ('" + Folio + "') AND CodigoArticulo = '" + Consultado.Rows[i]["CodigoArticulo"] + "' AND Acumulable = '" + Impuestos.Rows[MAX]["OrdenCalculo"].ToString() + "'");
                             if (ConsultaImpuestos.Rows.Count > 0)
                             {
-                                decimal ACumular = 0;
+                                decimal ImporteAcumulable = 0;
                                 for (int MAXI = 0; MAXI < ConsultaImpuestos.Rows.Count; MAXI++)
                                 {
-                                    ACumular = Convert.ToDecimal(ConsultaImpuestos.Rows[MAXI]["Importe"]);
+                                    ImporteAcumulable = Convert.ToDecimal(ConsultaImpuestos.Rows[MAXI]["Importe"]);
                                 }
-                                AcumulableSuma = " + " + ACumular + " ";
+                                AcumulableSuma = " + " + ImporteAcumulable + " ";
                             }
                         }
                         if (Impuestos.Rows[MAX]["TipoImpuesto"].ToString() != "Trasladado")
@@ -792,8 +792,7 @@ namespace PelviVan.controllers
         }
         public DataTable CargarVentas()
         {
-            DataTable Consultado = new DataTable();
-            Consultado = Funcion.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Estado='EnEspera' AND Folio LIKE '%TMP%' ORDER BY Folio DESC");
+            DataTable Consultado = Funcion.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Estado='EnEspera' AND Folio LIKE '%TMP%' ORDER BY Folio DESC");
             return Consultado;
         }
         #endregion

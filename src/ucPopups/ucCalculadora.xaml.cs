@@ -294,8 +294,8 @@ namespace PelviVan.ucPopups
             }
             else
             {
-                cslBascula obtenerPeso = new cslBascula();
-                // The weight is read through cslBascula, not through this control's own bascula
+                clsBascula obtenerPeso = new clsBascula();
+                // The weight is read through clsBascula, not through this control's own bascula
                 // port.
                 peso = obtenerPeso.obtenerPeso();
                 try

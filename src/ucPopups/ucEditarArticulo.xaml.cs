@@ -106,7 +106,7 @@ namespace PelviVan.ucPopups
                 MessageBox.Show("Seleccione la bascula a utlizar.");
                 return;
             }
-            PelviVan.controllers.cslBascula bascula = new controllers.cslBascula();
+            PelviVan.controllers.clsBascula bascula = new controllers.clsBascula();
             string peso = bascula.obtenerPeso();
             try
             {

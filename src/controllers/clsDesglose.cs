@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace PelviVan.controllers
 {
-    class clsDesgrlose
+    class clsDesglose
     {
         const string doc = "DocumentoVenta";
         private Random random = new Random();
@@ -19,11 +19,11 @@ namespace PelviVan.controllers
         private const string docVenta = "venta";
         private clsWpfModelo model;
         private string error;
-        public clsDesgrlose() {       
-            clsDesglose();
+        public clsDesglose() {       
+            crearModelo();
         }
 
-        void clsDesglose()
+        void crearModelo()
         {
             model = new clsWpfModelo();
         }

@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace PelviVan.controllers
 {
-    class cslBascula
+    class clsBascula
     {
         string peso;
 
