@@ -737,8 +737,8 @@ namespace PelviVan.ucMDI
             try
             {
                 //Esto va a la base de datos
-                var MostrarClasifiaciones = Acceso.DatoConfiguracion("MostrarClasificaciones", "", "");
-                if (MostrarClasifiaciones == "True" || MostrarClasifiaciones == "true")
+                var MostrarClasificaciones = Acceso.DatoConfiguracion("MostrarClasificaciones", "", "");
+                if (MostrarClasificaciones == "True" || MostrarClasificaciones == "true")
                 {
                     MostrarClasificaciones_Check.IsChecked = true;
                     WM.ListarClasificaciones(out Error, out string[] Clasificaciones);

@@ -332,9 +332,8 @@ namespace PelviVan.ucMDI
         {
             try
             {
-                string ConfiguracionImprimirEtiquetas = "";
                 //Configuracion Imprimir Etiquetas
-                ConfiguracionImprimirEtiquetas = Acceso.DatoTablas("SELECT Valor FROM  [Tabla]Configuraciones WHERE Dato='ImprimirEtiqueta'", "");
+                string ConfiguracionImprimirEtiquetas = Acceso.DatoTablas("SELECT Valor FROM  [Tabla]Configuraciones WHERE Dato='ImprimirEtiqueta'", "");
                 // A missing label-printing setting means no labels. A non-boolean value throws,
                 // and the rest of the configuration loading is skipped.
                 if (ConfiguracionImprimirEtiquetas == null || ConfiguracionImprimirEtiquetas == "")
@@ -365,10 +364,10 @@ namespace PelviVan.ucMDI
                 AccesoDatosGeneral.Aplicacion = "WPF";
                 string error = "";
                 AccesoDatosGeneral.DireccionBD = "C:\\Selvenix\\PelviVan";
-                string ImpresoraDocuemtnos = ConfiguracionController.obtenerConfiguracionNoBoleana("FormatoImpresion", "Venta", "");
-                string ImpresoraDocuemtnosEtiqueta = AccesoDatosGeneral.DatoConfiguracion(out error, "FormatoEtiquetasVenta", "codigos0001");
-                txtFormatoImpresionEtiqueta.Text = ImpresoraDocuemtnosEtiqueta;
-                txtFormatoImpresion.Text = ImpresoraDocuemtnos;
+                string FormatoDocumentos = ConfiguracionController.obtenerConfiguracionNoBoleana("FormatoImpresion", "Venta", "");
+                string FormatoEtiquetas = AccesoDatosGeneral.DatoConfiguracion(out error, "FormatoEtiquetasVenta", "codigos0001");
+                txtFormatoImpresionEtiqueta.Text = FormatoEtiquetas;
+                txtFormatoImpresion.Text = FormatoDocumentos;
                 _FormatoImpresion = txtFormatoImpresion.Text;
                 _FormatoImpresionEtiquetas = txtFormatoImpresionEtiqueta.Text;
                 //TIPO DESCUENTO
@@ -484,7 +483,7 @@ namespace PelviVan.ucMDI
                     if (App.SessionNombreDialogo == "SeleccionaCliente")
                     {
                         string precioPreferente = App.SessionValoresDocumento[3];
-                        string precioAsigado = PrecioAsignado.Text;
+                        string precioAsignado = PrecioAsignado.Text;
                         // SessionValoresDocumento[17] must hold a parsable date. A failure here is
                         // caught and logged, and the client change is not applied.
                         FechaPrometido = Convert.ToDateTime(App.SessionValoresDocumento[17]).ToString("yyyy-MM-dd HH:mm:ss");
@@ -493,7 +492,7 @@ namespace PelviVan.ucMDI
                         // the one shown and the sale already has lines. Otherwise, or when the
                         // repricing is declined, the client change is just saved.
                         bool CambiarPrecios = false;
-                        if (precioPreferente != precioAsigado && gridDesglose.Items.Count > 0)
+                        if (precioPreferente != precioAsignado && gridDesglose.Items.Count > 0)
                         {
                             ucPopupPregunta preguntaPrecio = new ucPopupPregunta("Se ha cambiado el precio preferente, ¿Deseas cambiar el precio de los articulos al precio asigado?");
                             await DialogHostEx.ShowDialog(this, preguntaPrecio);
@@ -748,8 +747,7 @@ namespace PelviVan.ucMDI
         {
             try
             {
-                DataTable TablaDocumento = new DataTable();
-                TablaDocumento = WM.obtenerDocumento("venta", varFolioDocumento.Text);
+                DataTable TablaDocumento = WM.obtenerDocumento("venta", varFolioDocumento.Text);
                 string numeroArticulos = WM.obtenerCantidadArticuloPorDocumento("venta", varFolioDocumento.Text);
                 _SessionValoresDocumento[19] = numeroArticulos;
                 if (TablaDocumento.Rows.Count > 0)

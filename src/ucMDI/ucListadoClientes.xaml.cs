@@ -99,8 +99,7 @@ namespace PelviVan.ucMDI
             {
                 Mask = 0;
                 string Mensaje = "";
-                DataTable Resultado = new DataTable();
-                Resultado = ad.RegistroConsultado(out Mensaje, "SELECT * FROM [Tabla]ClientesHuellas WHERE CodigoCliente = '"+ EscaparSql(CodigoCliente) + "' AND Estado = 'Activo';");
+                DataTable Resultado = ad.RegistroConsultado(out Mensaje, "SELECT * FROM [Tabla]ClientesHuellas WHERE CodigoCliente = '"+ EscaparSql(CodigoCliente) + "' AND Estado = 'Activo';");
 
                 // Any error message from the query is treated as a missing table, so the table is
                 // created. The mask then stays 0 and is not pushed to the control.
@@ -163,13 +162,12 @@ namespace PelviVan.ucMDI
             // 1) * 25 = 50 rows.
             OffSet = Convert.ToString((Convert.ToInt32(Pagina) - 1) * Convert.ToInt32(LimitePagina));
             string OffSetLimit = " OFFSET " + OffSet + " ROWS FETCH NEXT " + LimitePagina + " ROWS ONLY";
-            DataTable R = new DataTable();
-            R = Cliente.Listar(out Mensaje, " C.Codigo NOT LIKE  'x_x%' ", 0, " C.Codigo",
+            DataTable Clientes = Cliente.Listar(out Mensaje, " C.Codigo NOT LIKE  'x_x%' ", 0, " C.Codigo",
              "DESC "+OffSetLimit, Filtros
              , textABuscar, "1", App.SessionCodigo, App.SessionCurrentUser);
-            if (Mensaje == "" && R != null && R.Rows.Count > 0)
+            if (Mensaje == "" && Clientes != null && Clientes.Rows.Count > 0)
             {
-                this.gridClientes.ItemsSource = R.DefaultView;
+                this.gridClientes.ItemsSource = Clientes.DefaultView;
             }
             else
             {
@@ -489,8 +487,8 @@ namespace PelviVan.ucMDI
                     Huellas[x].Serialize(ref Serie);
                     clsWpfModelo Linear = new clsWpfModelo();
                     string B64 = Linear.SerializacionB64(Serie);
-                    string SQLite = "INSERT INTO [Tabla]ClientesHuellas (CodigoCliente,SucursalCliente,Mascara,Huella,Estado,UsuarioCreacion,FechaCreacion,UsuarioModificacion,FechaModificacion) VALUES ('"+ EscaparSql(ElementoSeleccionado[0]) + "','"+ EscaparSql(App.SessionSucursal) + "',"+ Mascaras[x] + ",'"+EscaparSql(B64)+"','Activo','"+ EscaparSql(App.SessionCurrentUser) + "','"+ DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','"+ EscaparSql(App.SessionCurrentUser) + "','"+ DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'); ";                    
-                    ad.RegistroModificado(SQLite, "", "");
+                    string consulta = "INSERT INTO [Tabla]ClientesHuellas (CodigoCliente,SucursalCliente,Mascara,Huella,Estado,UsuarioCreacion,FechaCreacion,UsuarioModificacion,FechaModificacion) VALUES ('"+ EscaparSql(ElementoSeleccionado[0]) + "','"+ EscaparSql(App.SessionSucursal) + "',"+ Mascaras[x] + ",'"+EscaparSql(B64)+"','Activo','"+ EscaparSql(App.SessionCurrentUser) + "','"+ DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','"+ EscaparSql(App.SessionCurrentUser) + "','"+ DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'); ";                    
+                    ad.RegistroModificado(consulta, "", "");
                 }
                 // Resetting the counter prevents the same templates from being inserted again on
                 // the next save.
@@ -519,8 +517,8 @@ namespace PelviVan.ucMDI
         private void EliminarDatosHuella()
         {
             //Actualiza el estado de la huella a eliminado
-            string SQLite = "UPDATE [Tabla]ClientesHuellas SET Estado = 'Eliminado', FechaModificacion = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', UsuarioModificacion = '" + EscaparSql(App.SessionCurrentUser.ToString()) + "' WHERE CodigoCliente = '" + EscaparSql(ElementoSeleccionado[0]) + "' AND Mascara = " + MascaraIndividual + ";";
-            ad.RegistroModificado(SQLite, "", "");          
+            string consulta = "UPDATE [Tabla]ClientesHuellas SET Estado = 'Eliminado', FechaModificacion = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', UsuarioModificacion = '" + EscaparSql(App.SessionCurrentUser.ToString()) + "' WHERE CodigoCliente = '" + EscaparSql(ElementoSeleccionado[0]) + "' AND Mascara = " + MascaraIndividual + ";";
+            ad.RegistroModificado(consulta, "", "");          
         }
 
         private void cmbLimitePag_SelectionChanged(object sender, SelectionChangedEventArgs e)
