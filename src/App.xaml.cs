@@ -306,7 +306,7 @@ namespace PelviVan
         }
 
         public static string SessionCargandoDatos = "";
-        public static string SessionIdenficadorClientePredefinido = SessionClientePredefinido + " " + SessionSucursalPredefinida;
+        public static string SessionIdentificadorClientePredefinido = SessionClientePredefinido + " " + SessionSucursalPredefinida;
         public static string SessionValorCalc { get; set; } = "0";
         public static string SessionCodigoArticuloSelected { get; set; } = "0";
         public static string SessionCodigoClienteDocumento { get; set; } = "0";

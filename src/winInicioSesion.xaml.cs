@@ -170,8 +170,7 @@ namespace PelviVan
             };
             var _Process = new Process { StartInfo = _ProcessInfo };
             _Process.Start();
-            string _TerminalOutput = _Process.StandardOutput.ReadToEnd();
-            return _TerminalOutput;
+            return _Process.StandardOutput.ReadToEnd();
         }
         private void rutaRecursos()
         {

@@ -1136,8 +1136,7 @@ namespace PelviVan
                 string Error = "";
                 clsAccesoDatos Acceso = new clsAccesoDatos();
                 clsDocumentoVenta Documento = new clsDocumentoVenta();
-                DataTable TablaVentas = new DataTable();
-                TablaVentas = Acceso.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Estado = 'Capturando' AND Folio LIKE '%TMP%'");
+                DataTable TablaVentas = Acceso.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Estado = 'Capturando' AND Folio LIKE '%TMP%'");
                 string ClienteMostrador = Acceso.DatoTablas("SELECT NombreEmpresa FROM [Tabla]clientes WHERE Codigo = '" + EscaparSql(App.SessionClientePredefinido) + "';", "");
 
                 if (Error == "")
@@ -1570,7 +1569,7 @@ namespace PelviVan
                 clsAccesoDatos Acceso = new clsAccesoDatos();
                 string ImpresoraCajon = Conf.obtenerConfiguracionNoBoleana("Printer", "SelectedPrinter", App.SessionCurrentUser);
                 string ImpresoraPredeterminada = Acceso.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato = 'NombreImpresora'", "");
-                string PuertoBacula = Acceso.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato = 'PuertoBascula'", "");
+                string PuertoBascula = Acceso.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato = 'PuertoBascula'", "");
                 string FormatoImpresion = Conf.obtenerConfiguracionNoBoleana("FormatoImpresion", "CorteCaja", "");
                 string Size = Acceso.DatoConfiguracion("TamañoFuente", "24", "");
                 string Fuente = Acceso.DatoConfiguracion("EstiloFuente", "Arial", "");
@@ -1595,8 +1594,8 @@ namespace PelviVan
                     cmbFontSize.SelectedItem = 20;
                 }
                 cmbImpresoras.SelectedValue = ImpresoraPredeterminada;
-                cmbBascula.SelectedValue = PuertoBacula;
-                App.SessionBasculaPort = PuertoBacula;
+                cmbBascula.SelectedValue = PuertoBascula;
+                App.SessionBasculaPort = PuertoBascula;
                 txtTiempoEsperaImpresionPDF.Text = tiempoEsperaImpresionPDF;
                 string Error;
                 clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
@@ -1843,8 +1842,7 @@ namespace PelviVan
             {
                 Mascara = 0;
                 string Error = "";
-                DataTable dt = new DataTable();
-                dt = Ad.RegistroConsultado(out Error, "SELECT Mascara FROM usuarioshuellas WHERE NombreUsuario = '" + EscaparSql(App.SessionCurrentUser) + "' AND Estado = 'Activo';");
+                DataTable dt = Ad.RegistroConsultado(out Error, "SELECT Mascara FROM usuarioshuellas WHERE NombreUsuario = '" + EscaparSql(App.SessionCurrentUser) + "' AND Estado = 'Activo';");
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     // The active rows are summed to rebuild the mask. This matches the control's
