@@ -50,7 +50,7 @@ namespace PelviVan.ucPopups
         private static string CodigoCliente = "";
         private static string cambio = "";
 
-        double recivedTotal = 0;
+        double totalRecibido = 0;
         private string _TipoMovimiento;
 
         private DataTable DatosCliente;
@@ -81,7 +81,7 @@ namespace PelviVan.ucPopups
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX");
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-MX");
             InitializeComponent();
-            recivedTotal = saldo;
+            totalRecibido = saldo;
             _TipoMovimiento = TipoMovimiento;
             Folios = new ModeloSelvenix.clsSelvenix.clsFolios();
             _folio = Folios.Consecutivo(_TipoMovimiento, "Folio", "FechaCreacion", "", "", "", "", "");
@@ -126,7 +126,7 @@ namespace PelviVan.ucPopups
             DateTime HoraDispositivo = conexion.Fecha();
             fechaCobroDatepicker.SelectedDate = Convert.ToDateTime(HoraDispositivo.ToString("dd-MM-yyyy"));
             horaTimePicker.SelectedTime = Convert.ToDateTime(HoraDispositivo.ToString("HH:mm:ss"));
-            txtTotal.Text = recivedTotal.ToString();
+            txtTotal.Text = totalRecibido.ToString();
             tglMostrarBotonesBilletes.IsChecked = Convert.ToBoolean(conexion.DatoConfiguracion("MostrarBotonesBilletes", tglMostrarBotonesBilletes.IsChecked.ToString(), ""));
             string stringTipo = "Cobro";
             if (_TipoMovimiento == "Pagos")
@@ -158,8 +158,8 @@ namespace PelviVan.ucPopups
                     decimal efectivo = txtTotal.Text == "" ? 0 : controllers.Helper.stringToDecimal(txtTotal.Text);
                     decimal vale = txtTotal2.Text == "" ? 0 : controllers.Helper.stringToDecimal(txtTotal2.Text);
                     decimal tarjeta = txtTotal3.Text == "" ? 0 : controllers.Helper.stringToDecimal(txtTotal3.Text);
-                    decimal recived = Convert.ToDecimal(recivedTotal);
-                    decimal restante = recived - vale - tarjeta;
+                    decimal recibido = Convert.ToDecimal(totalRecibido);
+                    decimal restante = recibido - vale - tarjeta;
 
                     if (efectivo < 0 || restante < 0 || (vale < 0 || tarjeta < 0))
                     {
@@ -186,7 +186,7 @@ namespace PelviVan.ucPopups
                     }
 
                     decimal by = efectivo + vale + tarjeta;
-                    by = by > Convert.ToDecimal(recivedTotal) ? Convert.ToDecimal(recivedTotal) : by;
+                    by = by > Convert.ToDecimal(totalRecibido) ? Convert.ToDecimal(totalRecibido) : by;
                     DateTime fecha = Convert.ToDateTime(this.fechaCobroDatepicker.SelectedDate.ToString());
                     DateTime hora = Convert.ToDateTime(this.horaTimePicker.SelectedTime.ToString());
                     DateTime fechaHora = fecha.AddHours(hora.Hour).AddMinutes(hora.Minute).AddSeconds(hora.Second);
@@ -548,15 +548,15 @@ namespace PelviVan.ucPopups
             decimal totalE = Convert.ToDecimal((txtTotal.Text == "" ? 0.0 : controllers.Helper.stringToDouble(txtTotal.Text)));
             decimal total2 = Convert.ToDecimal((txtTotal2.Text == "" ? 0.0 : controllers.Helper.stringToDouble(txtTotal2.Text)));
             decimal total3 = Convert.ToDecimal((txtTotal3.Text == "" ? 0.0 : controllers.Helper.stringToDouble(txtTotal3.Text)));
-            if (_TipoMovimiento == "Pagos") recivedTotal = Convert.ToDouble(totalE + total2 + total3);
+            if (_TipoMovimiento == "Pagos") totalRecibido = Convert.ToDouble(totalE + total2 + total3);
             if (!EfectivoModificado && txtName != "txtTotal" && _TipoMovimiento != "Pagos")
             {
-                decimal efectivoTmp = Convert.ToDecimal(recivedTotal) - total2 - total3;
+                decimal efectivoTmp = Convert.ToDecimal(totalRecibido) - total2 - total3;
                 if (efectivoTmp < 0) efectivoTmp = 0;
                 txtTotal.Text = efectivoTmp.ToString();
                 totalE = efectivoTmp;
             }
-                decimal saldo = Convert.ToDecimal(recivedTotal) - totalE - total2 - total3;
+                decimal saldo = Convert.ToDecimal(totalRecibido) - totalE - total2 - total3;
                 txtSaldo.Text = saldo.ToString();
                 cambioSaldo = Convert.ToDouble(saldo);
                 if (!verificado && Icon.IsVisible)
@@ -579,7 +579,7 @@ namespace PelviVan.ucPopups
             {
                 if (this.txtTotal3 == null || txtTotal3.Text == "") txtTotal3.Text = "0";
                 if (Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(DatosCliente.Rows[0]["Puntos"].ToString())) txtTotal3.Text = Convert.ToDecimal(DatosCliente.Rows[0]["Puntos"].ToString()).ToString("0.00");
-                if (this.txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(recivedTotal)) txtTotal3.Text = Convert.ToString(recivedTotal);
+                if (this.txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(totalRecibido)) txtTotal3.Text = Convert.ToString(totalRecibido);
                 txtTotal_KeyDown(sender, e);
             }
             else txtTotal_KeyDown(sender, e);
@@ -612,13 +612,13 @@ namespace PelviVan.ucPopups
                 {
                     MessageBox.Show("No se pueden usar puntos con el cliente Predefinido");
                     UsarPuntos = false;
-                    if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
+                    if (txtTotal != null) txtTotal.Text = Convert.ToString((totalRecibido - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
                 }
                 else
                 {
                     UsarPuntos = true;
-                    if (this.txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(recivedTotal)) txtTotal3.Text = Convert.ToString(recivedTotal);
-                    string result = Convert.ToString(Convert.ToDecimal(recivedTotal) - (Convert.ToDecimal(txtTotal3.Text) + Helper.stringToDecimal(txtTotal2.Text)));
+                    if (this.txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(totalRecibido)) txtTotal3.Text = Convert.ToString(totalRecibido);
+                    string result = Convert.ToString(Convert.ToDecimal(totalRecibido) - (Convert.ToDecimal(txtTotal3.Text) + Helper.stringToDecimal(txtTotal2.Text)));
                     if (Convert.ToDecimal(result) <= 0) result = "0";
                     txtTotal.Text = txtTotal.Text;
                     txtTotal_KeyDown(null, null);
@@ -628,7 +628,7 @@ namespace PelviVan.ucPopups
             else
             {
                 UsarPuntos = false;
-                if (txtTotal != null) txtTotal.Text = Convert.ToString((recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
+                if (txtTotal != null) txtTotal.Text = Convert.ToString((totalRecibido - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text))));
             }
         }
 
@@ -776,18 +776,18 @@ namespace PelviVan.ucPopups
             string mensaje1 = "";
             string u = User.Text;
             string p = Pass.Password;
-            DataTable u_p = new DataTable();
+            DataTable usuarioContrasena = new DataTable();
             DataTable administracion = new DataTable();
             Ad.Aplicacion = "WPF";
             Ad.DireccionBD = "C:\\Selvenix\\PelviVan";
-            u_p = Ad.RegistroConsultado(out mensaje, "SELECT Usuario, Contrasena FROM usuarios WHERE Usuario = '" + TextoSql(u) + "';");
+            usuarioContrasena = Ad.RegistroConsultado(out mensaje, "SELECT Usuario, Contrasena FROM usuarios WHERE Usuario = '" + TextoSql(u) + "';");
             administracion = ad.RegistroConsultado(out mensaje1, "SELECT AprobacionCreditos FROM usuarios WHERE Usuario = '" + TextoSql(u) + "' AND CodigoEmpresa = '[Tabla]';");
             if (mensaje1 == "" && mensaje == "")
             {
                 System.Threading.Thread proceso = new System.Threading.Thread(procesoBoton);
                 try
                 {
-                    if (p == ad.DesEncriptar(u_p.Rows[0][1].ToString()) && administracion.Rows[0][0].ToString() == "1")
+                    if (p == ad.DesEncriptar(usuarioContrasena.Rows[0][1].ToString()) && administracion.Rows[0][0].ToString() == "1")
                     {
 
                         estaVerificando = false;

@@ -194,8 +194,7 @@ namespace PelviVan.ucPopups
 
         private void cmbEntidadFederativa_Selected(object sender, RoutedEventArgs e)
         {
-            string estado = "";
-            estado = (string)cmbEntidadFederativa.SelectedItem;
+            string estado = (string)cmbEntidadFederativa.SelectedItem;
             DataTable dsMunicipios = catalogo.SeleccionarMunicipios(TA.getCodigoEstado(estado));
             DataTable dsLocalidades = catalogo.SeleccionarLocalidades(TA.getCodigoEstado(estado));
             List<string> Municipios = new List<string>();

@@ -136,11 +136,10 @@ namespace PelviVan.ucPopups
                 Series_Temp = Series;
             else
                 Series_Temp = ((DataView)gridArticulosSeries.ItemsSource).ToTable();
-            DataTable Articulos = new DataTable();
-            Articulos = ((DataView)gridArticulosImprimir.ItemsSource).ToTable();
+            DataTable Articulos = ((DataView)gridArticulosImprimir.ItemsSource).ToTable();
             string CodigoArticulo = "";
             decimal TempCantidad = 0;
-            bool Columnnn = false;
+            bool tieneSeries = false;
 
             for (int i = 0; i < Articulos.Rows.Count; i++)
             {
@@ -160,7 +159,7 @@ namespace PelviVan.ucPopups
                     // Series_Temp rows are matched to grid Items by position, so both must keep
                     // the same order and count.
                     if (CodigoArticulo == Series_Temp.Rows[ArticuloFila]["CodigoArticulo"].ToString())
-                        Columnnn = true;
+                        tieneSeries = true;
                     if (CodigoArticulo == Series_Temp.Rows[ArticuloFila]["CodigoArticulo"].ToString() && chkBox != null && chkBox.IsChecked == true)
                     {
                         TempCantidad += Convert.ToDecimal(Series_Temp.Rows[ArticuloFila]["Cantidad"].ToString());
@@ -169,9 +168,9 @@ namespace PelviVan.ucPopups
                 }
                 // Only articles that have at least one series get their Cantidad overwritten, even
                 // to 0; articles without series keep the queried value.
-                if (Columnnn)
+                if (tieneSeries)
                     Articulos.Rows[i]["Cantidad"] = TempCantidad.ToString();
-                Columnnn = false;
+                tieneSeries = false;
             }
             gridArticulosImprimir.ItemsSource = Articulos.DefaultView;
         }
@@ -267,8 +266,7 @@ namespace PelviVan.ucPopups
 
         private bool contieneSerie(string codigo)
         {
-            DataTable Series = new DataTable();
-            Series = ((DataView)gridArticulosSeries.ItemsSource).ToTable();
+            DataTable Series = ((DataView)gridArticulosSeries.ItemsSource).ToTable();
             for (int i = 0; i < Series.Rows.Count; i++)
             {
                 if (codigo == Series.Rows[i]["CodigoArticulo"].ToString())

@@ -179,9 +179,9 @@ namespace PelviVan.ucPopups
                 string wheDesglose = "";
                 string camDesglose = "";
                 string contenidoDocumento = "";
-                string tabloDocumento = "";
-                string whereloDocumento = "";
-                string camloDocumento = "";
+                string tabEncabezado = "";
+                string wheEncabezado = "";
+                string camEncabezado = "";
                 string resultado = "";
                 DataSet DatosTabla = new DataSet();
                 // The series of an earlier document don't carry over.
@@ -195,15 +195,15 @@ namespace PelviVan.ucPopups
                 wheDesglose = "FolioDocumento = '" + escaparSql(dataRowView["Folio"].ToString()) + "' AND NOT CodigoSerie LIKE 'x_x%'";
                 camDesglose = "CodigoArticulo, NumeroArticulo, CodigoSerie, Cantidad";
 
-                tabloDocumento = "documento" + valorCombo + " AS doc";
-                whereloDocumento = "doc.Folio = '" + escaparSql(dataRowView["Folio"].ToString()) + "'";
-                camloDocumento = "*";
+                tabEncabezado = "documento" + valorCombo + " AS doc";
+                wheEncabezado = "doc.Folio = '" + escaparSql(dataRowView["Folio"].ToString()) + "'";
+                camEncabezado = "*";
 
                 try
                 {
                     contenido = ObjetoSelvenix.wsDescargaXml(out resultado, "DescargarTabla", "", App.SessionUsuario, App.SessionContrasenaUsuario, App.SessionCodigo, tabDocumento, wheDocumento, camDocumento);
                     contenidoDesglose = ObjetoSelvenix.wsDescargaXml(out resultado, "DescargarTabla", "", App.SessionUsuario, App.SessionContrasenaUsuario, App.SessionCodigo, tabDesglose, wheDesglose, camDesglose);
-                    contenidoDocumento = ObjetoSelvenix.wsDescargaXml(out resultado, "DescargarTabla", "", App.SessionUsuario, App.SessionContrasenaUsuario, App.SessionCodigo, tabloDocumento, whereloDocumento, camloDocumento);
+                    contenidoDocumento = ObjetoSelvenix.wsDescargaXml(out resultado, "DescargarTabla", "", App.SessionUsuario, App.SessionContrasenaUsuario, App.SessionCodigo, tabEncabezado, wheEncabezado, camEncabezado);
 
                     byte[] bytes = System.Convert.FromBase64String(contenido);
                     byte[] bytesDesglose = System.Convert.FromBase64String(contenidoDesglose);
@@ -240,15 +240,15 @@ namespace PelviVan.ucPopups
                             }
                             for (int x = 0; x < DatosTabla.Tables[0].Rows.Count; x++)
                             {
-                                decimal prueba = 0;
+                                decimal cantidadSeries = 0;
                                 for (int y = 0; y < DesgloseSeries.Rows.Count; y++)
                                 {
                                     if (DatosTabla.Tables[0].Rows[x]["Codigo"].ToString() == DesgloseSeries.Rows[y]["CodigoArticulo"].ToString() && DatosTabla.Tables[0].Rows[x]["NumeroArticulo"].ToString() == DesgloseSeries.Rows[y]["NumeroArticulo"].ToString())
                                     {
-                                        prueba = prueba + (decimal)System.Convert.ToInt32(DesgloseSeries.Rows[y]["Cantidad"].ToString());
+                                        cantidadSeries = cantidadSeries + System.Convert.ToInt32(DesgloseSeries.Rows[y]["Cantidad"].ToString());
                                     }
                                 }
-                                if (prueba != 0) DatosTabla.Tables[0].Rows[x]["Cantidad"] = System.Convert.ToString(prueba);
+                                if (cantidadSeries != 0) DatosTabla.Tables[0].Rows[x]["Cantidad"] = System.Convert.ToString(cantidadSeries);
                             }
                         }
                         btnSeries.Visibility = Visibility.Visible;

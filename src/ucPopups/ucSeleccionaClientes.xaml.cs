@@ -57,8 +57,7 @@ namespace PelviVan.ucPopups
         private void LlenarListadoSeleccionados()
         {
             string Error = "";
-            DataTable Tabla = new DataTable();
-            Tabla = Salida.ListadoClientesSeleccionados(out Error);
+            DataTable Tabla = Salida.ListadoClientesSeleccionados(out Error);
             if (Error != "") MessageBox.Show(Error);
             if(Tabla != null && Tabla.Rows.Count > 0) gridClientes.ItemsSource = Tabla.DefaultView;
             else LlenarListado("");
