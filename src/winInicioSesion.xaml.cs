@@ -72,28 +72,28 @@ namespace PelviVan
         /// <summary>
         /// Abre el archivo y verifica el estatus de conexion de la sincronizacion
         /// </summary>
-        private void AbrirArchivoCobol()
+        private void AbrirArchivoEstatus()
         {
             var Fun = new clsWpfModelo();
-            Fun.LeerArchivoCobol(out Error);
+            Fun.LeerArchivoEstatus(out Error);
             if (Error != "") MessageBox.Show(Error);
         }
         /// <summary>
         /// Escribe en el archivo el estatus de conexion de la sincronizacion
         /// </summary>
-        private void EscribirArchivoCobol()
+        private void EscribirArchivoEstatus()
         {
             var Fun = new clsWpfModelo();
-            Fun.EscribirArchivoCobol(out Error);
+            Fun.EscribirArchivoEstatus(out Error);
             if (Error != "") MessageBox.Show(Error);
         }
         /// <summary>
         /// Compara el Valor en memoria de la variable "Conectado" vs el valor al momento de verificar el estatus
         /// </summary>
-        private void CompararArchivoCobol()
+        private void CompararArchivoEstatus()
         {
             var Fun = new clsWpfModelo();
-            Fun.CompararArchivoCobol(out Error);
+            Fun.CompararArchivoEstatus(out Error);
             if (Error != "") MessageBox.Show(Error);
         }
         #endregion

@@ -44,7 +44,7 @@ namespace PelviVan.clsSelvenix
                     try
                     {
                         objconn.Open();
-                        string SQLDatabases = string.Format("SELECT name FROM sys.databases");
+                        string SQLDatabases = "SELECT name FROM sys.databases";
                         SqlCommand comandoDB = new SqlCommand(SQLDatabases, objconn);
                         comandoDB.CommandType = CommandType.Text;
                         SqlDataAdapter DatosD = new SqlDataAdapter(comandoDB);
@@ -54,14 +54,14 @@ namespace PelviVan.clsSelvenix
                             if (dtPunto.Rows[i][0].ToString() == "pelvivan_")
                             {
 
-                                string sqlBORRA = string.Format("DROP DATABASE pelvivan_");
+                                string sqlBORRA = "DROP DATABASE pelvivan_";
                                 SqlCommand comando = new SqlCommand(sqlBORRA, objconn);
                                 comando.ExecuteNonQuery();
                                 break;
                             }
 
-                        string SQLCREAR = string.Format("CREATE DATABASE pelvivan_ " +
-                            "ON PRIMARY (NAME=pelvivan_, FILENAME = 'C:\\Selvenix\\PelviVan\\pelvivan_.mdf')");
+                        string SQLCREAR = "CREATE DATABASE pelvivan_ " +
+                            "ON PRIMARY (NAME=pelvivan_, FILENAME = 'C:\\Selvenix\\PelviVan\\pelvivan_.mdf')";
 
                         SqlCommand comando1 = new SqlCommand(SQLCREAR, objconn);
                         comando1.ExecuteNonQuery();
@@ -817,8 +817,7 @@ namespace PelviVan.clsSelvenix
 
                 Encriptar.Clear();
 
-                string Comprobarafsf = System.Text.Encoding.UTF8.GetString(ComprobarDesencriptado);
-                return Comprobarafsf;
+                return System.Text.Encoding.UTF8.GetString(ComprobarDesencriptado);
 
             }
             catch

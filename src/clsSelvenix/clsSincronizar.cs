@@ -421,8 +421,7 @@ namespace PelviVan.clsSelvenix
             }
 
             Huellas = HuellasModelo.ObtenerHuellas();
-            string MensajeHuellas = "";
-            MensajeHuellas = SyncHuellas.SubirHuellas(Huellas);
+            string MensajeHuellas = SyncHuellas.SubirHuellas(Huellas);
             // For fingerprints, any non-empty message is treated as failure, unlike the earlier
             // steps, which look for "Error".
             if (MensajeHuellas != "")
@@ -433,10 +432,10 @@ namespace PelviVan.clsSelvenix
             }
 
             HuellasUsuarios = huellasUsuariosModelo.ObtenerHuellas();
-            string HuMensaje = syncHuellasUsuarios.SubirHuellas(HuellasUsuarios);
-            if (HuMensaje != "")
+            string MensajeHuellasUsuarios = syncHuellasUsuarios.SubirHuellas(HuellasUsuarios);
+            if (MensajeHuellasUsuarios != "")
             {
-                Error = HuMensaje;
+                Error = MensajeHuellasUsuarios;
                 App.SessionCargandoDatos = "";
                 return;
             }

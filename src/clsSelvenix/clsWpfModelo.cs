@@ -368,12 +368,12 @@ namespace PelviVan.clsSelvenix
         #region Archivo de estatus de conexión
         string ArchivoEstatus { get { return Path.Combine(Ruta, "estatus.txt"); } }
 
-        public void LeerArchivoCobol(out string Error)
+        public void LeerArchivoEstatus(out string Error)
         {
             Error = "";
             try
             {
-                if (!File.Exists(ArchivoEstatus)) EscribirArchivoCobol(out Error);
+                if (!File.Exists(ArchivoEstatus)) EscribirArchivoEstatus(out Error);
                 Conectado = File.ReadAllText(ArchivoEstatus).Trim() == "Conectado=Si";
             }
             catch (Exception ex)
@@ -382,7 +382,7 @@ namespace PelviVan.clsSelvenix
             }
         }
 
-        public void EscribirArchivoCobol(out string Error)
+        public void EscribirArchivoEstatus(out string Error)
         {
             Error = "";
             try
@@ -397,10 +397,10 @@ namespace PelviVan.clsSelvenix
         }
 
         /// <summary>Error avisa cuando la conexión cambió desde la última lectura.</summary>
-        public void CompararArchivoCobol(out string Error)
+        public void CompararArchivoEstatus(out string Error)
         {
             bool Anterior = Conectado;
-            EscribirArchivoCobol(out Error);
+            EscribirArchivoEstatus(out Error);
             if (Error == "" && Anterior != Conectado)
                 Error = Conectado ? "Se restableció la conexión con el servidor" : "Se perdió la conexión con el servidor";
         }
