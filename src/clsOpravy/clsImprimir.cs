@@ -540,8 +540,7 @@ namespace PelviVan.clsOpravy
 
 
 
-            DataTable tabla = new DataTable();
-            tabla = Funcion.RegistroConsultado(out Error, "SELECT Dato,Valor FROM [Tabla]configuraciones WHERE Descripcion='Impresion' AND Referencia='" + Documento + "' AND Dato LIKE'%Impresion%'");
+            DataTable tabla = Funcion.RegistroConsultado(out Error, "SELECT Dato,Valor FROM [Tabla]configuraciones WHERE Descripcion='Impresion' AND Referencia='" + Documento + "' AND Dato LIKE'%Impresion%'");
             DataTable tabImpresion = new DataTable("dtsConfigImpresion");
             tabImpresion.Columns.Add("ImpresionPagare");
             tabImpresion.Columns.Add("ImpresionMostrarEspacioDesglose");
@@ -581,19 +580,19 @@ namespace PelviVan.clsOpravy
             catch
             { }
             //GATOS FIJOS FORMAPAGO"
-            string descripcionFormaPago = "";
+            string descripcionMetodoPago = "";
             try
             {
-                descripcionFormaPago = proceso.wsDatoTablas(out Error, "SELECT Descripcion FROM CatalogosSAT WHERE NombreCatalogo='" + "c_MetodoPago" + "' AND Codigo='" + dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"].ToString() + "'", "", "", "", "", "");
+                descripcionMetodoPago = proceso.wsDatoTablas(out Error, "SELECT Descripcion FROM CatalogosSAT WHERE NombreCatalogo='" + "c_MetodoPago" + "' AND Codigo='" + dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"].ToString() + "'", "", "", "", "", "");
             }
             catch
             { }
 
             //GATOS FIJOS FAMAPAGO"
-            string descripcionFamaPago = "";
+            string descripcionFormaPago = "";
             try
             {
-                descripcionFamaPago = proceso.wsDatoTablas(out Error, "SELECT Descripcion FROM CatalogosSAT WHERE NombreCatalogo='" + "c_FormaPago" + "' AND Codigo='" + dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"].ToString() + "'", "", "", "", "", "");
+                descripcionFormaPago = proceso.wsDatoTablas(out Error, "SELECT Descripcion FROM CatalogosSAT WHERE NombreCatalogo='" + "c_FormaPago" + "' AND Codigo='" + dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"].ToString() + "'", "", "", "", "", "");
             }
             catch
             { }
@@ -652,13 +651,13 @@ namespace PelviVan.clsOpravy
             { }
             try
             {
-                if (descripcionFormaPago != "Error") dts.Tables["dtsDocumento"].Rows[0]["MetodoDePago"] = dts.Tables["dtsDocumento"].Rows[0]["MetodoDePago"] + " - " + descripcionFormaPago;
+                if (descripcionMetodoPago != "Error") dts.Tables["dtsDocumento"].Rows[0]["MetodoDePago"] = dts.Tables["dtsDocumento"].Rows[0]["MetodoDePago"] + " - " + descripcionMetodoPago;
             }
             catch
             { }
             try
             {
-                if (descripcionFamaPago != "Error") dts.Tables["dtsDocumento"].Rows[0]["FormaPago"] = dts.Tables["dtsDocumento"].Rows[0]["FormaPago"] + " - " + descripcionFamaPago;
+                if (descripcionFormaPago != "Error") dts.Tables["dtsDocumento"].Rows[0]["FormaPago"] = dts.Tables["dtsDocumento"].Rows[0]["FormaPago"] + " - " + descripcionFormaPago;
             }
             catch
             { }
@@ -695,7 +694,7 @@ namespace PelviVan.clsOpravy
             //CFDI
             try
             {
-                if (descripcionFormaPago != "Error") dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"] = dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"] + " - " + descripcionFormaPago;
+                if (descripcionMetodoPago != "Error") dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"] = dts.Tables["dtsCFDI"].Rows[0]["MetodoDePago"] + " - " + descripcionMetodoPago;
             }
             catch
             { }
@@ -713,7 +712,7 @@ namespace PelviVan.clsOpravy
             { }
             try
             {
-                if (descripcionFamaPago != "Error") dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"] = dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"] + " - " + descripcionFamaPago;
+                if (descripcionFormaPago != "Error") dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"] = dts.Tables["dtsCFDI"].Rows[0]["FormaDePago"] + " - " + descripcionFormaPago;
             }
             catch
             { }

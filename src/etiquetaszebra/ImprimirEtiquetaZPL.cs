@@ -73,8 +73,7 @@ namespace PelviVan.etiquetaszebra
             objetoAccesoDatos.Codigo = App.SessionCodigo;
             objetoAccesoDatos.NombreBD = App.SessionNombreBD;
 
-            DataTable dt = new DataTable();
-            dt = objetoAccesoDatos.RegistroConsultado(out mensajeBuscar, "SELECT * FROM [Tabla]articulos WHERE Codigo='" + EscaparTexto(Codigo) + "'");
+            DataTable dt = objetoAccesoDatos.RegistroConsultado(out mensajeBuscar, "SELECT * FROM [Tabla]articulos WHERE Codigo='" + EscaparTexto(Codigo) + "'");
 
             StreamReader _file = new StreamReader(nombreManual, System.Text.Encoding.Default);
             try
@@ -313,9 +312,7 @@ namespace PelviVan.etiquetaszebra
 
             // Code page 1252 maps each byte to exactly one character, which keeps the string
             // length equal to the byte count given to ^GFB.
-            string ss =
-                string.Format("{0}", System.Text.Encoding.GetEncoding(1252).
-                GetString(byArray));
+            string datosImagen = System.Text.Encoding.GetEncoding(1252).GetString(byArray);
 
             // Unlocking after the copy is enough, because the pixels already live in byArray.
             sourceBitmap.UnlockBits(bmd);
@@ -324,7 +321,7 @@ namespace PelviVan.etiquetaszebra
             tamanoImagen = lengthOfRawData;
             anchoImagen = bmd.Stride;
 
-            return ss;
+            return datosImagen;
         }
     }
 

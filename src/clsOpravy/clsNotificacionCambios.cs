@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace PelviVan.clsOpravy
 {
-    static class clsNoficacionCambios
+    static class clsNotificacionCambios
     {
         /// <summary>
         /// The field is only assigned, and the event only raised, when the value really changes. A
