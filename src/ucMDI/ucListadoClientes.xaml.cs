@@ -29,13 +29,13 @@ namespace PelviVan.ucMDI
         clsAccesoDatos ad;
         AppData Data;
         int Mask = 0;
-        int MaxCount = 10;
+        int MaxCount = AppData.MaxFingers;
         bool verificadoInicial = false;
         int MascaraIndividual = 0;
         bool CambioCliente = true;
         string nombreCliente = "";
-        int[] Mascaras = new int[10];
-        DPFP.Template[] Huellas = new DPFP.Template[10];
+        int[] Mascaras = new int[AppData.MaxFingers];
+        DPFP.Template[] Huellas = new DPFP.Template[AppData.MaxFingers];
         int numElemento = 0;
         int elementoSelect = 0;
         string Pagina = "1";
