@@ -1831,7 +1831,7 @@ namespace PelviVan
         /// <summary>
         /// This is the maximum number of fingers the enrollment control may hold for one user.
         /// </summary>
-        int MaxCount = 10;
+        int MaxCount = AppData.MaxFingers;
 
         /// <summary>
         /// Toma y guarda la mascara del usuario seleccionado, indica cuantas huellas tiene ya capturadas
