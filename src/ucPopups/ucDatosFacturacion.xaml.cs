@@ -183,7 +183,7 @@ namespace PelviVan.ucPopups
             DataTable dsEstados = catalogo.SeleccionarEstados("MEX");
             foreach (DataRow Item in dsEstados.Rows)
             {
-                if (Item[0].ToString().ToString() == codigo.ToUpper())
+                if (Item[0].ToString() == codigo.ToUpper())
                 {
                     Estado = Item[1].ToString();
                     break;
