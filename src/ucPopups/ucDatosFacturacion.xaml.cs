@@ -300,7 +300,6 @@ namespace PelviVan.ucPopups
         {
             DataTable ClientesDT = new DataTable();
             string Error = "";
-            clsWpfModelo QerysControles = new clsWpfModelo();
             string buscar = EscaparSql(txtBuscarElemento.Text);
 
             // Returns at most 15 customers whose ID, name or RFC contains the text.
