@@ -34,8 +34,8 @@ namespace PelviVan.controllers
             foreach (DataRow caja in cajas.Rows)
             {
                 clsSelvenix.clsAccesoDatos adf = new clsSelvenix.clsAccesoDatos();
-                string fechaFormateda = adf.FechaFormateada(caja["FechaApertura"].ToString());
-                aperturaData = caja["SaldoInicial"].ToString() + ";" + caja["UsuarioApertura"].ToString() + ";" + fechaFormateda;
+                string fechaFormateada = adf.FechaFormateada(caja["FechaApertura"].ToString());
+                aperturaData = caja["SaldoInicial"].ToString() + ";" + caja["UsuarioApertura"].ToString() + ";" + fechaFormateada;
                 string serializedData = serializarBase64(aperturaData);
                 string folio = caja["folio"].ToString();
                 try
