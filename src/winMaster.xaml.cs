@@ -540,31 +540,31 @@ namespace PelviVan
                             verificadoInicial = true;
                             // Each click toggles the enrollment panel. Opening it reloads the mask
                             // first, so the control shows the fingers already stored.
-                            if (FormaEnrroll.IsEnabled)
+                            if (FormaEnroll.IsEnabled)
                             {
-                                FormaEnrroll.IsEnabled = false;
-                                FormaEnrroll.Visibility = Visibility.Hidden;
+                                FormaEnroll.IsEnabled = false;
+                                FormaEnroll.Visibility = Visibility.Hidden;
                             }
                             else
                             {
-                                FormaEnrroll.IsEnabled = true;
+                                FormaEnroll.IsEnabled = true;
                                 CaptarMascara();
-                                FormaEnrroll.Visibility = Visibility.Visible;
+                                FormaEnroll.Visibility = Visibility.Visible;
                             }
                         }
                     }
                     else
                     {
-                        if (FormaEnrroll.IsEnabled)
+                        if (FormaEnroll.IsEnabled)
                         {
-                            FormaEnrroll.IsEnabled = false;
-                            FormaEnrroll.Visibility = Visibility.Hidden;
+                            FormaEnroll.IsEnabled = false;
+                            FormaEnroll.Visibility = Visibility.Hidden;
                         }
                         else
                         {
-                            FormaEnrroll.IsEnabled = true;
+                            FormaEnroll.IsEnabled = true;
                             CaptarMascara();
-                            FormaEnrroll.Visibility = Visibility.Visible;
+                            FormaEnroll.Visibility = Visibility.Visible;
                         }
                     }
                     // This returns before the drawer is closed, so the enrollment panel stays
@@ -2019,13 +2019,13 @@ namespace PelviVan
         {
             return;
         }
-        private void FormaEnrroll_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void FormaEnroll_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             try
             {
                 // The drawer is widened from 230 to 480 while the enrollment control is enabled,
                 // so that the control fits.
-                if (FormaEnrroll.IsEnabled)
+                if (FormaEnroll.IsEnabled)
                     Grid_DockPanel.Width = 480;
                 else
                     Grid_DockPanel.Width = 230;
